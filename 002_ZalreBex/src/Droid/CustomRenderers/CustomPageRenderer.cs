@@ -1,0 +1,16 @@
+using Android.Content;
+using MiriTro.UI.Navigation;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using PageRenderer = Xamarin.Forms.Platform.Android.PageRenderer;
+
+namespace ZalreBex.Droid.CustomRenderers
+{
+    public class CustomPageRenderer : PageRenderer
+    {
+        public CustomPageRenderer(Context context) : base(context)
+        {
+            return;
+        }
+    }
+}

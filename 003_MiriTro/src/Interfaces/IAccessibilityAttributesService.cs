@@ -1,0 +1,9 @@
+namespace MiriTro.Interfaces
+{
+    public interface IAccessibilityAttributesService
+    {
+        bool IncludeTabCount { get; }
+        bool IncludeTabSuffix { get; }
+        bool IncludeListHeaderSuffix { get; }
+    }
+}

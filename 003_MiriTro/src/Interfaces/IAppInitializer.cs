@@ -1,0 +1,7 @@
+namespace MiriTro.Interfaces
+{
+    public interface IAppInitializer
+    {
+        void InitializeAfterLogin();
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace MiriTro.Interfaces
+{
+    public interface IBarcodeScannerService
+    {
+        void Activate(IMiriTroPage form, Action<string> callback);
+        void Deactivate(IMiriTroPage form);
+    }
+}

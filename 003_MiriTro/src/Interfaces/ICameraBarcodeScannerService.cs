@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+using ZXing;
+
+namespace MiriTro.Interfaces
+{
+    public interface ICameraBarcodeScannerService
+    {
+        Task<Result> Scan();
+    }
+}

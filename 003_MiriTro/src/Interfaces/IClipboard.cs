@@ -1,0 +1,7 @@
+namespace MiriTro.Interfaces
+{
+    public interface IClipboard
+    {
+        void CopyToClipboard(string desc, string text);
+    }
+}

@@ -1,0 +1,7 @@
+namespace MiriTro.Interfaces
+{
+    public interface IFileViewer
+    {
+        void Open(string title, string filePath);
+    }
+}

@@ -1,0 +1,7 @@
+namespace MiriTro.Interfaces
+{
+    public interface ILogWriter
+    {
+        void WriteEntry(LogEntry logEntry);
+    }
+}

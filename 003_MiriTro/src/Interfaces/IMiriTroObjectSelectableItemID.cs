@@ -1,0 +1,9 @@
+using MiriTro.ServerModels;
+
+namespace MiriTro.Interfaces
+{
+    public interface IMiriTroObjectSelectableItemID : IMiriTroObject
+    {
+        DataID SelectedItemID { get; }
+    }
+}

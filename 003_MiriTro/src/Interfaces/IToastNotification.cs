@@ -1,0 +1,7 @@
+namespace MiriTro.Interfaces
+{
+    public interface IToastNotification
+    {
+        void Show(string text, int timeout);
+    }
+}

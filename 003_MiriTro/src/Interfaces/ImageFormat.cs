@@ -1,0 +1,8 @@
+namespace MiriTro.Interfaces
+{
+    public enum ImageFormat
+    {
+        PNG = 0,
+        JPEG = 1
+    }
+}

@@ -1,0 +1,9 @@
+namespace MiriTro.Managers
+{
+    public enum FormResults
+    {
+        Undefined,
+        Closed,
+        Cancelled
+    }
+}

@@ -1,0 +1,8 @@
+namespace MiriTro.Managers.Web
+{
+    public enum LogTypes
+    {
+        OAuth,
+        None
+    }
+}

@@ -1,0 +1,4 @@
+namespace MiriTro.UI.Navigation
+{
+    public delegate void FormClosedDelegate(bool cancelled, object result);
+}

@@ -1,0 +1,7 @@
+namespace MiriTro.Utilities
+{
+    public interface ICacheItem
+    {
+        void Release();
+    }
+}

@@ -1,0 +1,11 @@
+namespace MiriTro.Utilities
+{
+    public interface IMiriTroObjectSaveStatus
+    {
+        bool IsMarkToSave();
+
+        void MarkToSave();
+
+        void ClearMarkToSave();
+    }
+}

@@ -1,0 +1,13 @@
+#pragma warning disable 1591
+
+namespace MiriTro {
+	public partial class Resource {
+		
+		public partial class Style {
+			
+			private Style() {
+			}
+		}
+	}
+}
+#pragma warning restore 1591
