@@ -106,7 +106,7 @@ namespace MiriTro
             }
             catch (Exception ex)
             {
-                LogManager.Error(ex, "Failed to load application", shouldReport: true);
+                LogManager.Error(ex, "Failed to load application");
 
                 // The alert runs on the main thread, and that thread is aborted once it is
                 // dismissed.

@@ -1,5 +1,4 @@
 using MiriTro.Managers;
-using MiriTro.Resources;
 using Xamarin.Forms;
 
 namespace MiriTro

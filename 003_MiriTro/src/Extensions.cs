@@ -9,7 +9,6 @@ using MiriTro.Enumerations;
 using MiriTro.Interfaces;
 using MiriTro.Managers;
 using Xamarin.Forms;
-using ZXing.Net.Mobile.Forms;
 using MiriTro.ServerModels;
 using System;
 using MiriTro.Utilities;
@@ -18,6 +17,16 @@ namespace MiriTro
 {
     public static class Extensions
     {
+        /// <summary>
+        /// Runs the action on the item and returns the item, so that it can be used inside an
+        /// initializer.
+        /// </summary>
+        public static T Render<T>(this T item, Action<T> action)
+        {
+            action(item);
+            return item;
+        }
+
         /// <summary>
         /// Null object, null members or an unset permission all count as not masked.
         /// </summary>

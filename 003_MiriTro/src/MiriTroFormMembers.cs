@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using MiriTro.Enumerations;
 using MiriTro.Interfaces;
 using MiriTro.ServerModels;
+using MiriTro.Utilities;
 
 namespace MiriTro
 {
@@ -64,7 +65,7 @@ namespace MiriTro
             // DataID.Parse.
             if (int.TryParse(itemID, out int id))
             {
-                ItemID = new DataID(tableName: Table_Name, id: id);
+                ItemID = new DataID(table: Table_Name, id: id);
             }
             else
             {
@@ -92,7 +93,7 @@ namespace MiriTro
             {
                 foreach (var obj in panel.Objects)
                 {
-                    if (obj.Object_Type_ID == (int)ObjectTypes.VDF)
+                    if (obj.Object_Type_ID == (int)ObjectTypes.Form)
                     {
                         return obj;
                     }

@@ -5,6 +5,7 @@ using MiriTro.Enumerations;
 using MiriTro.Interfaces;
 using MiriTro.Managers;
 using MiriTro.ServerModels;
+using MiriTro.Utilities;
 
 namespace MiriTro
 {
@@ -100,7 +101,7 @@ namespace MiriTro
         }
 
         /// <summary>
-        /// A registered handler runs first. The event runs only if the handler returns Proceed.
+        /// A registered handler runs first. The event runs only if the handler returns Done.
         /// </summary>
         public async ValueTask InvokeHandlerAndEvent(IMiriTroEntity sender, EventTypes eventType)
         {
@@ -108,7 +109,7 @@ namespace MiriTro
             {
                 var handlerResult = await InvokeHandler(sender);
 
-                if (handlerResult != HandlerManager.HandlerResults.Proceed)
+                if (handlerResult != HandlerManager.HandlerResults.Done)
                     return;
             }
 

@@ -1,5 +1,4 @@
 using MiriTro.Managers;
-using MiriTro.Models;
 using MiriTro.Utilities;
 using MiriTro.UI;
 using Xamarin.Forms;

@@ -20,7 +20,12 @@ namespace MiriTro.Managers
         CollectionItemButton,
         Label,
         Entry,
-        MenuItem
+        MenuItem,
+        ComboBox,
+        Text,
+        Spinner,
+        ReadOnlyEdit,
+        Unknown
     }
 
     public interface IAccessibilityProperties

@@ -110,7 +110,7 @@ namespace MiriTro.Managers
 		/// <param name="message"></param>
 		/// <param name="buttonInfoList">Ordered list of button text (first is default, last is destructive)</param>
 		/// <returns></returns>
-		public static async Task<DialogResult?> DisplayAlert(string title, string message, ButtonInfo[] buttonInfoList)
+		public static async Task<DialogResult?> DisplayAlert(string title, string message, params ButtonInfo[] buttonInfoList)
 		{
 			if (FormManager.Instance.CurrentForm is null)
 				return null;

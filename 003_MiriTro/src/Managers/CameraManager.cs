@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using MiriTro.Interfaces;
-using MiriTro.UI.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

@@ -1,21 +1,15 @@
 using Newtonsoft.Json.Linq;
-using Rg.Plugins.Popup.Contracts;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using MiriTro.Enumerations;
-using MiriTro.Exceptions;
-using MiriTro.InstructionSet;
 using MiriTro.Interfaces;
-using MiriTro.Parsers;
 using MiriTro.Utilities;
 using MiriTro.UI;
-using MiriTro.UI.Extensions;
 using MiriTro.UI.Navigation;
 using MiriTro.Managers.Web;
-using MiriTro.Models;
 
 namespace MiriTro.Managers
 {
@@ -71,7 +65,7 @@ namespace MiriTro.Managers
             IMiriTroForm miriTroForm = FormManager.Instance.CurrentForm as IMiriTroForm;
             if (miriTroForm != null)
             {
-                await miriTroForm.CloseAsync(null);
+                await miriTroForm.CloseAsync(null, null, true);
             }
             else
             {
@@ -93,7 +87,7 @@ namespace MiriTro.Managers
 
             if (await CreateAndPushForm(itemID, formName, (cancelled, resultObject) =>
             {
-                retVal.Result = cancelled ? FormResults.Cancelled : FormResults.Saved;
+                retVal.Result = cancelled ? FormResults.Cancelled : FormResults.Closed;
                 retVal.ResultObject = resultObject;
                 // SetResult throws if the close callback runs a second time.
                 retVal.ClosedCompletionSource.SetResult(null);

@@ -8,22 +8,17 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 using Plugin.Settings;
 using Newtonsoft.Json.Linq;
-using MiriTro.Data;
 using MiriTro.Utilities;
 using MiriTro.Interfaces;
-using MiriTro.Extensions;
-using MiriTro.CustomEventArgs;
-using MiriTro.Constants;
 using MiriTro.Enumerations;
 using MiriTro.ServerModels;
 using MiriTro.Managers.Web;
 using MiriTro.UI;
-using MiriTro.UI.Command;
 using MiriTro.Managers;
-using MiriTro.Managers.Business;
 using Newtonsoft.Json;
 using MiriTro.Procedures;
 using MiriTro.Handlers;
+using HandlerAttribute = MiriTro.Handlers.HandlerAttribute;
 using System.Security.Cryptography;
 
 namespace MiriTro.Managers

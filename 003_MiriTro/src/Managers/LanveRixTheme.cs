@@ -41,7 +41,7 @@ namespace MiriTro.Managers
         public abstract Color ContextButtonBackgroundColor { get; }
 		
         public Color ButtomContextMenuBackgroundColor => Color.FromRgb(49, 81, 128);
-        public Color ButtomContextMenuTextColor => Colors.White;
+        public Color ButtomContextMenuTextColor => Color.White;
         public Color ButtomContextMenuBackgroundColorHighlight => Color.FromRgb(75, 117, 182);
         public Color ButtomContextMenuBorderColor => Color.FromRgb(40, 40, 40);
         public Color GridGroupingFooterColor => Color.FromRgb(232, 235, 240);

@@ -56,7 +56,7 @@ namespace MiriTro.Managers
             }
         }
 
-        private static LogEntry CreateLogEntry(LogSeverities severity, string message, Utilities.MiriTroFormMembers miriTroFormMembers)
+        private static LogEntry CreateLogEntry(LogSeverities severity, string message, MiriTroFormMembers miriTroFormMembers)
         {
             return new LogEntry()
             {

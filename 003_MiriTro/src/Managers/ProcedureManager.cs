@@ -208,7 +208,7 @@ namespace MiriTro.Managers
         {
             if (context.TryGetCloseFormPendingResultObject(out object result))
             {
-                await context.Sender.MiriTroForm.CloseAsync(context, result, isCalledFromCommand: false);
+                await context.Sender.MiriTroForm.CloseAsync(context, result, raiseEvent: false);
                 context.ClearCloseFormPending();
             }
         }

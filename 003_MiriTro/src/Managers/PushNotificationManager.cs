@@ -5,8 +5,6 @@ using System.Xml.Linq;
 using MiriTro.ServerModels;
 using MiriTro.UI.Pages;
 using MiriTro.Utilities;
-using MiriTro.Utilities.Custom;
-using MiriTro.Utilities.Extensions;
 using MiriTro.Interfaces;
 using MiriTro.Enumerations;
 using Xamarin.Forms;
@@ -150,7 +148,7 @@ namespace MiriTro.Managers
             }
             else if (FormManager.Instance.CurrentForm is IMiriTroForm form && form.Name == NOTIFICATION_FORM_NAME)
             {
-                using (var context = new EventContext(form, null))
+                using (var context = new EventContext(form))
                 {
                     await FormManager.Instance.RefreshAllAsync(context, PanelLoadingSources.PushNotifications);
                 }

@@ -245,7 +245,7 @@ namespace MiriTro.Managers
 					if (oauthInfo != null)
 					{
 						// A log level carried in the OAuth info replaces the global log level.
-						if (oauthInfo.LogLevel is LogManager.LogLevels logLvl)
+						if (oauthInfo.LogLevel is int logLvl)
 							LogManager.LogLevel = logLvl;
 					}
 					await SaveServer(server, cancellationToken);

@@ -40,12 +40,12 @@ namespace MiriTro.Managers
         {
 			public override OSAppTheme AppTheme => OSAppTheme.Dark;
 
-			public override Color FormBackgroundColor => Colors.Black;
+			public override Color FormBackgroundColor => Color.Black;
             public override Color PanelBackgroundColor => Color.FromRgb(15, 12, 10);
             public override Color SettingCategoryBackgroundColor => Color.FromRgb(55, 55, 55);
-            public override Color TextColor => Colors.White;
-            public override Color TextColorSelected => Colors.Black;
-            public override Color SelectedItemBackgroundColor => Colors.LightGray;
+            public override Color TextColor => Color.White;
+            public override Color TextColorSelected => Color.Black;
+            public override Color SelectedItemBackgroundColor => Color.LightGray;
             public override Color DividerColor => Color.FromRgb(207, 207, 207);
             public override Color HeaderBackgroundColor => Color.FromRgb(223, 226, 230);
             public override Color ContextButtonBackgroundColor => Color.FromRgb(243, 246, 251);
@@ -61,12 +61,12 @@ namespace MiriTro.Managers
         {
 			public override OSAppTheme AppTheme => OSAppTheme.Light;
 
-			public override Color FormBackgroundColor => Colors.White;
+			public override Color FormBackgroundColor => Color.White;
 			public override Color PanelBackgroundColor => Color.FromRgb(240, 243, 245);
 			public override Color SettingCategoryBackgroundColor => Color.FromRgb(200, 200, 200);
-			public override Color TextColor => Colors.Black;
-			public override Color TextColorSelected => Colors.White;
-			public override Color SelectedItemBackgroundColor => Colors.LightGray;
+			public override Color TextColor => Color.Black;
+			public override Color TextColorSelected => Color.White;
+			public override Color SelectedItemBackgroundColor => Color.LightGray;
             public override Color DividerColor => Color.FromRgb(207, 207, 207);
             public override Color HeaderBackgroundColor => Color.FromRgb(223, 226, 230);
             public override Color ContextButtonBackgroundColor => Color.FromRgb(243, 246, 251);

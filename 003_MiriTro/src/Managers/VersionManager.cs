@@ -11,7 +11,6 @@ using MiriTro.Managers.Caching;
 using MiriTro.Managers.Web;
 using MiriTro.UI.Objects;
 using MiriTro.Utilities;
-using MiriTro.ViewModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Device = Xamarin.Forms.Device;
@@ -228,7 +227,7 @@ namespace MiriTro.Managers
 			}
 
 			var address = SessionManager.Instance.ActiveServer.ConnectionURL.TrimEnd('/') + "/MobileApp/Version.txt";
-			var content = await new HttpManager().DownloadAsText(address);
+			var content = await new HttpManager().DownloadAsText(address, null);
 			var nextVersion = (content ?? "").Trim();
 			if (CompareVersion(versionInfoService.Version, nextVersion) <= 0) {
 				if (notifyNoUpdate) {
@@ -274,7 +273,7 @@ namespace MiriTro.Managers
 					}
 				};
 
-				await PopupManager.ShowPopupAsync(area, blockBackButton: true);
+				await PopupManager.ShowPopupAsync(area, preventBack: true);
 			});
 
 			try {

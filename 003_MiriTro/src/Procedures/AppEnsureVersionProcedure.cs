@@ -65,7 +65,7 @@ namespace MiriTro.Procedures
           await AlertManager.DisplayAlert(
               title: LocalizationManager.t("Invalid Versions"),
               message: message,
-              cancelButton: LocalizationManager.t("OK"));
+              cancel: LocalizationManager.t("OK"));
         }
       }
 

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using MiriTro.Attributes;
 using MiriTro.Interfaces;
 using MiriTro.Managers;
-using MiriTro.UI.Headers;
 using MiriTro.Utilities;
 using Xamarin.Forms;
 
@@ -19,7 +18,7 @@ namespace MiriTro.Procedures
             if (ServerFeaturesManager.ASYNC_REPORT.Supports())
             {
                 //New Async interface
-                if (await new HandlerManager().InvokeHandler(sender, context, "GenerateReport", parameters.ToArray()) != ServerModels.TriStateBool.True) return false;
+                if (await new HandlerManager().InvokeHandler(sender, context, "GenerateReport", parameters.ToArray()) != HandlerManager.HandlerResults.Done) return false;
             }
             else 
             {

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using MiriTro.Extensions.Forms.Objects;
 using MiriTro.Managers;
 using MiriTro.ServerModels;
 using MiriTro.UI.Objects;

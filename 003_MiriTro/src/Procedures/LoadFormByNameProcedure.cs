@@ -15,7 +15,7 @@ namespace MiriTro.Procedures
             Object_Event_Procedures objectProcedure, ProcedureParameters parameters, CancellationToken cancellationToken = default)
         {
             var formName = parameters.GetParam<string>(1);
-            var result = await FormManager.Instance.OpenFormByName(formName, variables: context.GetVariables());
+            var result = await FormManager.Instance.OpenFormByName(formName, initVariables: context.GetVariables());
 
             using (sender.MiriTroForm.PauseProgress())
             {

@@ -16,7 +16,7 @@ namespace MiriTro.Procedures
         {
             var formName = parameters.GetParam<string>(0);
             var itemId = parameters.GetParam<string>(1);
-            var result = await FormManager.Instance.OpenItemDetailsFormByName(formName, itemId, variables: context.GetVariables());
+            var result = await FormManager.Instance.OpenItemDetailsFormByName(formName, itemId, initVariables: context.GetVariables());
 
             using (sender.MiriTroForm.PauseProgress())
             {

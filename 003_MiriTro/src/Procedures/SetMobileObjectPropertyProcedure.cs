@@ -58,10 +58,10 @@ namespace MiriTro.Procedures
 				case "backgroundcolor":
 					// Unrecognised colour names fall back to the theme colour, so a bad name
 					// resets the colour instead of failing.
-					obj.SetUIProperty(ObjectPropertyTypes.BackgroundColor, parameters.GetParam<string>(2, true).GetColorFromName(ThemeManager.Current.FormBackgroundColor));
+					obj.SetUIProperty(ObjectPropertyTypes.BackgroundColor, Converters.GetColorFromName(parameters.GetParam<string>(2, true), ThemeManager.Current.FormBackgroundColor));
 					break;
 				case "foregroundcolor":
-					obj.SetUIProperty(ObjectPropertyTypes.ForegroundColor, parameters.GetParam<string>(2, true).GetColorFromName(ThemeManager.Current.TextColor));
+					obj.SetUIProperty(ObjectPropertyTypes.ForegroundColor, Converters.GetColorFromName(parameters.GetParam<string>(2, true), ThemeManager.Current.TextColor));
 					break;
 				case "invisible":
 					obj.SetUIProperty(ObjectPropertyTypes.Invisible, parameters.GetParam<bool>(2, true));

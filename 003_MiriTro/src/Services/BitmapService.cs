@@ -35,7 +35,7 @@ namespace MiriTro.Services
 
 		private class GraphicDiskCache : CacheManager
 		{
-			public GraphicDiskCache() : base(GRAPHIC_CACHE_SUBFOLDER, maxSizeBytes: DISK_CACHE_SIZE, isContentCache: true)
+			public GraphicDiskCache() : base(GRAPHIC_CACHE_SUBFOLDER, maxSize: DISK_CACHE_SIZE, cache: true)
 			{ }
 
 			public Task<byte[]> GetAsync(string fileName, CancellationToken cancellationToken) => GetBinaryAsync(fileName, cancellationToken);
@@ -123,7 +123,7 @@ namespace MiriTro.Services
 					}
 					catch (Exception ex)
 					{
-						LogManager.Error(ex, $"Failed to get graphic [{imageID}]", appendBugReportLink: true);
+						LogManager.Error(ex, $"Failed to get graphic [{imageID}]");
 					}
 				}
 				else

@@ -178,24 +178,24 @@ namespace MiriTro.UI
 				
 				switch ((colorName ?? "").Trim().ToLower())
 				{
-					case "black": return Colors.Black;
-					case "white": return Colors.White;
+					case "black": return Color.Black;
+					case "white": return Color.White;
 					// Unlisted names fall through the switch to the fallback.
 					case "palegoldenrod": return Color.FromRgb(218, 165, 32);
 					case "beige": return Color.FromRgb(245, 245, 220);
-					case "yellow": return Colors.Yellow;
-					case "blue": return Colors.Blue;
-					case "dark blue": return Colors.Navy;
-					case "purple": return Colors.Purple;
-					case "dark green": return Colors.Green;
-					case "red": return Colors.Red;
+					case "yellow": return Color.Yellow;
+					case "blue": return Color.Blue;
+					case "dark blue": return Color.Navy;
+					case "purple": return Color.Purple;
+					case "dark green": return Color.Green;
+					case "red": return Color.Red;
 					case "light gray": return Color.FromRgb(192, 192, 192);
 					case "light grey":  return Color.FromRgb(192, 192, 192);
-					case "gray": return Colors.Gray;
+					case "gray": return Color.Gray;
 					case "dark gray": return Color.FromRgb(64, 64, 64);
 					case "lemon chiffon": return Color.FromRgb(255, 250, 205);
-					case "green": return Colors.Green;
-					case "transparent": return Colors.Transparent;
+					case "green": return Color.Green;
+					case "transparent": return Color.Transparent;
 				}
 			}
 			catch {}

@@ -11,8 +11,8 @@ namespace MiriTro.UI
 	public class TextStyle : IDisposable
 	{
 		public static readonly double DEFAULT_FONT_SIZE = 13;
-		private static readonly Color DEFAULT_BACK_COLOR = Colors.Transparent;
-		private static readonly Color DEFAULT_FORE_COLOR = Colors.Black;
+		private static readonly Color DEFAULT_BACK_COLOR = Color.Transparent;
+		private static readonly Color DEFAULT_FORE_COLOR = Color.Black;
 		private static readonly bool DEFAULT_IS_STRIKE_THROUGH = false;
 		private static readonly FontAttributes DEFAULT_FONT_ATTRIBUTES = FontAttributes.None;
 		private static readonly bool DEFAULT_IS_UNDERLINE = false;

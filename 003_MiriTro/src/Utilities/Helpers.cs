@@ -40,14 +40,14 @@ public static class Helpers
     /// </summary>
     private static Dictionary<string, EventTypes>? _eventTypesByName = null;
 
-    public static object? GetObjectProperty(IMiriTroObject miriTroObject, string propertyName) =>
+    public static object? GetObjectProperty(this IMiriTroObject miriTroObject, string propertyName) =>
         new GetObjectPropertyHelper(miriTroObject).GetPropertyValue(propertyName);
 
     /// <summary>
     /// Wraps the synchronous action in a delegate that returns a null Task. The invoker awaits the
     /// returned task only when it is not null, so null is accepted here.
     /// </summary>
-    public static Task InvokeUIAction(IMiriTroPage page, Action action, ProgressTypes progressType = ProgressTypes.Delayed,
+    public static Task InvokeUIAction(this IMiriTroPage page, Action action, ProgressTypes progressType = ProgressTypes.Delayed,
         bool synchronizeTask = false) =>
         InvokeUIAction(page, () => { action(); return null; }, progressType, synchronizeTask);
 
@@ -56,7 +56,7 @@ public static class Helpers
     /// returns false when the action aborts, exhausts its retries or throws from outside the
     /// handled path.
     /// </summary>
-    public static Task<bool> InvokeUIAction(IMiriTroPage page, Func<Task> action,
+    public static Task<bool> InvokeUIAction(this IMiriTroPage page, Func<Task> action,
         ProgressTypes progressType = ProgressTypes.Delayed, bool synchronizeTask = false, bool background = false) =>
         new UIInvokerHelper(page, action, progressType, synchronizeTask, background).Invoke();
 
@@ -85,9 +85,9 @@ public static class Helpers
             catch (Exception ex)
             {
                 if (!string.IsNullOrWhiteSpace(logKey))
-                    LogManager.Error(ex, logKey, throwEx: true);
+                    LogManager.Error(ex, logKey);
                 else
-                    LogManager.Error(ex, "Uncaught exception", throwEx: true);
+                    LogManager.Error(ex, "Uncaught exception");
             }
             return;
         }
@@ -101,9 +101,9 @@ public static class Helpers
             catch (Exception ex)
             {
                 if (!string.IsNullOrWhiteSpace(logKey))
-                    LogManager.Error(ex, logKey, throwEx: true);
+                    LogManager.Error(ex, logKey);
                 else
-                    LogManager.Error(ex, "Uncaught exception", throwEx: true);
+                    LogManager.Error(ex, "Uncaught exception");
             }
         }));
     }
@@ -136,9 +136,9 @@ public static class Helpers
         catch (Exception ex)
         {
             if (!string.IsNullOrWhiteSpace(logKey))
-                LogManager.Error(ex, logKey, throwEx: true);
+                LogManager.Error(ex, logKey);
             else
-                LogManager.Error(ex, "Uncaught exception", throwEx: true);
+                LogManager.Error(ex, "Uncaught exception");
         }
     }
 
@@ -302,7 +302,7 @@ public static class Helpers
         return _eventTypesByName.TryGetValue((eventName ?? "").Trim(), out var eventID) ? eventID : EventTypes.Invalid;
     }
 
-    public static IMiriTroObject? FindObject(IMiriTroEntity? entity, string name)
+    public static IMiriTroObject? FindObject(this IMiriTroEntity? entity, string name)
         => entity.MiriTroForm.FindObjectByName(entity, name);
 
     /// <summary>
@@ -458,7 +458,7 @@ public static class Helpers
         new Regex(_isValidJSONPattern,
             RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
 
-    public static bool IsValidJSON(string text)
+    public static bool IsValidJSON(this string text)
     {
         if (string.IsNullOrWhiteSpace(text))
             return false;

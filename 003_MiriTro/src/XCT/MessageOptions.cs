@@ -12,7 +12,7 @@ namespace MiriTro.XCT
 
         public static Font DefaultFont { get; set; } = Font.Default;
 
-        public static Color DefaultForeground { get; set; } = Colors.Default;
+        public static Color DefaultForeground { get; set; } = Color.Default;
 
         public static Thickness DefaultPadding { get; set; } = new Thickness(0, 0, 0, 0);
 

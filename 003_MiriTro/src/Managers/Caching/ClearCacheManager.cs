@@ -14,7 +14,7 @@ namespace MiriTro.Managers.Caching
     {
         public static async Task ClearCacheAsync(CacheTypes cacheTypes)
         {
-            LogManager.Trace($"{nameof(ClearCacheAsync)}: {cacheTypes}", preventRecursion: true);
+            LogManager.Trace($"{nameof(ClearCacheAsync)}: {cacheTypes}");
 
             // Logs are cleared first so that trace output from the later steps is not deleted with
             // them.

@@ -4,8 +4,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using MiriTro.Interfaces;
-using MiriTro.Managers.Logging;
-using MiriTro.Managers.Session;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

@@ -4,15 +4,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
-using MiriTro.Managers.ActiveData;
-using MiriTro.Managers.AppConf;
-using MiriTro.Managers.Basic;
 using MiriTro.Managers.Caching;
-using MiriTro.Managers.Localization;
-using MiriTro.Managers.Logging;
-using MiriTro.Managers.Permissions;
-using MiriTro.Managers.Session;
-using MiriTro.Managers.Storage;
 using MiriTro.ServerModels;
 using Xamarin.Forms;
 

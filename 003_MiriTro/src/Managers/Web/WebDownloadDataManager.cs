@@ -1,5 +1,4 @@
 using System;
-using MiriTro.Managers.ActiveData;
 using System.Threading;
 using System.Threading.Tasks;
 using System.IO;

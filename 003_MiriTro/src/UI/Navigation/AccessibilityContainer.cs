@@ -30,12 +30,12 @@ namespace MiriTro.UI.Navigation
                 Content = ContentLayout,
                 Padding = new Thickness(0),
                 Margin = new Thickness(0),
-                BackgroundColor = Colors.Transparent
+                BackgroundColor = Color.Transparent
             };
             _viewOrderCollection = new ViewOrderCollection(_semanticOrderView);
             Padding = new Thickness(0);
             Margin = new Thickness(0);
-            BackgroundColor = Colors.Transparent;
+            BackgroundColor = Color.Transparent;
             base.Content = _semanticOrderView;
         }
 

@@ -236,7 +236,7 @@ namespace MiriTro.UI.Navigation
                         Content = Panels[i].ToView(),
                     };
 
-                panelView.BackgroundColor = Colors.Transparent;
+                panelView.BackgroundColor = Color.Transparent;
                 // All panel views share grid row 1; the tab switcher decides which is visible.
                 _mainGrid.Children.Add(panelView, 0, 1);
                 tabCollection.Add(Panels[i].MiriTroPanelMembers.Panel.Panel_Name, Panels[i].MiriTroPanelMembers.Panel.Icon_Name, Panels[i].MiriTroPanelMembers.Panel.Show_RecordCount, panelView);

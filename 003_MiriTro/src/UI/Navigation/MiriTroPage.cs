@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using MiriTro.Enumerations;
 using MiriTro.Interfaces;
 using MiriTro.Managers;
-using MiriTro.Resources;
 using MiriTro.UI.Pages;
 using MiriTro.UI.Popups;
 using MiriTro.Utilities;

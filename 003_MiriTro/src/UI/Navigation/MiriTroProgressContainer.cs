@@ -40,7 +40,7 @@ namespace MiriTro.UI.Navigation
             // 3x3 grid with a fixed 50x50 centre cell for the spinner.
             _progressGrid = new Grid
             {
-                BackgroundColor = Colors.Black,
+                BackgroundColor = Color.Black,
                 Opacity = 0.5,
                 IsVisible = false,
 

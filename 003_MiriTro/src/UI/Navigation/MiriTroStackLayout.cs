@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using MiriTro.Enumerations;
 using MiriTro.Interfaces;
 using MiriTro.ServerModels;
 using MiriTro.UI.Factory;
@@ -114,7 +115,7 @@ namespace MiriTro.UI.Navigation
 
         private bool TryAddGridGrouping(ServerModels.Objects obj, IMiriTroViewObject currentMiriTroViewObject)
         {
-            if (obj.Object_Type_ID != (int)ObjectTypes.GridGroupingTemplate)
+            if (obj.Object_Type_ID != (int)ObjectTypes.GridGrouping)
                 return false;
 
             // With no preceding object the grouping is dropped but still reported as handled. A
@@ -133,7 +134,7 @@ namespace MiriTro.UI.Navigation
             if (!(currentMiriTroViewObject is MiriTroTreeView rootNode))
                 return false;
 
-            IMiriTroViewObject nodeObject = rootNode.AddMiriTroTreeNode(obj);
+            IMiriTroObject nodeObject = rootNode.AddMiriTroTreeNode(obj);
             _miriTroObjects.Add(nodeObject);
             return true;
         }

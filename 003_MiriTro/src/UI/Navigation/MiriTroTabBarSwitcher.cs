@@ -1,5 +1,4 @@
 using MiriTro.Enumerations;
-using MiriTro.Extensions;
 using MiriTro.Interfaces;
 using MiriTro.Managers;
 using MiriTro.Services;
@@ -504,7 +503,7 @@ namespace MiriTro.UI.Navigation
         public void AddTabs(TabCollection tabs)
         {
             foreach (var tab in tabs)
-                AddTab(tab.text, tab.imageName, tab.showRowCount, tab.tabContent);
+                AddTab(tab.Text, tab.ImageName, tab.ShowRowCount, tab.TabContent);
 
             // Accessibility reading order is committed once after all the buttons have been added,
             // following their layout order.

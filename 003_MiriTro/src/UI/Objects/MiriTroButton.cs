@@ -260,7 +260,7 @@ namespace MiriTro.UI.Objects
         {
             // The context is disposed when this using block ends, which can happen before the
             // queued main-thread work reads it.
-            using (var context = new EventContext((IMiriTroEntity)sender, null))
+            using (var context = new EventContext((IMiriTroEntity)sender))
             {
                 context.Result.Set(barcode);
                 // The ValueChanged event is raised on the main thread, carrying the scanned text
@@ -312,7 +312,7 @@ namespace MiriTro.UI.Objects
                 {
                     // The context lives only for the ValueChanged call, because the await keeps it
                     // alive until the handler completes.
-                    using var context = new EventContext((IMiriTroEntity)sender, null);
+                    using var context = new EventContext((IMiriTroEntity)sender);
                     context.Result.Set(cameraResult);
                     await sender.MiriTroObjectMembers.InvokeEvent((IMiriTroEntity)sender, context, EventTypes.ValueChanged);
 

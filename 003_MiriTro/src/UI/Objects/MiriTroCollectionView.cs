@@ -13,11 +13,8 @@ namespace MiriTro.UI.Objects {
     using Newtonsoft.Json.Linq;
     using ServerModels;
     using UI;
-    using UI.Dialogs;
     using UI.Navigation;
-    using UI.Views;
     using Utilities;
-    using Utilities.Contracts;
     using Xamarin.Essentials;
     using Xamarin.Forms;
     using View = Xamarin.Forms.View;
@@ -726,9 +723,9 @@ namespace MiriTro.UI.Objects {
 
                             var payloadResult = await WebFormServicesManager.Instance.GetObjectPayload(
                                 objectID: MiriTroObjectMembers.ObjectId,
-                                itemIDString: MiriTroForm.MiriTroFormMembers.ItemID.ToStringWithTableName(),
-                                sourceList: null,
-                                parameters: MiriTroForm.GetPanelVariables(eventContext));
+                                itemID: MiriTroForm.MiriTroFormMembers.ItemID.ToStringWithTableName(),
+                                variables: null,
+                                panelVariables: MiriTroForm.GetPanelVariables(eventContext));
 
                             await MiriTroForm.ApplyObjectsPayload(payloadResult);
                         }
@@ -1034,7 +1031,7 @@ namespace MiriTro.UI.Objects {
                 var padding = ((MiriTroCollectionViewRowData)boundRowData)?.Style?.Padding ?? 0;
                 _content.RowDefinitions[TOP_SPACING_ROW_INDEX].Height = padding.Top;
                 _content.RowDefinitions[BOTTOM_SPACING_ROW_INDEX].Height = padding.Bottom;
-                _content.BackgroundColor = ((MiriTroCollectionViewRowData)boundRowData)?.Style?.BackColor ?? Colors.Transparent;
+                _content.BackgroundColor = ((MiriTroCollectionViewRowData)boundRowData)?.Style?.BackColor ?? Color.Transparent;
 
                 UpdateContextMenuButton();
                 UpdateAccessibility();

@@ -229,7 +229,7 @@ namespace MiriTro.UI.Objects
             {
                 _miriTroObjectMembers = value;
                 IsVisible = true;
-                TextColor = Colors.Black;
+                TextColor = Color.Black;
                 IsEnabled = Helpers.DefaultEnabledValue;
                 UpdateFormat("");
                 UpdateMode(Modes.DateTime);

@@ -8,9 +8,7 @@ using Xamarin.Forms.Internals;
 using MiriTro.Managers;
 using MiriTro.Interfaces;
 using MiriTro.Enumerations;
-using MiriTro.UI.Metrics;
 using MiriTro.Utilities;
-using MiriTro.XCT.Extensions;
 
 namespace MiriTro.UI.Objects
 {

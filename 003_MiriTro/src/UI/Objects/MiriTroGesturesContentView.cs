@@ -1,10 +1,8 @@
 using System;
 using System.Windows.Input;
 using Xamarin.Forms;
-using MiriTro.UI.Metrics;
 using MiriTro.Managers;
 using MiriTro.XCT.Effects;
-using MiriTro.Effects;
 using MiriTro.Utilities;
 
 namespace MiriTro.UI.Objects
@@ -56,7 +54,7 @@ namespace MiriTro.UI.Objects
 
         public MiriTroGesturesContentView()
         {
-            BackgroundColor = Colors.Transparent;
+            BackgroundColor = Color.Transparent;
             AccessibilityManager.Accessibility(this)?.Exclude();
         }
 

@@ -460,7 +460,7 @@ namespace MiriTro.UI.Objects
                     return false;
                 }
 
-                _entry = new MiriTroEntry(null, isGridEntry: true)
+                _entry = new MiriTroEntry(null)
                 {
                     IsNumeric = MiriTroGridColumn.ColumnObjectType == ColumnObjectTypes.Integer,
                     VerticalOptions = LayoutOptions.Center,
@@ -1498,7 +1498,7 @@ namespace MiriTro.UI.Objects
                 {
                     InputTransparent = true,
                     CascadeInputTransparent = false,
-                    BackgroundColor = Colors.Transparent,
+                    BackgroundColor = Color.Transparent,
                     RowSpacing = 0,
                     ColumnSpacing = 0
                 };

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using System.Diagnostics;
 using MiriTro.Enumerations;
 using MiriTro.ServerModels;
-using MiriTro.Utilities.Extensions;
 using MiriTro.Managers;
 
 namespace MiriTro.UI.Objects

@@ -7,7 +7,6 @@ using MiriTro.Enumerations;
 using MiriTro.Interfaces;
 using MiriTro.ServerModels;
 using MiriTro.Utilities;
-using MiriTro.Utilities.Extensions;
 using MiriTro.Managers;
 
 namespace MiriTro.UI.Objects
@@ -123,7 +122,7 @@ namespace MiriTro.UI.Objects
             if (Grid == null) return null;
             // Data-only columns live in a separate cell list, so the search must use the list that
             // matches this column's kind.
-            var cells = IsDataOnly ? Grid.SelectedItem.DataOnlyCells : Grid.SelectedItem.Cells;
+            System.Collections.Generic.IReadOnlyList<MiriTroGridCellData> cells = IsDataOnly ? Grid.SelectedItem.DataOnlyCells : Grid.SelectedItem.Cells;
             for (var i = 0; i < cells.Count; i++)
             {
                 if (cells[i].GridColumn.MiriTroObjectMembers.ObjectId == MiriTroObjectMembers.ObjectId)

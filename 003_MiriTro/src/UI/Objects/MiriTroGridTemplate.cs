@@ -5,9 +5,7 @@ using MiriTro.Enumerations;
 using MiriTro.Interfaces;
 using MiriTro.Managers;
 using MiriTro.ServerModels;
-using MiriTro.UI.Objects.Controls;
 using MiriTro.Utilities;
-using MiriTro.Utilities.Extensions;
 
 namespace MiriTro.UI.Objects
 {

@@ -5,7 +5,6 @@ using MiriTro.Enumerations;
 using MiriTro.Interfaces;
 using MiriTro.Managers;
 using MiriTro.Utilities;
-using MiriTro.Utilities.Extensions;
 using Newtonsoft.Json.Linq;
 
 namespace MiriTro.UI.Objects

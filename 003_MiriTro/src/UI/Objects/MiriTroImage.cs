@@ -7,8 +7,6 @@ using MiriTro.Enumerations;
 using MiriTro.Interfaces;
 using MiriTro.Managers;
 using MiriTro.ServerModels;
-using MiriTro.UI.Dialogs;
-using MiriTro.UI.Views;
 using MiriTro.Utilities;
 using Xamarin.Essentials;
 using Xamarin.Forms;

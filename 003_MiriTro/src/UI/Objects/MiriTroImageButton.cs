@@ -210,7 +210,7 @@ namespace MiriTro.UI.Objects
 
 			// Setting the colour to Transparent hides an existing background instead of removing
 			// it, so it can be shown again later.
-			if (_imageBackgroundColor != Colors.Transparent)
+			if (_imageBackgroundColor != Color.Transparent)
 			{
 				if (_imageBackground == null)
 				{

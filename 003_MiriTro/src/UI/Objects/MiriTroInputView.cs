@@ -7,7 +7,6 @@ using MiriTro.Enumerations;
 using MiriTro.Interfaces;
 using MiriTro.Managers;
 using MiriTro.Utilities;
-using MiriTro.Utilities.CustomRenderer;
 
 namespace MiriTro.UI.Objects
 {
@@ -352,7 +351,7 @@ namespace MiriTro.UI.Objects
 
             Text = "";
             IsVisible = true;
-            TextColor = Colors.Black;
+            TextColor = Color.Black;
             IsEnabled = Helpers.DefaultEnabledValue;
             DisplayPlaceholder = false;
         }

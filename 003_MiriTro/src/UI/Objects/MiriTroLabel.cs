@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
+using MiriTro.Enumerations;
 using MiriTro.Interfaces;
 using MiriTro.Managers;
 using MiriTro.Utilities;
@@ -19,7 +20,7 @@ namespace MiriTro.UI.Objects
             nameof(TextColor),
             typeof(Color),
             typeof(MiriTroLabel),
-            Colors.Black);
+            Color.Black);
 
         public static readonly BindableProperty TextProperty = BindableProperty.Create(
             nameof(Text),
@@ -102,7 +103,7 @@ namespace MiriTro.UI.Objects
             set => SetToolTipText(value);
         }
 
-        public MiriTroLabel(IMiriTroPanel miriTroPanel)
+        public MiriTroLabel(IMiriTroPanel miriTroPanel = null)
         {
             // Init variables
             _miriTroPanel = miriTroPanel;
@@ -231,7 +232,7 @@ namespace MiriTro.UI.Objects
                 // The text is assumed to contain a comma; a value without one reaches Substring
                 // with -1.
                 int index = Text.IndexOf(',');
-                TextColor = Converters.GetColorFromName(Text.Substring(0, index), Colors.Black);
+                TextColor = Converters.GetColorFromName(Text.Substring(0, index), Color.Black);
                 // Reassigning Text does not call ApplyFormat again, so the colour prefix is
                 // stripped only once per assignment.
                 Text = Text.Substring(index + 1, Text.Length - (index + 1)).TrimStart();

@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using Xamarin.Forms;
 using Newtonsoft.Json.Linq;
 
-using MiriTro.UI.Interfaces;
 using MiriTro.ServerModels;
 using MiriTro.Utilities;
 

@@ -271,7 +271,7 @@ namespace MiriTro.UI.Objects
             Title = "";
             SetText("");
             IsVisible = true;
-            TextColor = Colors.Black;
+            TextColor = Color.Black;
             IsEnabled = Helpers.DefaultEnabledValue;
             _textBox.Masked = this.IsPermissionMasked();
             // The lookup mode is used only when the server supports picker click events and this

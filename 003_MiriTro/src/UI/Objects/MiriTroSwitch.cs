@@ -89,7 +89,7 @@ namespace MiriTro.UI.Objects
 
         public event EventHandler<ToggledEventArgs> Toggled;
 
-        public MiriTroSwitch(IMiriTroPanel miriTroPanel)
+        public MiriTroSwitch(IMiriTroPanel miriTroPanel = null)
         {
             _saveStatus = new MiriTroObjectSaveStatus(this);
             _miriTroPanel = miriTroPanel;

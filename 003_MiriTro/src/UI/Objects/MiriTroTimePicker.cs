@@ -84,7 +84,7 @@ namespace MiriTro.UI.Objects
             _timePicker.SetValue(MiriTroEntry.ImageSourceProperty, MiriTroImageSource.ForImage("Clock (Time)")); // Setting a default image
             // On iOS the Time property updates as the wheel moves, so change events arrive per
             // change rather than only when the picker is closed.
-            _timePicker.On<iOS>().SetUpdateMode(UpdateMode.PropertyChanged);
+            _timePicker.On<iOS>().SetUpdateMode(UpdateMode.Immediately);
 
             _timePicker.PropertyChanged += OnPropertyChanged;
 
@@ -108,7 +108,7 @@ namespace MiriTro.UI.Objects
             _miriTroObjectMembers = value;
 
             IsVisible = true;
-            _timePicker.TextColor = Colors.Black;
+            _timePicker.TextColor = Color.Black;
             IsEnabled = Helpers.DefaultEnabledValue;
         }
 

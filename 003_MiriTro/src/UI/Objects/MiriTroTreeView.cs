@@ -190,7 +190,7 @@ namespace MiriTro.UI.Objects
                 
                 mainStackLayout.Children.Add(primaryTextLabel);
 
-                var secondaryTextLabel = new Label { LineBreakMode = LineBreakMode.NoWrap, TextColor = Colors.Gray, FontSize = 10 };
+                var secondaryTextLabel = new Label { LineBreakMode = LineBreakMode.NoWrap, TextColor = Color.Gray, FontSize = 10 };
                 secondaryTextLabel.SetBinding(Label.TextProperty, subTextBinding);
                 
                 mainStackLayout.Children.Add(secondaryTextLabel);
@@ -339,7 +339,7 @@ namespace MiriTro.UI.Objects
                     var treeNode = new TreeNodeData
                     {
                         ItemID = objectData.Value<int>("ItemID"),
-                        Text = context.ResolvePlaceholders(objectData.Value<string>("Text")),
+                        Text = context.ResolvePlaceholders(objectData.Value<string>("Text"), true),
                         ChildCount = objectData.Value<int>("ChildCount"),
                         MiriTroTreeNode = parentMiriTroTreeNode,
                         Image = parentMiriTroTreeNode.ImageSource,
@@ -408,7 +408,7 @@ namespace MiriTro.UI.Objects
         /// Registers a node definition as the next tree level. Call order defines the level order.
         /// Objects of any other type id are rejected.
         /// </summary>
-        public MiriTroTreeNode AddMiriTroTreeNode(Objects obj)
+        public MiriTroTreeNode AddMiriTroTreeNode(ServerModels.Objects obj)
         {
             if (obj.Object_Type_ID != 17)
             {

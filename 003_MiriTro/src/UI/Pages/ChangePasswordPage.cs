@@ -38,7 +38,7 @@ namespace MiriTro.UI.Pages
                 Orientation = StackOrientation.Vertical,
                 Children =
                 {
-                    (_userNameEntry = new MiriTroEntry(hasGoBackToolStripItem: true)
+                    (_userNameEntry = new MiriTroEntry()
                     {
                         Text = SessionManager.Instance.ActiveServer.UserName,
                         Placeholder = LocalizationManager.t("Username"),
@@ -46,7 +46,7 @@ namespace MiriTro.UI.Pages
                         IsEnabled = false
                     }),
 
-                    (_oldPasswordEntry = new MiriTroEntry(hasGoBackToolStripItem: true)
+                    (_oldPasswordEntry = new MiriTroEntry()
                     {
                         Text = "",
                         IsPassword = true,
@@ -54,7 +54,7 @@ namespace MiriTro.UI.Pages
                         HeightRequest = h
                     }),
 
-                    (_newPasswordEntry = new MiriTroEntry(hasGoBackToolStripItem: true)
+                    (_newPasswordEntry = new MiriTroEntry()
                     {
                         Text = "",
                         IsPassword = true,
@@ -62,7 +62,7 @@ namespace MiriTro.UI.Pages
                         HeightRequest = h
                     }),
 
-                    (_retypePasswordEntry = new MiriTroEntry(hasGoBackToolStripItem: true)
+                    (_retypePasswordEntry = new MiriTroEntry()
                     {
                         Text = "",
                         IsPassword = true,

@@ -45,7 +45,7 @@ namespace MiriTro.UI.Pages
                         Text = LocalizationManager.t("To change your password, you need to request a PIN, once you receive it via email you can use it to change your password"),
                     }),
 
-                    (_userNameEntry = new MiriTroEntry(hasGoBackToolStripItem: true)
+                    (_userNameEntry = new MiriTroEntry()
                     {
                         Text = server.UserName,
                         Placeholder = LocalizationManager.t("Username"),
@@ -72,7 +72,7 @@ namespace MiriTro.UI.Pages
                 Orientation = StackOrientation.Vertical,
                 Children =
                 {
-                    (_pinEntry = new MiriTroEntry(hasGoBackToolStripItem: true)
+                    (_pinEntry = new MiriTroEntry()
                     {
                         Text = "",
                         Placeholder = LocalizationManager.t("PIN"),
@@ -80,7 +80,7 @@ namespace MiriTro.UI.Pages
                         Keyboard = Keyboard.Url
                     }),
 
-                    (_newPasswordEntry = new MiriTroEntry(hasGoBackToolStripItem: true)
+                    (_newPasswordEntry = new MiriTroEntry()
                     {
                         Text = "",
                         IsPassword = true,
@@ -88,7 +88,7 @@ namespace MiriTro.UI.Pages
                         HeightRequest = h
                     }),
 
-                    (_retypePasswordEntry = new MiriTroEntry(hasGoBackToolStripItem: true)
+                    (_retypePasswordEntry = new MiriTroEntry()
                     {
                         Text = "",
                         IsPassword = true,

@@ -8,7 +8,6 @@ namespace MiriTro.UI.Pages
     using Navigation;
     using Objects;
     using UI;
-    using UserPage;
     using Utilities;
     using Xamarin.Forms;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using MiriTro.Exceptions;
-using MiriTro.Forms;
 using MiriTro.Interfaces;
 using MiriTro.Managers;
 using MiriTro.Managers.Caching;
@@ -10,8 +8,6 @@ using MiriTro.Enumerations;
 using MiriTro.UI.Navigation;
 using MiriTro.UI.Objects;
 using MiriTro.Utilities;
-using MiriTro.Utilities.Extensions;
-using MiriTro.Utilities.Bitmaps;
 using Xamarin.Forms;
 using static MiriTro.Managers.AccessibilityManager;
 
@@ -276,7 +272,7 @@ namespace MiriTro.UI.Pages
                 return new Label
                 {
                     Text = longDescription,
-                    TextColor = Colors.Gray,
+                    TextColor = Color.Gray,
                     Margin = new Thickness(0, 0, 25, 0)
                 };
             }
@@ -724,8 +720,8 @@ namespace MiriTro.UI.Pages
                 _stars = new List<Star>();
                 _random = new Random();
 
-                BACK_COLOR = Colors.Black;
-                STAR_COLOR = Colors.White;
+                BACK_COLOR = Color.Black;
+                STAR_COLOR = Color.White;
 
                 Title = "LanveRix";
                 BackgroundColor = BACK_COLOR;

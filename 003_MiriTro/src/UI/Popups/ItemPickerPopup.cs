@@ -77,7 +77,7 @@ namespace MiriTro.UI.Popups
             AccessibilityManager.Accessibility(label)?.Set()?.ControlType(AccessibleControlTypes.Label);
             _grid.Children.Add(label);
 
-            _filterEntry = new MiriTroEntry(isHighContrast: true)
+            _filterEntry = new MiriTroEntry()
             {
                 Placeholder = LocalizationManager.t("Filter"),
                 HorizontalOptions = LayoutOptions.FillAndExpand
@@ -173,7 +173,7 @@ namespace MiriTro.UI.Popups
         {
             // The popup is shown first. The result becomes available only after OnDisappearing
             // completes _closePopupTask.
-            await PopupManager.ShowPopupAsync(_grid, OnDisappearing, isClosingDisplayReadingOff: false);
+            await PopupManager.ShowPopupAsync(_grid, OnDisappearing);
             await _closePopupTask.Task;
             return _selectedItem;
         }

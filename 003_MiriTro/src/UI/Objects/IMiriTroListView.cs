@@ -1,0 +1,6 @@
+namespace MiriTro.UI.Objects
+{
+    public interface IMiriTroListView : IMiriTroCollectionView<MiriTroListView.MainRowData>
+    {
+    }
+}
