@@ -563,7 +563,7 @@ namespace MiriTro.Managers
             {
                 case HandlerResults.Done:
                     // The result is filled in only when the nested handler ends as Done.
-                    responseAction.ResultObject = context.Result.Get("");
+                    responseAction.ResultObject = innerContext.Result.Get("");
                     return ActionContinueOptions.Continue;
                 case HandlerResults.Abort:
                     return ActionContinueOptions.Abort;
