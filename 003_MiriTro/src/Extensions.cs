@@ -27,6 +27,8 @@ namespace MiriTro
             return item;
         }
 
+        public static bool IsNOTNullOrWhiteSpace(this string s) => !string.IsNullOrWhiteSpace(s);
+
         /// <summary>
         /// Null object, null members or an unset permission all count as not masked.
         /// </summary>

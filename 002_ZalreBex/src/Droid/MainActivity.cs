@@ -7,7 +7,6 @@ using System;
 using MiriTro.Alien;
 using MiriTro.Interfaces;
 using MiriTro.Managers;
-using MiriTro.Managers.Base;
 using MiriTro.Managers.Web;
 using MiriTro.Utilities;
 using MiriTro.Zebra;
@@ -15,7 +14,6 @@ using MiriTro.CustomRenderers;
 using ZalreBex.Droid.Services;
 using static AndroidX.AppCompat.App.AppCompatDelegate;
 using Android.Content.PM;
-using MiriTro.Utilities.Extensions;
 using Xamarin.Forms.Platform.Android;
 using System.Net;
 using Net = System.Net;
@@ -113,11 +111,11 @@ namespace ZalreBex.Droid
         }
 
         /// <summary>
-        /// The activity only goes back when the top page reports OK.
+        /// The activity only goes back when the top page had nothing of its own to close.
         /// </summary>
         public override async void OnBackPressed()
         {
-            if (await NavigateBackAsync() == NavigateBackResult.OK)
+            if (await NavigateBackAsync() == NavigateBackResult.None)
             {
                 base.OnBackPressed();
             }
@@ -125,7 +123,7 @@ namespace ZalreBex.Droid
 
         private async System.Threading.Tasks.Task<NavigateBackResult> NavigateBackAsync()
         {
-            NavigateBackResult retVal = NavigateBackResult.OK;
+            NavigateBackResult retVal = NavigateBackResult.None;
             var topForm = NavigationHelper.GetTopPage<IMiriTroPage>();
 
             // Blocked progress keeps the user from acting while the page decides.
@@ -133,7 +131,7 @@ namespace ZalreBex.Droid
                 async () =>
                 {
                     retVal = await topForm.PerformBackButtonPress(true);
-                }, MiriTro.Enumerations.ProgressTypes.Blocked); //if we are displaying any message to the user, technically that would also cause a problem so just block
+                }, MiriTro.Enumerations.ProgressTypes.Show); //if we are displaying any message to the user, technically that would also cause a problem so just block
 
             return retVal;
         }

@@ -1,6 +1,7 @@
 using System;
 using Android.App;
 using Android.Content;
+using Android.OS;
 using MiriTro.Alien;
 using MiriTro.Zebra;
 

@@ -5,6 +5,11 @@ namespace MiriTro.Interfaces
     /// </summary>
     public class RFIDSource
     {
+        /// <summary>
+        /// A reader that is turned off has no source, which callers treat as no RFID.
+        /// </summary>
+        public static RFIDSource Disabled => null;
+
         public string ManufacturerName { get; set; }
         public string ReaderModelName { get; set; }
         public string ReaderHardwareIdentification { get; set; }

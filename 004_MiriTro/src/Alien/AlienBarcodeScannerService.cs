@@ -2,7 +2,6 @@ using System;
 
 using Android.App;
 using Android.Content;
-using Android.Hardware;
 using Android.Provider;
 using Android.Runtime;
 using Android.Views;

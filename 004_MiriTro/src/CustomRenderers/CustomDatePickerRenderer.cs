@@ -3,8 +3,9 @@ using System;
 using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using MiriTro.Droid;
 using MiriTro.UI.Objects;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.DatePicker), typeof(MiriTro.CustomRenderers.CustomDatePickerRenderer))]
 
 namespace MiriTro.CustomRenderers
 {

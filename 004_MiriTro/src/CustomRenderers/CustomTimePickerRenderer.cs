@@ -3,7 +3,8 @@ using System;
 using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using MiriTro.Droid;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.TimePicker), typeof(MiriTro.CustomRenderers.CustomTimePickerRenderer))]
 
 namespace MiriTro.CustomRenderers
 {

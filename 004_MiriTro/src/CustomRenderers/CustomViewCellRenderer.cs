@@ -7,6 +7,8 @@ using MiriTro.UI.Objects;
 using Cell = Xamarin.Forms.Cell;
 using View = Android.Views.View;
 
+[assembly: Xamarin.Forms.ExportCell(typeof(Xamarin.Forms.ViewCell), typeof(MiriTro.CustomRenderers.CustomViewCellRenderer))]
+
 namespace MiriTro.CustomRenderers
 {
     /// <summary>

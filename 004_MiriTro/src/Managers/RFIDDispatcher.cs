@@ -91,7 +91,7 @@ namespace MiriTro.Managers
             }
             catch (Exception ex)
             {
-                LogManager.Error(ex, nameof(CanDispatch), useDump: true);
+                LogManager.Error(ex, nameof(CanDispatch));
             }
 
             return false;
@@ -127,7 +127,7 @@ namespace MiriTro.Managers
             }
             catch (Exception ex)
             {
-                LogManager.Error(ex, nameof(DispatchRFID), useDump: true);
+                LogManager.Error(ex, nameof(DispatchRFID));
             }
         }
 

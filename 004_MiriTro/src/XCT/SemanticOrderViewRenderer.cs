@@ -9,6 +9,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using View = Xamarin.Forms.View;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(MiriTro.XCT.SemanticOrderView), typeof(MiriTro.XCT.SemanticOrderViewRenderer))]
+
 namespace MiriTro.XCT
 {
     /// <summary>

@@ -68,6 +68,15 @@ namespace Java.Lang
         }
     }
 
+    public sealed class String : Object
+    {
+        private readonly string _value;
+
+        public String(string value) => _value = value;
+
+        public override string ToString() => _value;
+    }
+
     public class Throwable : System.Exception
     {
         public Throwable(string message) : base(message)

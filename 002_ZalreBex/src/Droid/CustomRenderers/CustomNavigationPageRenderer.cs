@@ -8,6 +8,8 @@ using ViewStates = Android.Views.ViewStates;
 using Android.Runtime;
 using AndroidX.AppCompat.Widget;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.NavigationPage), typeof(ZalreBex.Droid.CustomRenderers.CustomNavigationPageRenderer))]
+
 namespace ZalreBex.Droid.CustomRenderers
 {
     public class CustomNavigationPageRenderer : Xamarin.Forms.Platform.Android.AppCompat.NavigationPageRenderer

@@ -10,6 +10,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using BitmapDrawable = Android.Graphics.Drawables.BitmapDrawable;
 
+[assembly: Xamarin.Forms.ExportImageSourceHandler(typeof(MiriTro.UI.MiriTroImageSource), typeof(ZalreBex.Droid.CustomRenderers.MiriTroImageViewHandler))]
+
 namespace ZalreBex.Droid.CustomRenderers
 {
     public class MiriTroImageViewHandler : IImageViewHandler

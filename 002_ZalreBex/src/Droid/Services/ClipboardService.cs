@@ -3,6 +3,8 @@ using Xamarin.Forms;
 using AndroidClipboard = Android.Content.ClipboardManager;
 using AndroidClipData = Android.Content.ClipData;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalreBex.Droid.Services.ClipboardService))]
+
 namespace ZalreBex.Droid.Services
 {
     public class ClipboardService : IClipboard

@@ -10,6 +10,8 @@ using AndroidX.Core.Content;
 using Debug = System.Diagnostics.Debug;
 using Exception = System.Exception;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalreBex.Droid.Services.FileViewer))]
+
 namespace ZalreBex.Droid.Services
 {
     class FileViewer : IFileViewer

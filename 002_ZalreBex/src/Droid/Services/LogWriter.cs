@@ -1,6 +1,8 @@
 using Android.Util;
 using MiriTro.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalreBex.Droid.Services.LogWriter))]
+
 
 namespace ZalreBex.Droid.Services
 {
@@ -10,19 +12,19 @@ namespace ZalreBex.Droid.Services
         {
             switch (logEntry.Severity)
             {
-                case MiriTro.Enumerations.LogSeverities.DEBUG:
+                case MiriTro.Enumerations.LogSeverities.Trace:
                     Android.Util.Log.Info("LanveRix", logEntry.Message);
                     break;
 
-                case MiriTro.Enumerations.LogSeverities.WARN:
+                case MiriTro.Enumerations.LogSeverities.Warning:
                     Android.Util.Log.Warn("LanveRix", logEntry.Message);
                     break;
 
-                case MiriTro.Enumerations.LogSeverities.ERROR:
+                case MiriTro.Enumerations.LogSeverities.Error:
                     Android.Util.Log.Error("LanveRix", logEntry.Message);
                     break;
 
-                case MiriTro.Enumerations.LogSeverities.INFO:
+                case MiriTro.Enumerations.LogSeverities.Info:
                     Android.Util.Log.Info("LanveRix", logEntry.Message);
                     break;
             }

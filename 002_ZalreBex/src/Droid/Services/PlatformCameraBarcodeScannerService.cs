@@ -3,6 +3,8 @@ using ZXing;
 using ZXing.Mobile;
 using MiriTro.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalreBex.Droid.Services.PlatformCameraBarcodeScannerService))]
+
 namespace ZalreBex.Droid.Services
 {
     internal class PlatformCameraBarcodeScannerService : CameraBarcodeScannerService

@@ -6,6 +6,8 @@ using Android.Runtime;
 using MiriTro.Interfaces;
 using ZalreBex.Shared.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalreBex.Droid.Services.PlatformSaveAndLoad))]
+
 namespace ZalreBex.Droid.Services
 {
     public class PlatformSaveAndLoad : SaveAndLoadBase

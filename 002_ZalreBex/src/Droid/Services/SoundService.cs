@@ -4,6 +4,8 @@ using Android.Content;
 using Android.Media;
 using MiriTro.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalreBex.Droid.Services.SoundService))]
+
 namespace ZalreBex.Droid.Services
 {
     public class SoundService : ISoundService

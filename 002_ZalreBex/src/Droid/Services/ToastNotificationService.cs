@@ -2,6 +2,8 @@ using Android.App;
 using Android.Widget;
 using MiriTro.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalreBex.Droid.Services.ToastNotificationService))]
+
 namespace ZalreBex.Droid.Services
 {
     class ToastNotificationService : IToastNotification

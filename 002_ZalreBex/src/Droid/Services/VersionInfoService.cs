@@ -11,6 +11,8 @@ using MiriTro.Managers;
 using Xamarin.Forms;
 using Exception = System.Exception;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalreBex.Droid.Services.VersionInfoService))]
+
 namespace ZalreBex.Droid.Services
 {
     public class VersionInfoService : IVersionInfoService

@@ -2,6 +2,8 @@ using System.IO;
 using System.Security.Cryptography;
 using MiriTro.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalreBex.Shared.Services.DESCryptoService))]
+
 namespace ZalreBex.Shared.Services
 {
     public class DESCryptoService : IDESCryptoService

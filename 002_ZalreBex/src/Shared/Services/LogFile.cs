@@ -6,6 +6,8 @@ using ZalreBex.Droid.Services;
 using MiriTro.Interfaces;
 using Newtonsoft.Json;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalreBex.Shared.Services.LogFile))]
+
 namespace ZalreBex.Shared.Services
 {
     public class LogFile : PlatformSaveAndLoad, ILogFile

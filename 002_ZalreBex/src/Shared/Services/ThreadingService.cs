@@ -2,6 +2,8 @@ using System;
 using System.Threading;
 using MiriTro.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalreBex.Shared.Services.ThreadingService))]
+
 namespace ZalreBex.Shared.Services
 {
     public class ThreadingService : IThreading

@@ -301,7 +301,7 @@ namespace MiriTro.UI.Objects
             _initialized = true;
         }
 
-        void IMiriTroTextBox.RaiseCompleted()
+        public void RaiseCompleted()
         {
             OnCompleted(this, EventArgs.Empty);
         }

@@ -1,0 +1,243 @@
+// Stand-in for the renderer bases of Xamarin.Forms.Platform.Android: a renderer is a plain native
+// view group bound to its element; it gets OnElementChanged when bound, OnElementPropertyChanged on
+// every property change and OnLayout when the host lays the screen out.
+using System;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using Android.Content;
+using Android.Views;
+using Android.Widget;
+using Xamarin.Forms.Internals;
+using AView = Android.Views.View;
+
+namespace Xamarin.Forms.Platform.Android
+{
+    public interface IVisualElementRenderer : IRegisterable, IDisposable
+    {
+        VisualElement Element { get; }
+
+        AView View { get; }
+
+        void SetElement(VisualElement element);
+    }
+
+    public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
+    {
+        public ElementChangedEventArgs(TElement oldElement, TElement newElement)
+        {
+            OldElement = oldElement;
+            NewElement = newElement;
+        }
+
+        public TElement OldElement { get; }
+
+        public TElement NewElement { get; }
+    }
+
+    public static class Platform
+    {
+        private static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> _renderers = new();
+
+        public static IVisualElementRenderer GetRenderer(VisualElement element) =>
+            element != null && _renderers.TryGetValue(element, out var renderer) ? renderer : null;
+
+        internal static void SetRenderer(VisualElement element, IVisualElementRenderer renderer) => _renderers.AddOrUpdate(element, renderer);
+
+        /// <summary>The renderer registered for the element's type, bound to it; null when none is registered.</summary>
+        public static IVisualElementRenderer CreateRendererWithContext(VisualElement element, Context context)
+        {
+            var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element, context);
+            renderer?.SetElement(element);
+            return renderer;
+        }
+    }
+
+    public static class VisualElementExtensions
+    {
+        public static IVisualElementRenderer GetRenderer(this VisualElement self) => Platform.GetRenderer(self);
+    }
+
+    public abstract class VisualElementRenderer<TElement> : ViewGroup, IVisualElementRenderer where TElement : VisualElement
+    {
+        protected VisualElementRenderer(Context context) : base(context)
+        {
+        }
+
+        public TElement Element { get; private set; }
+
+        VisualElement IVisualElementRenderer.Element => Element;
+
+        AView IVisualElementRenderer.View => this;
+
+        void IVisualElementRenderer.SetElement(VisualElement element) => SetElement((TElement)element);
+
+        public void SetElement(TElement element)
+        {
+            var oldElement = Element;
+            if (oldElement != null)
+                oldElement.PropertyChanged -= ElementPropertyChanged;
+            Element = element;
+            if (element != null)
+            {
+                Platform.SetRenderer(element, this);
+                element.PropertyChanged += ElementPropertyChanged;
+            }
+            OnElementChanged(new ElementChangedEventArgs<TElement>(oldElement, element));
+        }
+
+        private void ElementPropertyChanged(object sender, PropertyChangedEventArgs e) => OnElementPropertyChanged(sender, e);
+
+        protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
+        {
+        }
+
+        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && Element != null)
+                Element.PropertyChanged -= ElementPropertyChanged;
+            base.Dispose(disposing);
+        }
+    }
+
+    public abstract class ViewRenderer<TView, TNativeView> : VisualElementRenderer<TView> where TView : View where TNativeView : AView
+    {
+        protected ViewRenderer(Context context) : base(context)
+        {
+        }
+
+        public TNativeView Control { get; private set; }
+
+        protected void SetNativeControl(TNativeView control)
+        {
+            Control = control;
+            AddView(control);
+        }
+    }
+
+    public class ViewRenderer : ViewRenderer<View, AView>
+    {
+        public ViewRenderer(Context context) : base(context)
+        {
+        }
+    }
+
+    public class PageRenderer : VisualElementRenderer<Page>
+    {
+        public PageRenderer(Context context) : base(context)
+        {
+        }
+    }
+
+    /// <summary>A picker shows its value as the text of a native edit field.</summary>
+    public abstract class PickerRendererBase<TElement> : ViewRenderer<TElement, EditText> where TElement : View
+    {
+        protected PickerRendererBase(Context context) : base(context)
+        {
+        }
+
+        protected abstract string Text { get; }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<TElement> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement == null)
+                return;
+            if (Control == null)
+                SetNativeControl(new EditText(Context));
+            Control.Text = Text;
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            if (Control != null)
+                Control.Text = Text;
+        }
+    }
+
+    public class DatePickerRenderer : PickerRendererBase<DatePicker>
+    {
+        public DatePickerRenderer(Context context) : base(context)
+        {
+        }
+
+        protected override string Text => Element.Date.ToString(Element.Format);
+    }
+
+    public class TimePickerRenderer : PickerRendererBase<TimePicker>
+    {
+        public TimePickerRenderer(Context context) : base(context)
+        {
+        }
+
+        protected override string Text => DateTime.Today.Add(Element.Time).ToString(Element.Format);
+    }
+
+    public class CellRenderer : IRegisterable
+    {
+        public AView GetCell(Cell item, AView convertView, ViewGroup parent, Context context)
+        {
+            item.PropertyChanged += OnCellPropertyChanged;
+            return GetCellCore(item, convertView, parent, context);
+        }
+
+        protected virtual AView GetCellCore(Cell item, AView convertView, ViewGroup parent, Context context) => convertView ?? new ViewGroup(context);
+
+        protected virtual void OnCellPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+        }
+    }
+
+    public class ViewCellRenderer : CellRenderer
+    {
+    }
+}
+
+namespace Xamarin.Forms.Platform.Android.AppCompat
+{
+    /// <summary>
+    /// Shows the navigation page's current page under the activity's toolbar, inflated from
+    /// FormsAppCompatActivity.ToolbarResource, with the page title in a text view of its own and
+    /// the up arrow on pages above the root.
+    /// </summary>
+    public class NavigationPageRenderer : VisualElementRenderer<NavigationPage>, AView.IOnClickListener
+    {
+        private readonly AndroidX.AppCompat.Widget.Toolbar _toolbar;
+        private readonly TextView _title;
+
+        public NavigationPageRenderer(Context context) : base(context)
+        {
+            _toolbar = (AndroidX.AppCompat.Widget.Toolbar)LayoutInflater.Inflate(context, FormsAppCompatActivity.ToolbarResource);
+            _title = new TextView(context);
+            _toolbar.AddView(_title);
+            _toolbar.SetNavigationOnClickListener(this);
+            AddView(_toolbar);
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<NavigationPage> e)
+        {
+            base.OnElementChanged(e);
+            UpdateToolbar();
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            if (e.PropertyName == NavigationPage.CurrentPageProperty.PropertyName)
+                UpdateToolbar();
+        }
+
+        private void UpdateToolbar() => _title.Text = Element?.CurrentPage?.Title;
+
+        /// <summary>The up arrow pops the current page, as Forms' own renderer does.</summary>
+        public async void OnClick(AView v)
+        {
+            if (Element?.Navigation.NavigationStack.Count > 1)
+                await Element.PopAsync();
+        }
+    }
+}
