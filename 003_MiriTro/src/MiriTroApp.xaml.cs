@@ -26,6 +26,14 @@ namespace MiriTro
             _ = Current.On<Xamarin.Forms.PlatformConfiguration.Android>().UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Resize);
         }
 
+        /// <summary>
+        /// The link is kept for AppLinkManager, which processes it once the UI is up.
+        /// </summary>
+        protected override void OnAppLinkRequestReceived(System.Uri uri)
+        {
+            Managers.AppLinkManager.SetAppLink(uri.ToString());
+        }
+
         protected override void OnSleep()
         {
             base.OnSleep();

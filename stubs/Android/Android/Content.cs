@@ -104,6 +104,12 @@ namespace Android.Content
 
         public Intent(string action) => Action = action;
 
+        public Intent(string action, Android.Net.Uri uri)
+        {
+            Action = action;
+            Data = uri;
+        }
+
         public Intent(Context packageContext, Type type) => Component = type;
 
         public string Action { get; }

@@ -28,6 +28,20 @@ namespace Xamarin.Forms.Platform.Android
             MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (_, arguments) => Open(arguments, arguments.Result.Task));
             if (_started)
                 application.SendStart();
+            CheckForAppLink(Intent);
+        }
+
+        /// <summary>A link the activity was opened with goes to the application.</summary>
+        private void CheckForAppLink(global::Android.Content.Intent intent)
+        {
+            if (intent?.Action == global::Android.Content.Intent.ActionView && intent.Data != null)
+                _application?.SendOnAppLinkRequestReceived(new Uri(intent.Data.ToString()));
+        }
+
+        protected override void OnNewIntent(global::Android.Content.Intent intent)
+        {
+            base.OnNewIntent(intent);
+            CheckForAppLink(intent);
         }
 
         private static void Open(object dialog, System.Threading.Tasks.Task answered)

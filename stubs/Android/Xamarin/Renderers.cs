@@ -36,19 +36,37 @@ namespace Xamarin.Forms.Platform.Android
 
     public static class Platform
     {
-        private static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> _renderers = new();
+        /// <summary>The renderer of an element; having one is what enables the element's platform.</summary>
+        public static readonly BindableProperty RendererProperty = BindableProperty.CreateAttached("Renderer", typeof(IVisualElementRenderer), typeof(Platform), null,
+            propertyChanged: (bindable, oldValue, newValue) =>
+            {
+                if (bindable is VisualElement view)
+                    view.IsPlatformEnabled = newValue != null;
+            });
 
-        public static IVisualElementRenderer GetRenderer(VisualElement element) =>
-            element != null && _renderers.TryGetValue(element, out var renderer) ? renderer : null;
+        internal static readonly BindablePropertyKey IsFocusedPropertyKey = (BindablePropertyKey)typeof(VisualElement)
+            .GetField("IsFocusedPropertyKey", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
 
-        internal static void SetRenderer(VisualElement element, IVisualElementRenderer renderer) => _renderers.AddOrUpdate(element, renderer);
+        /// <summary>The element whose native view has the input focus.</summary>
+        public static VisualElement Focused { get; internal set; }
 
-        /// <summary>The renderer registered for the element's type, bound to it; null when none is registered.</summary>
+        public static IVisualElementRenderer GetRenderer(VisualElement element) => (IVisualElementRenderer)element?.GetValue(RendererProperty);
+
+        public static void SetRenderer(VisualElement element, IVisualElementRenderer renderer) => element.SetValue(RendererProperty, renderer);
+
+        /// <summary>The renderer registered for the element's type, or the default one, bound to it.</summary>
         public static IVisualElementRenderer CreateRendererWithContext(VisualElement element, Context context)
         {
-            var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element, context);
-            renderer?.SetElement(element);
+            var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element, context) ?? new DefaultRenderer(context);
+            renderer.SetElement(element);
             return renderer;
+        }
+    }
+
+    public class DefaultRenderer : VisualElementRenderer<VisualElement>
+    {
+        public DefaultRenderer(Context context) : base(context)
+        {
         }
     }
 
@@ -75,17 +93,31 @@ namespace Xamarin.Forms.Platform.Android
         {
             var oldElement = Element;
             if (oldElement != null)
+            {
                 oldElement.PropertyChanged -= ElementPropertyChanged;
+                oldElement.FocusChangeRequested -= OnFocusChangeRequested;
+            }
             Element = element;
             if (element != null)
             {
                 Platform.SetRenderer(element, this);
                 element.PropertyChanged += ElementPropertyChanged;
+                element.FocusChangeRequested += OnFocusChangeRequested;
             }
             OnElementChanged(new ElementChangedEventArgs<TElement>(oldElement, element));
         }
 
         private void ElementPropertyChanged(object sender, PropertyChangedEventArgs e) => OnElementPropertyChanged(sender, e);
+
+        /// <summary>The native view takes or gives up the focus; one view has it at a time.</summary>
+        private void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs e)
+        {
+            if (e.Focus && Platform.Focused != Element)
+                Platform.Focused?.Unfocus();
+            ((IVisualElementController)Element).SetValueFromRenderer(Platform.IsFocusedPropertyKey, e.Focus);
+            Platform.Focused = e.Focus ? Element : Platform.Focused == Element ? null : Platform.Focused;
+            e.Result = true;
+        }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
         {

@@ -1,0 +1,517 @@
+// What Android draws and what a user does with it: the host lays the current page out on a
+// phone-sized screen, creates the registered renderers of the elements on it (making the item
+// views of lists from their templates, as Android's renderers do), prints the screen as text and
+// delivers taps, typing and the other commands to the views they reach.
+using System;
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
+using Android.App;
+using Activity = Android.App.Activity;
+using Android.Content.PM;
+using MiriTro.XCT.Effects;
+using Stubs.Devices;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+
+namespace Stubs.AndroidHost
+{
+    public sealed partial class Host
+    {
+        private const double ScreenWidth = 360, ScreenHeight = 640, ToolbarHeight = 56;
+
+        private readonly ConditionalWeakTable<Element, object> _rendered = new();
+        private readonly ConditionalWeakTable<Element, List<View>> _itemViews = new();
+        private readonly ConcurrentBag<string> _output = new();
+        private readonly BlockingCollection<(Activity Activity, string[] Permissions, int RequestCode)> _permissionRequests = new();
+        private readonly List<(string Kind, string Text, Element Element, object Target)> _items = new();
+        private Page _shownPage;
+
+        /// <summary>Runs one command and returns the screen after it (or what went wrong).</summary>
+        public string Execute(string line)
+        {
+            var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            string Arg(int i) => parts.Length > i ? parts[i] : throw new ArgumentException($"`{parts[0]}` needs more arguments");
+            string Rest(int i) => string.Join(' ', line.Trim().Split(' ', i + 1, StringSplitOptions.RemoveEmptyEntries).Skip(i));
+            try
+            {
+                switch (parts[0])
+                {
+                    case "tap": UiThread.Run(() => Tap(Find(Rest(1)), false)); break;
+                    case "longpress": UiThread.Run(() => Tap(Find(Rest(1)), true)); break;
+                    case "type": UiThread.Run(() => Type(Find(Arg(1)), parts.Length > 2 ? parts[2] : "")); break;
+                    case "enter": UiThread.Run(() => Enter(Find(Rest(1)))); break;
+                    case "pick": UiThread.Run(() => Pick(Find(Arg(1)), Arg(2))); break;
+                    case "date": UiThread.Run(() => ((DatePicker)Find(Arg(1)).Element).Date = DateTime.ParseExact(Arg(2), "yyyy-MM-dd", CultureInfo.InvariantCulture)); break;
+                    case "time": UiThread.Run(() => ((TimePicker)Find(Arg(1)).Element).Time = TimeSpan.ParseExact(Arg(2), "hh\\:mm", CultureInfo.InvariantCulture)); break;
+                    case "refresh": UiThread.Run(() => Refresh(Find(Rest(1)))); break;
+                    case "answer": Answer(Rest(1)); break;
+                    case "back": UiThread.Run(() => _activity.OnBackPressed()); break;
+                    case "up": UiThread.Run(Up); break;
+                    case "key": Key(Arg(1), Arg(2)); break;
+                    case "scan": Scan(Rest(1)); break;
+                    case "rfid": Rfid(Arg(1), parts.Length > 2 ? double.Parse(parts[2], CultureInfo.InvariantCulture) : -60); break;
+                    case "camera": if (!Camera.Deliver(Rest(1))) throw new InvalidOperationException("The camera is not open"); break;
+                    case "push": Push(Rest(1).Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "")); break;
+                    case "link": Link(Rest(1)); break;
+                    case "pause": case "resume": Lifecycle(parts[0]); break;
+                    case "wait": System.Threading.Thread.Sleep(int.Parse(Arg(1), CultureInfo.InvariantCulture)); break;
+                    case "screen": break;
+                    case "log": return string.Concat(Logcat().Select(l => l + "\n"));
+                    case "quit": Ended = true; return "";
+                    default: return $"unknown command `{parts[0]}`\n";
+                }
+            }
+            catch (Exception ex) when (ex is ArgumentException or InvalidOperationException or FormatException or KeyNotFoundException or InvalidCastException)
+            {
+                return $"error: {ex.Message}\n";
+            }
+            return Screen();
+        }
+
+        /// <summary>The app's log lines since the last call, as logcat shows them.</summary>
+        private static IEnumerable<string> Logcat()
+        {
+            while (AndroidSystem.Log.TryDequeue(out var line))
+                yield return line;
+        }
+
+        /// <summary>Waits for the app to be idle, lays out and renders the screen, and prints it.</summary>
+        public string Screen()
+        {
+            WaitIdle();
+            var text = UiThread.Run(Render);
+            if (AndroidSystem.Killed || _activity?.IsFinishing == true)
+            {
+                Ended = true;
+                text += AndroidSystem.Killed ? "(the app's process ended)\n" : "(the activity finished)\n";
+            }
+            return text;
+        }
+
+        private Page TopPage()
+        {
+            var root = Xamarin.Forms.Application.Current?.MainPage;
+            if (root == null)
+                return null;
+            var modal = root.Navigation.ModalStack.LastOrDefault();
+            var page = modal ?? root;
+            while (page is IPageContainer<Page> container && container.CurrentPage != null)
+                page = container.CurrentPage;
+            return page;
+        }
+
+        private string Render()
+        {
+            _items.Clear();
+            var sb = new StringBuilder();
+            var root = Xamarin.Forms.Application.Current?.MainPage;
+            var page = TopPage();
+            if (page != _shownPage)
+            {
+                _shownPage?.SendDisappearing();
+                _shownPage = page;
+                page?.SendAppearing();
+            }
+            if (root != null)
+            {
+                var modal = root.Navigation.ModalStack.LastOrDefault();
+                var shownRoot = modal ?? root;
+                shownRoot.Layout(new Rectangle(0, 0, ScreenWidth, ScreenHeight - (shownRoot is NavigationPage ? ToolbarHeight : 0)));
+                RenderTree(shownRoot, 0, 0);
+                if (page != null)
+                {
+                    sb.Append("== ").Append(page.Title).Append(" ==\n");
+                    var toolbar = page.ToolbarItems.Where(t => t.IsEnabled).ToList();
+                    if (toolbar.Count > 0)
+                        sb.Append("toolbar: ").Append(string.Join(" ", toolbar.Select(t => $"[{Item("toolbar", string.IsNullOrEmpty(t.Text) ? Source(t.IconImageSource) : t.Text, page, t)}]"))).Append('\n');
+                    Print(page, sb, 0);
+                }
+            }
+
+            foreach (var popup in Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack)
+            {
+                popup.Layout(new Rectangle(0, 0, ScreenWidth, ScreenHeight));
+                RenderTree(popup, 0, 0);
+                sb.Append("-- popup --\n");
+                Print(popup, sb, 1);
+            }
+
+            List<object> dialogs;
+            lock (FormsAppCompatActivity.Dialogs)
+                dialogs = FormsAppCompatActivity.Dialogs.ToList();
+            foreach (var dialog in dialogs)
+                sb.Append(dialog switch
+                {
+                    AlertArguments a => $"alert: {a.Title} | {a.Message} | {string.Join(" ", new[] { a.Accept, a.Cancel }.Where(b => b != null).Select(b => $"[{b}]"))}\n",
+                    ActionSheetArguments s => $"action sheet: {s.Title} | {string.Join(" ", s.Buttons.Concat(new[] { s.Destruction, s.Cancel }).Where(b => b != null).Select(b => $"[{b}]"))}\n",
+                    PromptArguments p => $"prompt: {p.Title} | {p.Message} | ({p.Placeholder}) {p.InitialValue} [{p.Accept}] [{p.Cancel}]\n",
+                    _ => ""
+                });
+            if (_permissionRequests.Count > 0)
+                sb.Append($"permission: allow {AndroidSystem.PackageName} {string.Join(", ", _permissionRequests.First().Permissions.Select(p => p.Split('.').Last()))}? [Allow] [Deny]\n");
+            if (Camera.IsWaiting)
+                sb.Append("camera: waiting for a picture (camera FILE)\n");
+            while (AndroidSystem.Toasts.TryDequeue(out var toast))
+                sb.Append("toast: ").Append(toast).Append('\n');
+            while (AndroidSystem.Sounds.TryDequeue(out var sound))
+                sb.Append("sound: ").Append(sound).Append('\n');
+            while (AndroidSystem.StartedActivities.TryDequeue(out var intent))
+                sb.Append("started: ").Append(intent).Append('\n');
+            foreach (var line in _output)
+                sb.Append(line).Append('\n');
+            _output.Clear();
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// Creates the renderers registered for the elements on screen, once each, and lays their
+        /// native views out where Forms put the elements (in pixels).
+        /// </summary>
+        private void RenderTree(Element element, double x, double y)
+        {
+            if (element is VisualElement visual)
+            {
+                if (!visual.IsVisible)
+                    return;
+                if (!_rendered.TryGetValue(element, out _))
+                    _rendered.Add(element, Platform.CreateRendererWithContext(visual, _activity));
+                x += visual.X;
+                y += visual.Y;
+                var density = AndroidSystem.Density;
+                Platform.GetRenderer(visual)?.View.Layout((int)(x * density), (int)(y * density), (int)((x + visual.Width) * density), (int)((y + visual.Height) * density));
+            }
+            foreach (var child in Children(element))
+                RenderTree(child, x, y);
+        }
+
+        private IEnumerable<Element> Children(Element element)
+        {
+            switch (element)
+            {
+                case ListView listView:
+                    return ItemViews(listView, () => ((ITemplatedItemsView<Cell>)listView).TemplatedItems.Select(cell => (cell as ViewCell)?.View ?? (View)new Label { Text = (cell as TextCell)?.Text }));
+                case CollectionView collectionView:
+                    return ItemViews(collectionView, () => (collectionView.ItemsSource ?? Array.Empty<object>()).Cast<object>().Select(item => ItemView(collectionView, item)));
+                case NavigationPage navigationPage:
+                    return navigationPage.CurrentPage == null ? Enumerable.Empty<Element>() : new[] { navigationPage.CurrentPage };
+                default:
+                    return ((IElementController)element).LogicalChildren;
+            }
+        }
+
+        /// <summary>The item views of a list, made again when its items change.</summary>
+        private IEnumerable<Element> ItemViews(View list, Func<IEnumerable<View>> make)
+        {
+            var views = make().ToList();
+            if (_itemViews.TryGetValue(list, out var old) && old.Count == views.Count && old.Zip(views).All(p => p.First.BindingContext == p.Second.BindingContext))
+                return old;
+            foreach (var view in views)
+            {
+                view.Parent ??= list;
+                view.Layout(new Rectangle(0, 0, list.Width > 0 ? list.Width : ScreenWidth, view.Measure(list.Width > 0 ? list.Width : ScreenWidth, double.PositiveInfinity).Request.Height));
+            }
+            _itemViews.AddOrUpdate(list, views);
+            return views;
+        }
+
+        private static View ItemView(ItemsView itemsView, object item)
+        {
+            var template = itemsView.ItemTemplate;
+            if (template is DataTemplateSelector selector)
+                template = selector.SelectTemplate(item, itemsView);
+            var view = template?.CreateContent() as View ?? new Label { Text = item?.ToString() };
+            view.BindingContext = item;
+            return view;
+        }
+
+        private string Item(string kind, string text, Element element, object target = null)
+        {
+            _items.Add((kind, text, element, target));
+            return $"{_items.Count} {text}";
+        }
+
+        private static bool IsTappable(Element element) =>
+            element is VisualElement visual && (visual.Effects.OfType<TouchEffect>().Any() || (visual as View)?.GestureRecognizers.Count > 0);
+
+        private static bool IsInput(Element element) =>
+            element is InputView or Picker or DatePicker or TimePicker or Switch or CheckBox or Button or ImageButton or ListView or CollectionView;
+
+        private void Print(Element element, StringBuilder sb, int depth)
+        {
+            if (element is VisualElement { IsVisible: false })
+                return;
+            var line = Describe(element);
+            var descend = line == null || element is ListView or CollectionView;
+            if (line == null && IsTappable(element))
+            {
+                var inner = Flatten(element).ToList();
+                if (!inner.Skip(1).Any(e => IsTappable(e) || IsInput(e)))
+                {
+                    line = ("tile", AutomationProperties.GetName(element) ?? string.Join(" ", inner.Select(Text).Where(t => !string.IsNullOrEmpty(t))));
+                    descend = false;
+                }
+            }
+            if (line is var (kind, text))
+                sb.Append(' ', depth * 2).Append(Item(kind, text, element).Replace($"{_items.Count} ", $"{_items.Count} {kind} ")).Append(Disabled(element) ? " (disabled)" : "").Append('\n');
+            if (descend)
+                foreach (var child in Children(element))
+                    Print(child, sb, depth + (line == null ? 0 : 1));
+        }
+
+        private static bool Disabled(Element element) => element is VisualElement { IsEnabled: false };
+
+        private IEnumerable<Element> Flatten(Element element) =>
+            new[] { element }.Concat(Children(element).Where(c => c is not VisualElement { IsVisible: false }).SelectMany(Flatten));
+
+        private static string Text(Element element) => Describe(element)?.Text;
+
+        private static string Source(ImageSource source) => source switch
+        {
+            FileImageSource f => f.File,
+            UriImageSource u => u.Uri?.ToString(),
+            null => null,
+            _ => source.ToString()
+        };
+
+        /// <summary>How a view shows on the screen: its kind and its text, value or placeholder; null for layouts.</summary>
+        private static (string Kind, string Text)? Describe(Element element) => element switch
+        {
+            Label l => ("label", l.Text ?? l.FormattedText?.ToString() ?? ""),
+            Button b => ("button", b.Text ?? Source(b.ImageSource) ?? ""),
+            ImageButton b => ("button", Source(b.Source) ?? ""),
+            Entry e => ("entry", Field(e.IsPassword && !string.IsNullOrEmpty(e.Text) ? new string('•', e.Text.Length) : e.Text, e.Placeholder) + (e.IsReadOnly ? " (read-only)" : "") + (e.IsFocused ? " (focused)" : "")),
+            Editor e => ("editor", Field(e.Text, e.Placeholder) + (e.IsReadOnly ? " (read-only)" : "") + (e.IsFocused ? " (focused)" : "")),
+            SearchBar s => ("search", Field(s.Text, s.Placeholder)),
+            Picker p => ("picker", Field(p.SelectedItem == null ? null : p.ItemDisplayBinding == null ? p.SelectedItem.ToString() : p.Items.ElementAtOrDefault(p.SelectedIndex), p.Title)),
+            DatePicker d => ("date", d.Date.ToString(d.Format, CultureInfo.CurrentCulture)),
+            TimePicker t => ("time", DateTime.Today.Add(t.Time).ToString(t.Format, CultureInfo.CurrentCulture)),
+            Switch s => ("switch", s.IsToggled ? "on" : "off"),
+            CheckBox c => ("checkbox", c.IsChecked ? "checked" : "unchecked"),
+            Xamarin.Forms.Image i => ("image", Source(i.Source) ?? ""),
+            ActivityIndicator { IsRunning: true } => ("busy", "…"),
+            WebView w => ("html", (w.Source as HtmlWebViewSource)?.Html ?? (w.Source as UrlWebViewSource)?.Url ?? ""),
+            ListView => ("list", ""),
+            CollectionView => ("list", ""),
+            _ => null
+        };
+
+        private static string Field(string text, string placeholder) => string.IsNullOrEmpty(text) ? $"({placeholder})" : $"\"{text}\"";
+
+        /// <summary>A printed item by its number, or the first whose text is the given one (exactly, then ignoring case, then containing it).</summary>
+        private (string Kind, string Text, Element Element, object Target) Find(string reference)
+        {
+            UiThread.Run(() => { }); // the last screen's items stand until the next one is printed
+            if (int.TryParse(reference, out var number) && number >= 1 && number <= _items.Count)
+                return _items[number - 1];
+            static string Clean(string t) => t.Trim('"', '(', ')', ' ');
+            return _items.FirstOrDefault(i => Clean(i.Text) == reference) is { Element: not null } exact ? exact
+                : _items.FirstOrDefault(i => string.Equals(Clean(i.Text), reference, StringComparison.OrdinalIgnoreCase)) is { Element: not null } same ? same
+                : _items.FirstOrDefault(i => i.Text.Contains(reference, StringComparison.OrdinalIgnoreCase)) is { Element: not null } part ? part
+                : throw new KeyNotFoundException($"Nothing on the screen is `{reference}`");
+        }
+
+        private static IEnumerable<Element> SelfAndAncestors(Element element)
+        {
+            for (var e = element; e != null; e = e.Parent)
+                yield return e;
+        }
+
+        private static bool Enabled(Element element) => SelfAndAncestors(element).OfType<VisualElement>().All(v => v.IsEnabled);
+
+        /// <summary>
+        /// A touch reaches the view under it and goes up to the first one that takes it: a toolbar
+        /// item, a button, a switch, a field, a list item, a gesture or a touch effect.
+        /// </summary>
+        private void Tap((string Kind, string Text, Element Element, object Target) item, bool longPress)
+        {
+            if (item.Target is ToolbarItem toolbarItem)
+            {
+                ((IMenuItemController)toolbarItem).Activate();
+                return;
+            }
+            if (!Enabled(item.Element))
+                throw new InvalidOperationException($"`{item.Text}` is disabled");
+            Unfocus(item.Element);
+            foreach (var element in SelfAndAncestors(item.Element))
+            {
+                switch (element)
+                {
+                    case Button button:
+                        ((IButtonController)button).SendPressed();
+                        ((IButtonController)button).SendReleased();
+                        ((IButtonController)button).SendClicked();
+                        return;
+                    case ImageButton imageButton:
+                        ((IButtonController)imageButton).SendPressed();
+                        ((IButtonController)imageButton).SendReleased();
+                        ((IButtonController)imageButton).SendClicked();
+                        return;
+                    case Switch s:
+                        s.IsToggled = !s.IsToggled;
+                        return;
+                    case CheckBox c:
+                        c.IsChecked = !c.IsChecked;
+                        return;
+                    case InputView:
+                        Focus((VisualElement)element);
+                        return;
+                    case Picker or DatePicker or TimePicker:
+                        Focus((VisualElement)element);
+                        return;
+                }
+                if (element is VisualElement visual && visual.Effects.OfType<TouchEffect>().Any())
+                {
+                    TouchEffect.HandleTouch(visual, TouchStatus.Completed, longPress ? (int)visual.GetValue(TouchEffect.LongPressDurationProperty) : 0);
+                    return;
+                }
+                if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } tap)
+                {
+                    tap.SendTapped(view);
+                    return;
+                }
+                if (element.Parent is ListView listView && _itemViews.TryGetValue(listView, out var rows) && rows.IndexOf((View)element) is var row && row >= 0)
+                {
+                    var cell = ((ITemplatedItemsView<Cell>)listView).TemplatedItems[row];
+                    listView.NotifyRowTapped(row, cell);
+                    return;
+                }
+                if (element.Parent is CollectionView collectionView && collectionView.SelectionMode != SelectionMode.None)
+                {
+                    if (collectionView.SelectionMode == SelectionMode.Single)
+                        collectionView.SelectedItem = element.BindingContext;
+                    else if (!collectionView.SelectedItems.Remove(element.BindingContext))
+                        collectionView.SelectedItems.Add(element.BindingContext);
+                    return;
+                }
+            }
+        }
+
+        private static void Focus(VisualElement element) => element.Focus();
+
+        /// <summary>Touching anywhere outside the focused field takes the focus away from it.</summary>
+        private static void Unfocus(Element touched)
+        {
+            var focused = Platform.Focused;
+            if (focused != null && !SelfAndAncestors(touched).Contains(focused))
+                focused.Unfocus();
+        }
+
+        private void Type((string Kind, string Text, Element Element, object Target) item, string text)
+        {
+            var field = Flatten(item.Element).FirstOrDefault(e => e is InputView) as VisualElement
+                ?? throw new InvalidOperationException($"`{item.Text}` takes no typing");
+            if (!Enabled(field) || field is InputView { IsReadOnly: true })
+                throw new InvalidOperationException($"`{item.Text}` can't be edited");
+            Focus(field);
+            ((InputView)field).Text = text;
+        }
+
+        private void Enter((string Kind, string Text, Element Element, object Target) item)
+        {
+            switch (Flatten(item.Element).FirstOrDefault(e => e is Entry or Editor or SearchBar))
+            {
+                case Entry entry:
+                    entry.SendCompleted();
+                    break;
+                case Editor editor:
+                    editor.SendCompleted();
+                    break;
+                case SearchBar search:
+                    search.OnSearchButtonPressed();
+                    break;
+                default:
+                    throw new InvalidOperationException($"`{item.Text}` takes no Enter");
+            }
+        }
+
+        private static void Pick((string Kind, string Text, Element Element, object Target) item, string choice)
+        {
+            if (item.Element is not Picker picker)
+                throw new InvalidOperationException($"`{item.Text}` is not a picker");
+            var index = picker.Items.IndexOf(choice);
+            if (index < 0)
+                index = picker.Items.ToList().FindIndex(i => string.Equals(i, choice, StringComparison.OrdinalIgnoreCase));
+            if (index < 0)
+                throw new KeyNotFoundException($"`{choice}` is not among {string.Join(", ", picker.Items)}");
+            picker.SelectedIndex = index;
+        }
+
+        private static void Refresh((string Kind, string Text, Element Element, object Target) item)
+        {
+            switch (SelfAndAncestors(item.Element).FirstOrDefault(e => e is ListView { IsPullToRefreshEnabled: true } or RefreshView))
+            {
+                case ListView listView:
+                    listView.BeginRefresh();
+                    break;
+                case RefreshView refreshView:
+                    refreshView.IsRefreshing = true;
+                    break;
+                default:
+                    throw new InvalidOperationException($"`{item.Text}` can't be pulled to refresh");
+            }
+        }
+
+        /// <summary>The toolbar's up arrow, through the listener the navigation renderer set on it.</summary>
+        private void Up()
+        {
+            var renderer = Platform.GetRenderer(Xamarin.Forms.Application.Current?.MainPage);
+            var toolbar = FindToolbar(renderer?.View);
+            if (toolbar?.NavigationOnClickListener == null || (Xamarin.Forms.Application.Current.MainPage as NavigationPage)?.Navigation.NavigationStack.Count < 2)
+                throw new InvalidOperationException("There is no up arrow on this screen");
+            toolbar.NavigationOnClickListener.OnClick(toolbar);
+        }
+
+        private static AndroidX.AppCompat.Widget.Toolbar FindToolbar(Android.Views.View view)
+        {
+            if (view is AndroidX.AppCompat.Widget.Toolbar toolbar)
+                return toolbar;
+            if (view is Android.Views.ViewGroup group)
+                for (var i = 0; i < group.ChildCount; i++)
+                    if (FindToolbar(group.GetChildAt(i)) is { } found)
+                        return found;
+            return null;
+        }
+
+        /// <summary>Answers the open dialog: a permission request, an alert or action sheet by its button, a prompt by its text.</summary>
+        private void Answer(string answer)
+        {
+            if (_permissionRequests.TryTake(out var request))
+            {
+                var granted = answer.Equals("Allow", StringComparison.OrdinalIgnoreCase);
+                if (granted)
+                    foreach (var permission in request.Permissions)
+                        AndroidSystem.GrantedPermissions.Add(permission);
+                UiThread.Run(() => request.Activity.OnRequestPermissionsResult(request.RequestCode, request.Permissions,
+                    request.Permissions.Select(_ => granted ? Permission.Granted : Permission.Denied).ToArray()));
+                return;
+            }
+            object dialog;
+            lock (FormsAppCompatActivity.Dialogs)
+                dialog = FormsAppCompatActivity.Dialogs.LastOrDefault() ?? throw new InvalidOperationException("No dialog is open");
+            UiThread.Run(() =>
+            {
+                switch (dialog)
+                {
+                    case AlertArguments alert when answer == alert.Accept || answer == alert.Cancel:
+                        alert.SetResult(answer == alert.Accept);
+                        break;
+                    case ActionSheetArguments sheet when sheet.Buttons.Contains(answer) || answer == sheet.Cancel || answer == sheet.Destruction:
+                        sheet.SetResult(answer);
+                        break;
+                    case PromptArguments prompt:
+                        prompt.SetResult(answer == prompt.Cancel ? null : answer == prompt.Accept ? prompt.InitialValue : answer);
+                        break;
+                    default:
+                        throw new ArgumentException($"The dialog has no button `{answer}`");
+                }
+            });
+        }
+    }
+}
