@@ -1,0 +1,37 @@
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace MiriTro.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void StartsToTheServersPageAndOpensTheServerPage()
+        {
+            var output = AndroidHostRun.Run(AndroidHostRun.NewDataFolder(), "none",
+                "tap New Server", "answer On Premise Server", "back", "quit");
+
+            var screens = Regex.Split(output, "^> ", RegexOptions.Multiline);
+            Assert.Contains("== Servers ==", screens[0]);
+            Assert.Contains("tile New Server", screens[0]);
+            Assert.Contains("action sheet: Server Type | [On Premise Server] [On Premise OAuth] [Cancel]", screens[1]);
+            Assert.Contains("== New Server ==", screens[2]);
+            Assert.Contains("entry (URL)", screens[2]);
+            Assert.Contains("== Servers ==", screens[3]);
+            Assert.DoesNotContain("crash", output);
+        }
+
+        [Fact]
+        public void AFailedStartShowsTheAppsAlert()
+        {
+            var data = AndroidHostRun.NewDataFolder();
+            Directory.CreateDirectory(Path.Combine(data, "Documents"));
+            File.WriteAllText(Path.Combine(data, "Documents", ".securestorage.json"), "{ not json");
+
+            var output = AndroidHostRun.Run(data, "none", "quit");
+
+            Assert.Contains("alert: Error | Failed to load application:", output);
+        }
+    }
+}
