@@ -86,6 +86,8 @@ namespace Stubs.AndroidHost
         public string Screen()
         {
             WaitIdle();
+            UiThread.Run(LayOut);
+            WaitIdle();
             var text = UiThread.Run(Render);
             if (AndroidSystem.Killed || _activity?.IsFinishing == true)
             {
@@ -107,10 +109,9 @@ namespace Stubs.AndroidHost
             return page;
         }
 
-        private string Render()
+        /// <summary>Shows the top page (sending appearing when it changes), lays it out and renders what is on it.</summary>
+        private void LayOut()
         {
-            _items.Clear();
-            var sb = new StringBuilder();
             var root = Xamarin.Forms.Application.Current?.MainPage;
             var page = TopPage();
             if (page != _shownPage)
@@ -121,10 +122,25 @@ namespace Stubs.AndroidHost
             }
             if (root != null)
             {
-                var modal = root.Navigation.ModalStack.LastOrDefault();
-                var shownRoot = modal ?? root;
+                var shownRoot = root.Navigation.ModalStack.LastOrDefault() ?? root;
                 shownRoot.Layout(new Rectangle(0, 0, ScreenWidth, ScreenHeight - (shownRoot is NavigationPage ? ToolbarHeight : 0)));
                 RenderTree(shownRoot, 0, 0);
+            }
+            foreach (var popup in Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack)
+            {
+                popup.Layout(new Rectangle(0, 0, ScreenWidth, ScreenHeight));
+                RenderTree(popup, 0, 0);
+            }
+        }
+
+        private string Render()
+        {
+            _items.Clear();
+            var sb = new StringBuilder();
+            var root = Xamarin.Forms.Application.Current?.MainPage;
+            var page = TopPage();
+            if (root != null)
+            {
                 if (page != null)
                 {
                     sb.Append("== ").Append(page.Title).Append(" ==\n");
@@ -137,8 +153,6 @@ namespace Stubs.AndroidHost
 
             foreach (var popup in Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack)
             {
-                popup.Layout(new Rectangle(0, 0, ScreenWidth, ScreenHeight));
-                RenderTree(popup, 0, 0);
                 sb.Append("-- popup --\n");
                 Print(popup, sb, 1);
             }
@@ -254,21 +268,27 @@ namespace Stubs.AndroidHost
                 var inner = Flatten(element).ToList();
                 if (!inner.Skip(1).Any(e => IsTappable(e) || IsInput(e)))
                 {
-                    line = ("tile", AutomationProperties.GetName(element) ?? string.Join(" ", inner.Select(Text).Where(t => !string.IsNullOrEmpty(t))));
+                    string Texts(Func<Element, bool> which) => string.Join(" ", inner.Where(which).Select(Text).Where(t => !string.IsNullOrEmpty(t)));
+                    var texts = Texts(e => e is not Xamarin.Forms.Image);
+                    line = ("tile", texts.Length > 0 ? texts : AutomationProperties.GetName(element) ?? Texts(e => e is Xamarin.Forms.Image));
                     descend = false;
                 }
             }
             if (line is var (kind, text))
                 sb.Append(' ', depth * 2).Append(Item(kind, text, element).Replace($"{_items.Count} ", $"{_items.Count} {kind} ")).Append(Disabled(element) ? " (disabled)" : "").Append('\n');
             if (descend)
-                foreach (var child in Children(element))
+                foreach (var child in OnScreenOrder(Children(element)))
                     Print(child, sb, depth + (line == null ? 0 : 1));
         }
+
+        /// <summary>Views top to bottom, then left to right, as a reader of the screen meets them.</summary>
+        private static IEnumerable<Element> OnScreenOrder(IEnumerable<Element> children) =>
+            children.Select((c, i) => (c, i)).OrderBy(p => (p.c as VisualElement)?.Y ?? 0).ThenBy(p => (p.c as VisualElement)?.X ?? 0).ThenBy(p => p.i).Select(p => p.c);
 
         private static bool Disabled(Element element) => element is VisualElement { IsEnabled: false };
 
         private IEnumerable<Element> Flatten(Element element) =>
-            new[] { element }.Concat(Children(element).Where(c => c is not VisualElement { IsVisible: false }).SelectMany(Flatten));
+            new[] { element }.Concat(OnScreenOrder(Children(element)).Where(c => c is not VisualElement { IsVisible: false }).SelectMany(Flatten));
 
         private static string Text(Element element) => Describe(element)?.Text;
 

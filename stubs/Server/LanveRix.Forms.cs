@@ -14,7 +14,7 @@ namespace Stubs.Server
 {
     public partial class LanveRix
     {
-        private const int DisplayText = 1, DisplayFieldName = 3, TableName = 4, Where = 10, FkFieldName = 25, From = 33, Sql = 54, RowsPerPage = 67, EnablePaging = 68;
+        private const int DisplayText = 1, DisplayFieldName = 3, TableName = 4, Where = 10, FkFieldName = 25, From = 33, Sql = 54, RowsPerPage = 67, EnablePaging = 68, ColumnObjectType = 133;
 
         private object Forms(string call, Call c) => call switch
         {
@@ -260,7 +260,8 @@ namespace Stubs.Server
                 var value = field != null && record.Value != null && record.Value.TryGetValue(field, out var v) ? v : null;
                 JToken data = type switch
                 {
-                    25 => GridData(request, panel, obj, objects.Skip(i + 1).TakeWhile(o => o.Value<int>("Object_Type_ID") == 6).ToList()),
+                    25 => GridData(request, panel, obj, objects.Skip(i + 1).TakeWhile(o => o.Value<int>("Object_Type_ID") == 6)
+                        .Where(c => AppData.Property(c, ColumnObjectType) is not ("Header" or "RowFormat")).ToList()),
                     36 => ListData(request, panel, obj),
                     10 or 44 => PickerData(request, panel, obj, value),
                     35 => TreeData(request, panel, objects.Skip(i + 1).FirstOrDefault(o => o.Value<int>("Object_Type_ID") == 17), "0"),
@@ -290,15 +291,17 @@ namespace Stubs.Server
             if (AppData.Property(grid, EnablePaging) == "true" && int.TryParse(AppData.Property(grid, RowsPerPage), out var pageSize))
                 rows = rows.Skip(offset).Take(pageSize).ToList();
             var table = RowTable(request, panel, grid);
-            return new JObject
+            var data = new JObject
             {
                 ["Columns"] = new JArray(new[] { "GRID_ROW_ID" }.Concat(columns.Select(c => c.Value<string>("Object_Name")))),
                 ["Rows"] = new JArray(rows.Select(row => new JArray(new object[] { $"{table}:{Column(queryColumns, row, "ID")}" }
                     .Concat(columns.Select(c => Column(queryColumns, row, c.Value<string>("Object_Name"))))))),
                 ["TotalRowCount"] = total,
-                ["GridOffset"] = offset,
-                ["RefreshGridRowItemID"] = rowID > 0 ? rowID : null
+                ["GridOffset"] = offset
             };
+            if (rowID > 0)
+                data["RefreshGridRowItemID"] = rowID;
+            return data;
         }
 
         /// <summary>A list's rows: ID as "Table:ID", Data from a Data column or the query's other columns a line each.</summary>

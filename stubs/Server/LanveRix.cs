@@ -63,6 +63,7 @@ namespace Stubs.Server
                     return;
                 }
                 var call = await ReadCallAsync(http);
+                Console.WriteLine($"{call.Token?.Value<string>("UserName")} {path}");
                 object result = path switch
                 {
                     "/api/App/Auth/v1/Login" => Login(call),
