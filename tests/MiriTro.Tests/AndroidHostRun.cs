@@ -10,8 +10,11 @@ namespace MiriTro.Tests
     /// </summary>
     public static class AndroidHostRun
     {
-        private static readonly string HostDll = Path.Combine(RepositoryRoot(), "stubs", "AndroidHost", "bin",
-            new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name, "net10.0", "AndroidHost.dll");
+        private static readonly string HostDll = Built("AndroidHost", "AndroidHost.dll");
+
+        /// <summary>A program of stubs/ as the build left it, in the configuration the tests run in.</summary>
+        public static string Built(string project, string dll) => Path.Combine(RepositoryRoot(), "stubs", project, "bin",
+            new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name, "net10.0", dll);
 
         private static string RepositoryRoot()
         {
