@@ -275,7 +275,10 @@ namespace Stubs.AndroidHost
                 }
             }
             if (line is var (kind, text))
-                sb.Append(' ', depth * 2).Append(Item(kind, text, element).Replace($"{_items.Count} ", $"{_items.Count} {kind} ")).Append(Disabled(element) ? " (disabled)" : "").Append('\n');
+            {
+                Item(kind, text, element);
+                sb.Append(' ', depth * 2).Append($"{_items.Count} {kind} {text}").Append(Disabled(element) ? " (disabled)" : "").Append('\n');
+            }
             if (descend)
                 foreach (var child in OnScreenOrder(Children(element)))
                     Print(child, sb, depth + (line == null ? 0 : 1));
@@ -316,11 +319,15 @@ namespace Stubs.AndroidHost
             CheckBox c => ("checkbox", c.IsChecked ? "checked" : "unchecked"),
             Xamarin.Forms.Image i => ("image", Source(i.Source) ?? ""),
             ActivityIndicator { IsRunning: true } => ("busy", "…"),
-            WebView w => ("html", (w.Source as HtmlWebViewSource)?.Html ?? (w.Source as UrlWebViewSource)?.Url ?? ""),
+            WebView w => ("html", w.Source is HtmlWebViewSource html ? HtmlText(html.Html) : (w.Source as UrlWebViewSource)?.Url ?? ""),
             ListView => ("list", ""),
             CollectionView => ("list", ""),
             _ => null
         };
+
+        /// <summary>The text a web view shows of its HTML.</summary>
+        private static string HtmlText(string html) =>
+            System.Text.RegularExpressions.Regex.Replace(System.Text.RegularExpressions.Regex.Replace(html ?? "", "<(style|script)[^>]*>.*?</\\1>", "", System.Text.RegularExpressions.RegexOptions.Singleline), "<[^>]+>", "").Trim();
 
         private static string Field(string text, string placeholder) => string.IsNullOrEmpty(text) ? $"({placeholder})" : $"\"{text}\"";
 

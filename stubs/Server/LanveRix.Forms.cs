@@ -95,6 +95,7 @@ namespace Stubs.Server
             public int? ItemID;
             public JObject Variables;
             public JObject PanelVariables;
+            public string UserName;
 
             public string Value(JToken panel, string name)
             {
@@ -113,7 +114,8 @@ namespace Stubs.Server
                 ItemTable = colon > 0 ? item.Substring(0, colon) : null,
                 ItemID = int.TryParse(colon >= 0 ? item.Substring(colon + 1) : item, out var id) && id > 0 ? id : null,
                 Variables = call.Body["Variables"] as JObject,
-                PanelVariables = call.Body["PanelVariables"] as JObject
+                PanelVariables = call.Body["PanelVariables"] as JObject,
+                UserName = call.UserName
             };
         }
 
@@ -207,7 +209,12 @@ namespace Stubs.Server
         /// <summary>The rows an object shows: its SQL, else its FROM (or table) with WHERE, and the foreign key to the form item.</summary>
         private (List<string> Columns, List<object[]> Rows) Rows(PayloadRequest request, JToken panel, JToken obj, string extraWhere = null, object extraValue = null)
         {
-            string Lookup(string name) => request.Value(panel, name) ?? (name.StartsWith("ItemID") ? request.ItemID?.ToString() : null);
+            string Lookup(string name) => request.Value(panel, name) ?? name switch
+            {
+                _ when name.StartsWith("ItemID") => request.ItemID?.ToString(),
+                "UserName" => request.UserName,
+                _ => null
+            };
             string sql;
             if (AppData.Property(obj, Sql) is string query)
                 sql = query;
@@ -260,8 +267,7 @@ namespace Stubs.Server
                 var value = field != null && record.Value != null && record.Value.TryGetValue(field, out var v) ? v : null;
                 JToken data = type switch
                 {
-                    25 => GridData(request, panel, obj, objects.Skip(i + 1).TakeWhile(o => o.Value<int>("Object_Type_ID") == 6)
-                        .Where(c => AppData.Property(c, ColumnObjectType) is not ("Header" or "RowFormat")).ToList()),
+                    25 => GridData(request, panel, obj, objects.Skip(i + 1).TakeWhile(o => o.Value<int>("Object_Type_ID") is 6 or 88).ToList()),
                     36 => ListData(request, panel, obj),
                     10 or 44 => PickerData(request, panel, obj, value),
                     35 => TreeData(request, panel, objects.Skip(i + 1).FirstOrDefault(o => o.Value<int>("Object_Type_ID") == 17), "0"),
@@ -280,22 +286,49 @@ namespace Stubs.Server
         private static string Scalar((List<string> Columns, List<object[]> Rows) result) =>
             result.Rows.Count == 0 ? "" : Convert.ToString(result.Rows[0][0], CultureInfo.InvariantCulture);
 
-        private JObject GridData(PayloadRequest request, JToken panel, JToken grid, List<JToken> columns)
+        /// <summary>
+        /// A grid's rows, one value a column by the column's name; the columns after a grouping
+        /// object make the group rows, which the rows come sorted by, each group with its own id.
+        /// </summary>
+        private JObject GridData(PayloadRequest request, JToken panel, JToken grid, List<JToken> following)
         {
+            bool IsValueColumn(JToken o) => o.Value<int>("Object_Type_ID") == 6 && AppData.Property(o, ColumnObjectType) is not ("Header" or "RowFormat");
+            var grouping = following.FindIndex(o => o.Value<int>("Object_Type_ID") == 88);
+            var columns = following.Take(grouping < 0 ? following.Count : grouping).Where(IsValueColumn).ToList();
+            var groupColumns = grouping < 0 ? new List<JToken>() : following.Skip(grouping + 1).Where(IsValueColumn).ToList();
+
             var refreshRow = request.Value(panel, "RefreshGridRowItemID");
             var (queryColumns, rows) = int.TryParse(refreshRow?.Split(':').Last(), out var rowID) && rowID > 0
                 ? Rows(request, panel, grid, "ID", rowID)
                 : Rows(request, panel, grid);
+            if (groupColumns.Count > 0)
+                rows = rows.OrderBy(r => string.Join("\u0001", groupColumns.Select(c => Convert.ToString(Column(queryColumns, r, c.Value<string>("Object_Name")), CultureInfo.InvariantCulture)))).ToList();
             var total = rows.Count;
             var offset = int.TryParse(request.Value(panel, "GridOffset"), out var o) ? o : 0;
             if (AppData.Property(grid, EnablePaging) == "true" && int.TryParse(AppData.Property(grid, RowsPerPage), out var pageSize))
                 rows = rows.Skip(offset).Take(pageSize).ToList();
             var table = RowTable(request, panel, grid);
+            var names = new List<string> { "GRID_ROW_ID" };
+            names.AddRange(columns.Select(c => c.Value<string>("Object_Name")));
+            if (groupColumns.Count > 0)
+                names.Add("GRID_GROUPING_ROW_ID");
+            names.AddRange(groupColumns.Select(c => c.Value<string>("Object_Name")).Where(n => !names.Contains(n)));
+            var groups = new List<string>();
             var data = new JObject
             {
-                ["Columns"] = new JArray(new[] { "GRID_ROW_ID" }.Concat(columns.Select(c => c.Value<string>("Object_Name")))),
-                ["Rows"] = new JArray(rows.Select(row => new JArray(new object[] { $"{table}:{Column(queryColumns, row, "ID")}" }
-                    .Concat(columns.Select(c => Column(queryColumns, row, c.Value<string>("Object_Name"))))))),
+                ["Columns"] = new JArray(names),
+                ["Rows"] = new JArray(rows.Select(row =>
+                {
+                    var group = string.Join("\u0001", groupColumns.Select(c => Convert.ToString(Column(queryColumns, row, c.Value<string>("Object_Name")), CultureInfo.InvariantCulture)));
+                    if (groups.LastOrDefault() != group)
+                        groups.Add(group);
+                    return new JArray(names.Select(n => n switch
+                    {
+                        "GRID_ROW_ID" => $"{table}:{Column(queryColumns, row, "ID")}",
+                        "GRID_GROUPING_ROW_ID" => $"{table}:{groups.Count}",
+                        _ => Column(queryColumns, row, n)
+                    }));
+                })),
                 ["TotalRowCount"] = total,
                 ["GridOffset"] = offset
             };

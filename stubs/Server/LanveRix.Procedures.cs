@@ -38,6 +38,9 @@ namespace Stubs.Server
                     return statement.TrimStart().StartsWith("SELECT", StringComparison.OrdinalIgnoreCase)
                         ? Convert.ToString(_store.Scalar(statement, Store.Args(args)), CultureInfo.InvariantCulture)
                         : _store.Execute(statement, Store.Args(args)).ToString(CultureInfo.InvariantCulture);
+                case "ShowPicker":
+                    var (pickColumns, pickRows) = _store.Query(P(0), Store.Args(args));
+                    return new JArray(pickRows.Select(r => new JObject(pickColumns.Select((c, i) => new JProperty(c, r[i] == null ? null : JToken.FromObject(r[i])))))).ToString(Formatting.None);
                 case "GetSettingValue":
                     return _store.Scalar("SELECT Value FROM Settings WHERE Key = @key", Store.Args(("key", P(0))))?.ToString() ?? "";
                 case "DownloadEDocument":
@@ -119,7 +122,10 @@ namespace Stubs.Server
                 else if (current["If"] is JObject condition)
                 {
                     var actual = values.GetValueOrDefault(condition.Value<string>("Value"));
-                    if (!string.Equals(actual, condition.Value<string>("Is"), StringComparison.OrdinalIgnoreCase))
+                    var holds = condition.ContainsKey("IsNot")
+                        ? !string.Equals(actual, condition.Value<string>("IsNot"), StringComparison.OrdinalIgnoreCase)
+                        : string.Equals(actual, condition.Value<string>("Is"), StringComparison.OrdinalIgnoreCase);
+                    if (!holds)
                         return Answer(Fill(current["Else"], values), true);
                 }
                 else if (current["Action"] is JObject action)

@@ -52,6 +52,7 @@ CREATE TABLE Customers (
     Name TEXT NOT NULL,
     CityID INTEGER REFERENCES Cities(ID),
     Phone TEXT,
+    CreditLimit REAL,
     Active INTEGER NOT NULL DEFAULT 1,
     CustomerSince TEXT,
     Notes TEXT,
