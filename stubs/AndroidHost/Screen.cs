@@ -175,7 +175,7 @@ namespace Stubs.AndroidHost
             while (AndroidSystem.Toasts.TryDequeue(out var toast))
                 sb.Append("toast: ").Append(toast).Append('\n');
             while (AndroidSystem.Sounds.TryDequeue(out var sound))
-                sb.Append("sound: ").Append(sound).Append('\n');
+                sb.Append("sound: ").Append(sound.Substring(sound.IndexOf('/') + 1)).Append('\n');
             while (AndroidSystem.StartedActivities.TryDequeue(out var intent))
                 sb.Append("started: ").Append(intent).Append('\n');
             foreach (var line in _output)

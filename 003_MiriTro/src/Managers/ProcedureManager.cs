@@ -228,8 +228,9 @@ namespace MiriTro.Managers
                 return true;
 
             // The context's execute state is captured into the parameters before the procedure
-            // runs.
-            var parameters = new ProcedureParameters(sender, context, objectProcedure.Object_Event_Procedure_Parameters, context.CanExecute());
+            // runs. An Else If is evaluated while its block is being skipped, so its condition is
+            // resolved then too.
+            var parameters = new ProcedureParameters(sender, context, objectProcedure.Object_Event_Procedure_Parameters, context.CanExecute() || procedure is ElseIfProcedure);
             try
             {
                 if (LogManager.LogLevel >= 4000)

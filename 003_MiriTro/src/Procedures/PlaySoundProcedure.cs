@@ -18,7 +18,7 @@ namespace MiriTro.Procedures
             if (!ServerFeaturesManager.AUDIO_NOTIFICATIONS.Supports() || EventContext.AudioNotificationsEnabled)
                 DependencyService.Get<ISoundService>().Play(parameters.GetParam<string>(0));
 
-            return false;
+            return true;
         }
     }
 }
