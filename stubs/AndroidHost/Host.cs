@@ -34,8 +34,8 @@ namespace Stubs.AndroidHost
         private Activity _activity;
         private Type _messagingService;
 
-        /// <summary>The quiet time after which the UI thread counts as idle.</summary>
-        public TimeSpan Settle { get; set; } = TimeSpan.FromMilliseconds(200);
+        /// <summary>The quiet time after which the UI thread counts as idle: longer than the app's 250 ms progress delay.</summary>
+        public TimeSpan Settle { get; set; } = TimeSpan.FromMilliseconds(350);
 
         /// <summary>The longest wait for the app to become idle before the screen is printed anyway.</summary>
         public TimeSpan MaxWait { get; set; } = TimeSpan.FromSeconds(30);

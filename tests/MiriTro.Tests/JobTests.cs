@@ -1,0 +1,91 @@
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace MiriTro.Tests
+{
+    /// <summary>The jobs a signed-in user does against the server replacement, each driven as a user does.</summary>
+    public class JobTests
+    {
+        /// <summary>A data folder in which the sample user has added the server and logged in.</summary>
+        private static string LoggedIn(ServerRun server, string device = "none")
+        {
+            var data = AndroidHostRun.NewDataFolder();
+            Assert.Contains("== Main Menu ==", AndroidHostRun.Run(data, device, FormTests.AddServer(server)));
+            return data;
+        }
+
+        private static string[] Screens(string output) => Regex.Split(output, "^> ", RegexOptions.Multiline);
+
+        [Fact]
+        public void MenuHandlerAsksThenReportsTheCountFromTheDatabase()
+        {
+            using var server = new ServerRun();
+            var screens = Screens(AndroidHostRun.Run(LoggedIn(server), "none", "tap Recount", "answer Yes", "tap Recount", "answer No"));
+
+            Assert.Contains("alert: Recount | Recount the Open orders now? | [Yes] [No]", screens[1]);
+            Assert.Contains("toast: 3 Open orders", screens[2]);
+            Assert.DoesNotContain("toast:", screens[4]);
+        }
+
+        [Fact]
+        public void RfidTagsReadOnTheScanFormAreListedAndStored()
+        {
+            using var server = new ServerRun();
+            var data = LoggedIn(server, "alien");
+
+            var screens = Screens(AndroidHostRun.Run(data, "alien", "tap RFID Scan", "key F9 down", "rfid E200001722110144 -57.46", "rfid E200001722110144 -57.46", "key F9 up"));
+            Assert.Contains("tile E200001722110144 RSSI -57.5", screens[3]);
+            Assert.Single(Regex.Matches(screens[4], "tile E200001722110144"));
+
+            Assert.Contains("tile E200001722110144 RSSI -57.5", AndroidHostRun.Run(data, "alien", "tap RFID Scan"));
+        }
+
+        [Fact]
+        public void AScannedBarcodeFillsTheScanFieldAndIsStored()
+        {
+            using var server = new ServerRun();
+            var screens = Screens(AndroidHostRun.Run(LoggedIn(server, "zebra"), "zebra", "tap Tools", "key 10036 down", "scan 4006381333931", "key 10036 up", "tap Scans"));
+
+            Assert.Contains("entry \"4006381333931\"", screens[3]);
+            Assert.Contains("toast: Scanned 4006381333931", screens[3]);
+            Assert.Contains("sound: beep", screens[3]);
+            Assert.Contains("tile 4006381333931", screens[5]);
+            Assert.DoesNotContain("Scan a barcode", screens[5]);
+        }
+
+        [Fact]
+        public void ServerProceduresAnswerFromTheDatabase()
+        {
+            using var server = new ServerRun();
+            var screens = Screens(AndroidHostRun.Run(LoggedIn(server), "none",
+                "tap Tools", "tap Count open orders", "tap Menu", "answer Setting", "tap Menu", "answer Row", "tap Pick customer", "tap Globex"));
+
+            Assert.Contains("label 3 open", screens[2]);
+            Assert.Contains("label Main", screens[4]);
+            Assert.Contains("label {\"Name\":\"Acme Ltd\",\"Phone\":\"+49 30 1234\"}", screens[6]);
+            Assert.Contains("tile Initech AG", screens[7]);
+            Assert.Contains("entry \"Globex GmbH\" (read-only)", screens[8]);
+        }
+
+        [Fact]
+        public void AForgottenPasswordIsResetWithTheMailedPin()
+        {
+            using var server = new ServerRun();
+            var data = LoggedIn(server);
+            var screens = Screens(AndroidHostRun.Run(data, "none", "tap 2", "answer Log Out", "longpress 4", "answer Forgot Password", "tap Request PIN"));
+            Assert.Contains("== Forgot Password ==", screens[4]);
+            var pin = Regex.Match(string.Join("\n", server.Console), "your PIN is (\\d{6})").Groups[1].Value;
+
+            screens = Screens(AndroidHostRun.Run(data, "none", "longpress 4", "answer Forgot Password",
+                "type 4 000000", "type 5 fresh1", "type 6 fresh1", "tap Change Password", "answer OK",
+                "type 4 " + pin, "tap Change Password", "answer OK"));
+            Assert.Contains("alert: Reset password | The PIN is wrong or has expired", screens[6]);
+            Assert.Contains("alert: Password Changed", screens[9]);
+            Assert.Contains("== Main Menu ==", screens[10]);
+
+            Assert.Contains("== Main Menu ==", AndroidHostRun.Run(AndroidHostRun.NewDataFolder(), "none", FormTests.AddServer(server, "alice", "fresh1")));
+        }
+    }
+}
