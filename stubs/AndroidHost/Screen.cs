@@ -403,10 +403,9 @@ namespace Stubs.AndroidHost
                     tap.SendTapped(view);
                     return;
                 }
-                if (element.Parent is ListView listView && _itemViews.TryGetValue(listView, out var rows) && rows.IndexOf((View)element) is var row && row >= 0)
+                if (element is Cell cell && cell.Parent is ListView listView)
                 {
-                    var cell = ((ITemplatedItemsView<Cell>)listView).TemplatedItems[row];
-                    listView.NotifyRowTapped(row, cell);
+                    listView.NotifyRowTapped(((ITemplatedItemsView<Cell>)listView).TemplatedItems.IndexOf(cell), cell);
                     return;
                 }
                 if (element.Parent is CollectionView collectionView && collectionView.SelectionMode != SelectionMode.None)

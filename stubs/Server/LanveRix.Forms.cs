@@ -325,7 +325,7 @@ namespace Stubs.Server
                     return new JArray(names.Select(n => n switch
                     {
                         "GRID_ROW_ID" => $"{table}:{Column(queryColumns, row, "ID")}",
-                        "GRID_GROUPING_ROW_ID" => $"{table}:{groups.Count}",
+                        "GRID_GROUPING_ROW_ID" => $"Groups:{groups.Count}",
                         _ => Column(queryColumns, row, n)
                     }));
                 })),

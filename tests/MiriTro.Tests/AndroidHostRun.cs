@@ -16,7 +16,7 @@ namespace MiriTro.Tests
         public static string Built(string project, string dll) => Path.Combine(RepositoryRoot(), "stubs", project, "bin",
             new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name, "net10.0", dll);
 
-        private static string RepositoryRoot()
+        public static string RepositoryRoot()
         {
             var dir = new DirectoryInfo(AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "MiriTro.slnx")))

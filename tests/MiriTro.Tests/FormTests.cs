@@ -23,15 +23,15 @@ namespace MiriTro.Tests
             Assert.Contains("label Sales", screens[6]);
             Assert.Contains("Customers", screens[6]);
 
-            output = AndroidHostRun.Run(data, "none", "tap Customers", "tap Acme", "type 3 Acme Limited", "tap Save", "quit");
+            output = AndroidHostRun.Run(data, "none", "tap Customers", "tap Acme", "type 4 Acme Limited", "tap Save", "quit");
             screens = Regex.Split(output, "^> ", RegexOptions.Multiline);
-            Assert.Contains("label Acme Ltd", screens[1]);
-            Assert.Contains("label Globex GmbH", screens[1]);
+            Assert.Contains("tile Acme Ltd +49 30 1234", screens[1]);
+            Assert.Contains("tile Globex GmbH +49 40 5678", screens[1]);
             Assert.Contains("== Customer ==", screens[2]);
             Assert.Contains("entry \"Acme Ltd\"", screens[2]);
 
             output = AndroidHostRun.Run(data, "none", "tap Customers", "quit");
-            Assert.Contains("label Acme Limited", output);
+            Assert.Contains("tile Acme Limited +49 30 1234", output);
             Assert.DoesNotContain("alert:", output);
         }
     }

@@ -87,5 +87,76 @@ namespace MiriTro.Tests
 
             Assert.Contains("== Main Menu ==", AndroidHostRun.Run(AndroidHostRun.NewDataFolder(), "none", FormTests.AddServer(server, "alice", "fresh1")));
         }
+    
+        [Fact]
+        public void APhotoIsUploadedAndDocumentsAndReportsOpenInAViewer()
+        {
+            using var server = new ServerRun();
+            var picture = Path.Combine(AndroidHostRun.RepositoryRoot(), "002_ZalreBex", "Resources", "drawable", "icon.png");
+            var data = LoggedIn(server);
+            var screens = Screens(AndroidHostRun.Run(data, "none", "tap Customers", "tap Acme",
+                "tap 1", "answer Take photo", "answer Take Photo", "camera " + picture,
+                "tap 1", "answer Open document", "answer Allow", "tap 1", "answer Report"));
+
+            Assert.Contains("camera: waiting for a picture", screens[5]);
+            Assert.Contains("toast: Photo uploaded", screens[6]);
+            Assert.Contains("permission: allow pelnolix.zalrebex WRITE_EXTERNAL_STORAGE", screens[8]);
+            Assert.Matches("started: android.intent.action.VIEW content://pelnolix.zalrebex.fileprovider/.*/Documents/EDoc/CameraCapture_.*\\.jpg image/jpeg", screens[9]);
+            Assert.Matches("started: .*/Documents/LanveRixReportOutput.pdf application/pdf", screens[11]);
+            Assert.StartsWith("%PDF", File.ReadAllText(Directory.GetFiles(data, "LanveRixReportOutput.pdf", SearchOption.AllDirectories).Single()));
+        }
+
+        [Fact]
+        public void HandlerDialogueAddsACustomerAndOpensIt()
+        {
+            using var server = new ServerRun();
+            var screens = Screens(AndroidHostRun.Run(LoggedIn(server), "none", "tap Customers", "tap 1", "answer New customer", "type 7 Hooli", "tap OK", "back"));
+
+            Assert.Contains("label New customer", screens[3]);
+            Assert.Contains("== Customer ==", screens[5]);
+            Assert.Contains("entry \"Hooli\"", screens[5]);
+            Assert.Contains("tile Hooli", screens[6]);
+        }
+
+        [Fact]
+        public void TheTreeOpensALevelAtATime()
+        {
+            using var server = new ServerRun();
+            var screens = Screens(AndroidHostRun.Run(LoggedIn(server), "none", "tap Folders", "tap Documents"));
+
+            Assert.Contains("label 2 sub-item(s)", screens[1]);
+            Assert.DoesNotContain("Contracts", screens[1]);
+            Assert.Contains("label Contracts", screens[2]);
+            Assert.Contains("label Invoices", screens[2]);
+        }
+
+        [Fact]
+        public void APushMessageShowsAndSetsTheNotificationBadge()
+        {
+            using var server = new ServerRun();
+            var screens = Screens(AndroidHostRun.Run(LoggedIn(server), "none",
+                "push lanverix_id=1 lanverix_serverid=LANVERIX-STUB-1 lanverix_unreadcount=3 title=Hello body=World", "tap Notifications", "tap Welcome", "back"));
+
+            Assert.Contains("tile 3 Notifications", screens[1]);
+            Assert.Contains("toast: World", screens[1]);
+            Assert.Contains("tile Welcome Your account is ready", screens[2]);
+            Assert.Contains("tile Notifications", screens[4]);
+            Assert.DoesNotContain("tile 3 Notifications", screens[4]);
+        }
+
+        [Fact]
+        public void ShippingAnOrderAsksUpdatesTheDatabaseAndClosesTheForm()
+        {
+            using var server = new ServerRun();
+            var screens = Screens(AndroidHostRun.Run(LoggedIn(server), "none", "tap Customers", "tap Acme", "tap Orders", "tap SO-0041",
+                "tap Ship", "answer No", "tap Ship", "answer Yes"));
+
+            Assert.Contains("== Order ==", screens[4]);
+            Assert.Contains("alert: Ship | Ship order SO-0041? | [Yes] [No]", screens[5]);
+            Assert.Contains("toast: Not shipped", screens[6]);
+            Assert.Contains("toast: Shipped", screens[8]);
+            Assert.Contains("== Customer ==", screens[8]);
+            Assert.Matches("SO-0041\\n.*\\n\\s*\\d+ label Shipped", screens[8]);
+        }
     }
 }
