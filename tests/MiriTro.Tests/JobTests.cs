@@ -5,37 +5,16 @@ using Xunit;
 
 namespace MiriTro.Tests
 {
-    /// <summary>The jobs a signed-in user does against the server replacement, each driven as a user does.</summary>
-    public class JobTests
+    /// <summary>The jobs that start on the device: RFID tags, barcodes and push messages.</summary>
+    public class DeviceJobTests
     {
-        /// <summary>A data folder in which the sample user has added the server and logged in.</summary>
-        private static string LoggedIn(ServerRun server, string device = "none")
-        {
-            var data = AndroidHostRun.NewDataFolder();
-            Assert.Contains("== Main Menu ==", AndroidHostRun.Run(data, device, FormTests.AddServer(server)));
-            return data;
-        }
-
-        private static string[] Screens(string output) => Regex.Split(output, "^> ", RegexOptions.Multiline);
-
-        [Fact]
-        public void MenuHandlerAsksThenReportsTheCountFromTheDatabase()
-        {
-            using var server = new ServerRun();
-            var screens = Screens(AndroidHostRun.Run(LoggedIn(server), "none", "tap Recount", "answer Yes", "tap Recount", "answer No"));
-
-            Assert.Contains("alert: Recount | Recount the Open orders now? | [Yes] [No]", screens[1]);
-            Assert.Contains("toast: 3 Open orders", screens[2]);
-            Assert.DoesNotContain("toast:", screens[4]);
-        }
-
         [Fact]
         public void RfidTagsReadOnTheScanFormAreListedAndStored()
         {
             using var server = new ServerRun();
-            var data = LoggedIn(server, "alien");
+            var data = Steps.LoggedIn(server, "alien");
 
-            var screens = Screens(AndroidHostRun.Run(data, "alien", "tap RFID Scan", "key F9 down", "rfid E200001722110144 -57.46", "rfid E200001722110144 -57.46", "key F9 up"));
+            var screens = Steps.Screens(AndroidHostRun.Run(data, "alien", "tap RFID Scan", "key F9 down", "rfid E200001722110144 -57.46", "rfid E200001722110144 -57.46", "key F9 up"));
             Assert.Contains("tile E200001722110144 RSSI -57.5", screens[3]);
             Assert.Single(Regex.Matches(screens[4], "tile E200001722110144"));
 
@@ -46,7 +25,7 @@ namespace MiriTro.Tests
         public void AScannedBarcodeFillsTheScanFieldAndIsStored()
         {
             using var server = new ServerRun();
-            var screens = Screens(AndroidHostRun.Run(LoggedIn(server, "zebra"), "zebra", "tap Tools", "key 10036 down", "scan 4006381333931", "key 10036 up", "tap Scans"));
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server, "zebra"), "zebra", "tap Tools", "key 10036 down", "scan 4006381333931", "key 10036 up", "tap Scans"));
 
             Assert.Contains("entry \"4006381333931\"", screens[3]);
             Assert.Contains("toast: Scanned 4006381333931", screens[3]);
@@ -56,10 +35,39 @@ namespace MiriTro.Tests
         }
 
         [Fact]
+        public void APushMessageShowsAndSetsTheNotificationBadge()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none",
+                "push lanverix_id=1 lanverix_serverid=LANVERIX-STUB-1 lanverix_unreadcount=3 title=Hello body=World", "tap Notifications", "tap Welcome", "back"));
+
+            Assert.Contains("tile 3 Notifications", screens[1]);
+            Assert.Contains("toast: World", screens[1]);
+            Assert.Contains("tile Welcome Your account is ready", screens[2]);
+            Assert.Contains("tile Notifications", screens[4]);
+            Assert.DoesNotContain("tile 3 Notifications", screens[4]);
+        }
+    }
+
+    /// <summary>Jobs driven by server handlers and procedures.</summary>
+    public class HandlerJobTests
+    {
+        [Fact]
+        public void MenuHandlerAsksThenReportsTheCountFromTheDatabase()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none", "tap Recount", "answer Yes", "tap Recount", "answer No"));
+
+            Assert.Contains("alert: Recount | Recount the Open orders now? | [Yes] [No]", screens[1]);
+            Assert.Contains("toast: 3 Open orders", screens[2]);
+            Assert.DoesNotContain("toast:", screens[4]);
+        }
+
+        [Fact]
         public void ServerProceduresAnswerFromTheDatabase()
         {
             using var server = new ServerRun();
-            var screens = Screens(AndroidHostRun.Run(LoggedIn(server), "none",
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none",
                 "tap Tools", "tap Count open orders", "tap Menu", "answer Setting", "tap Menu", "answer Row", "tap Pick customer", "tap Globex"));
 
             Assert.Contains("label 3 open", screens[2]);
@@ -70,15 +78,46 @@ namespace MiriTro.Tests
         }
 
         [Fact]
+        public void HandlerDialogueAddsACustomerAndOpensIt()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none", "tap Customers", "tap 1", "answer New customer", "type 7 Hooli", "tap OK", "back"));
+
+            Assert.Contains("label New customer", screens[3]);
+            Assert.Contains("== Customer ==", screens[5]);
+            Assert.Contains("entry \"Hooli\"", screens[5]);
+            Assert.Contains("tile Hooli", screens[6]);
+        }
+
+        [Fact]
+        public void ShippingAnOrderAsksUpdatesTheDatabaseAndClosesTheForm()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none", "tap Customers", "tap Acme", "tap Orders", "tap SO-0041",
+                "tap Ship", "answer No", "tap Ship", "answer Yes"));
+
+            Assert.Contains("== Order ==", screens[4]);
+            Assert.Contains("alert: Ship | Ship order SO-0041? | [Yes] [No]", screens[5]);
+            Assert.Contains("toast: Not shipped", screens[6]);
+            Assert.Contains("toast: Shipped", screens[8]);
+            Assert.Contains("== Customer ==", screens[8]);
+            Assert.Matches("SO-0041\\n.*\\n\\s*\\d+ label Shipped", screens[8]);
+        }
+    }
+
+    /// <summary>Account, document and navigation jobs.</summary>
+    public class AccountAndDocumentJobTests
+    {
+        [Fact]
         public void AForgottenPasswordIsResetWithTheMailedPin()
         {
             using var server = new ServerRun();
-            var data = LoggedIn(server);
-            var screens = Screens(AndroidHostRun.Run(data, "none", "tap 2", "answer Log Out", "longpress 4", "answer Forgot Password", "tap Request PIN"));
+            var data = Steps.LoggedIn(server);
+            var screens = Steps.Screens(AndroidHostRun.Run(data, "none", "tap 2", "answer Log Out", "longpress 4", "answer Forgot Password", "tap Request PIN"));
             Assert.Contains("== Forgot Password ==", screens[4]);
             var pin = Regex.Match(string.Join("\n", server.Console), "your PIN is (\\d{6})").Groups[1].Value;
 
-            screens = Screens(AndroidHostRun.Run(data, "none", "longpress 4", "answer Forgot Password",
+            screens = Steps.Screens(AndroidHostRun.Run(data, "none", "longpress 4", "answer Forgot Password",
                 "type 4 000000", "type 5 fresh1", "type 6 fresh1", "tap Change Password", "answer OK",
                 "type 4 " + pin, "tap Change Password", "answer OK"));
             Assert.Contains("alert: Reset password | The PIN is wrong or has expired", screens[6]);
@@ -87,14 +126,14 @@ namespace MiriTro.Tests
 
             Assert.Contains("== Main Menu ==", AndroidHostRun.Run(AndroidHostRun.NewDataFolder(), "none", FormTests.AddServer(server, "alice", "fresh1")));
         }
-    
+
         [Fact]
         public void APhotoIsUploadedAndDocumentsAndReportsOpenInAViewer()
         {
             using var server = new ServerRun();
             var picture = Path.Combine(AndroidHostRun.RepositoryRoot(), "002_ZalreBex", "Resources", "drawable", "icon.png");
-            var data = LoggedIn(server);
-            var screens = Screens(AndroidHostRun.Run(data, "none", "tap Customers", "tap Acme",
+            var data = Steps.LoggedIn(server);
+            var screens = Steps.Screens(AndroidHostRun.Run(data, "none", "tap Customers", "tap Acme",
                 "tap 1", "answer Take photo", "answer Take Photo", "camera " + picture,
                 "tap 1", "answer Open document", "answer Allow", "tap 1", "answer Report"));
 
@@ -107,56 +146,15 @@ namespace MiriTro.Tests
         }
 
         [Fact]
-        public void HandlerDialogueAddsACustomerAndOpensIt()
-        {
-            using var server = new ServerRun();
-            var screens = Screens(AndroidHostRun.Run(LoggedIn(server), "none", "tap Customers", "tap 1", "answer New customer", "type 7 Hooli", "tap OK", "back"));
-
-            Assert.Contains("label New customer", screens[3]);
-            Assert.Contains("== Customer ==", screens[5]);
-            Assert.Contains("entry \"Hooli\"", screens[5]);
-            Assert.Contains("tile Hooli", screens[6]);
-        }
-
-        [Fact]
         public void TheTreeOpensALevelAtATime()
         {
             using var server = new ServerRun();
-            var screens = Screens(AndroidHostRun.Run(LoggedIn(server), "none", "tap Folders", "tap Documents"));
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none", "tap Folders", "tap Documents"));
 
             Assert.Contains("label 2 sub-item(s)", screens[1]);
             Assert.DoesNotContain("Contracts", screens[1]);
             Assert.Contains("label Contracts", screens[2]);
             Assert.Contains("label Invoices", screens[2]);
-        }
-
-        [Fact]
-        public void APushMessageShowsAndSetsTheNotificationBadge()
-        {
-            using var server = new ServerRun();
-            var screens = Screens(AndroidHostRun.Run(LoggedIn(server), "none",
-                "push lanverix_id=1 lanverix_serverid=LANVERIX-STUB-1 lanverix_unreadcount=3 title=Hello body=World", "tap Notifications", "tap Welcome", "back"));
-
-            Assert.Contains("tile 3 Notifications", screens[1]);
-            Assert.Contains("toast: World", screens[1]);
-            Assert.Contains("tile Welcome Your account is ready", screens[2]);
-            Assert.Contains("tile Notifications", screens[4]);
-            Assert.DoesNotContain("tile 3 Notifications", screens[4]);
-        }
-
-        [Fact]
-        public void ShippingAnOrderAsksUpdatesTheDatabaseAndClosesTheForm()
-        {
-            using var server = new ServerRun();
-            var screens = Screens(AndroidHostRun.Run(LoggedIn(server), "none", "tap Customers", "tap Acme", "tap Orders", "tap SO-0041",
-                "tap Ship", "answer No", "tap Ship", "answer Yes"));
-
-            Assert.Contains("== Order ==", screens[4]);
-            Assert.Contains("alert: Ship | Ship order SO-0041? | [Yes] [No]", screens[5]);
-            Assert.Contains("toast: Not shipped", screens[6]);
-            Assert.Contains("toast: Shipped", screens[8]);
-            Assert.Contains("== Customer ==", screens[8]);
-            Assert.Matches("SO-0041\\n.*\\n\\s*\\d+ label Shipped", screens[8]);
         }
     }
 }
