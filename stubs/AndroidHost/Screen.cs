@@ -85,9 +85,13 @@ namespace Stubs.AndroidHost
         /// <summary>Waits for the app to be idle, lays out and renders the screen, and prints it.</summary>
         public string Screen()
         {
-            WaitIdle();
-            UiThread.Run(LayOut);
-            WaitIdle();
+            // A page that appears can bring another on top, which must appear and be laid out too.
+            for (var pass = 0; pass < 5 && (pass == 0 || UiThread.Run(TopPage) != _shownPage); pass++)
+            {
+                WaitIdle();
+                UiThread.Run(LayOut);
+                WaitIdle();
+            }
             var text = UiThread.Run(Render);
             if (AndroidSystem.Killed || _activity?.IsFinishing == true)
             {
