@@ -90,6 +90,16 @@ namespace MiriTro.Tests
         }
 
         [Fact]
+        public void AHandlerRunsANestedHandlerAndUsesItsResult()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server, "alien"), "alien", "tap Tools", "key F9 down", "scan 42", "key F9 up", "tap Ping server"));
+
+            Assert.Contains("label pong 42", screens[5]);
+            Assert.Contains("sound: beep", screens[5]);
+        }
+
+        [Fact]
         public void ShippingAnOrderAsksUpdatesTheDatabaseAndClosesTheForm()
         {
             using var server = new ServerRun();
@@ -125,6 +135,19 @@ namespace MiriTro.Tests
             Assert.Contains("== Main Menu ==", screens[10]);
 
             Assert.Contains("== Main Menu ==", AndroidHostRun.Run(AndroidHostRun.NewDataFolder(), "none", FormTests.AddServer(server, "alice", "fresh1")));
+        }
+
+        [Fact]
+        public void ThePasswordIsChangedFromTheSettingsWithinTheServersPolicy()
+        {
+            using var server = new ServerRun();
+            var data = Steps.LoggedIn(server);
+            var screens = Steps.Screens(AndroidHostRun.Run(data, "none", "tap MenuMeatballs_White.png", "answer Settings", "tap Change Password",
+                "type 2 secret", "type 3 abc", "type 4 abc", "tap 5", "answer OK", "type 3 better1", "type 4 better1", "tap 5", "answer OK"));
+
+            Assert.Contains("alert: Change password | A password needs at least 4 characters", screens[7]);
+            Assert.Contains("alert:", screens[11]);
+            Assert.Contains("== Main Menu ==", AndroidHostRun.Run(AndroidHostRun.NewDataFolder(), "none", FormTests.AddServer(server, "alice", "better1")));
         }
 
         [Fact]
