@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -33,6 +34,26 @@ namespace MiriTro.Tests
             output = AndroidHostRun.Run(data, "none", "tap Customers", "quit");
             Assert.Contains("tile Acme Limited +49 30 1234", output);
             Assert.DoesNotContain("alert:", output);
+        }
+    
+        [Fact]
+        public void ASessionTheServerNoLongerKnowsIsOpenedAgain()
+        {
+            string data;
+            int port;
+            using (var server = new ServerRun())
+            {
+                data = AndroidHostRun.NewDataFolder();
+                AndroidHostRun.Run(data, "none", AddServer(server));
+                port = server.Port;
+            }
+
+            using var replacement = new ServerRun(port);
+            var output = AndroidHostRun.Run(data, "none", "tap Customers");
+
+            Assert.Contains("tile Acme Ltd +49 30 1234", output);
+            lock (replacement.Console)
+                Assert.Single(replacement.Console, l => l.EndsWith("/api/App/Auth/v1/Login"));
         }
     }
 }

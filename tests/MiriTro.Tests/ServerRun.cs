@@ -14,12 +14,17 @@ namespace MiriTro.Tests
     {
         private readonly Process _process;
 
-        public ServerRun()
+        /// <summary>A new server; given the port of an earlier one, a server that took over its address.</summary>
+        public ServerRun(int port = 0)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            if (port == 0)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+            }
+            Port = port;
             Url = $"http://127.0.0.1:{port}";
             DataFolder = AndroidHostRun.NewDataFolder();
             _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{AndroidHostRun.Built("Server", "LanveRixServer.dll")}\" --port {port} --data \"{DataFolder}\"")
@@ -37,6 +42,8 @@ namespace MiriTro.Tests
                         Console.Add(line);
             });
         }
+
+        public int Port { get; }
 
         public string Url { get; }
 
