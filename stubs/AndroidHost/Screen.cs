@@ -321,13 +321,19 @@ namespace Stubs.AndroidHost
             TimePicker t => ("time", DateTime.Today.Add(t.Time).ToString(t.Format, CultureInfo.CurrentCulture)),
             Switch s => ("switch", s.IsToggled ? "on" : "off"),
             CheckBox c => ("checkbox", c.IsChecked ? "checked" : "unchecked"),
-            Xamarin.Forms.Image i => ("image", Source(i.Source) ?? ""),
+            Xamarin.Forms.Image i => ("image", (Source(i.Source) ?? "") + Loaded(i)),
             ActivityIndicator { IsRunning: true } => ("busy", "…"),
             WebView w => ("html", w.Source is HtmlWebViewSource html ? HtmlText(html.Html) : (w.Source as UrlWebViewSource)?.Url ?? ""),
             ListView => ("list", ""),
             CollectionView => ("list", ""),
             _ => null
         };
+
+        /// <summary>The size of the picture the image's native view shows, if it has one.</summary>
+        private static string Loaded(Xamarin.Forms.Image image) =>
+            (Platform.GetRenderer(image)?.View as Android.Views.ViewGroup)?.ChildCount > 0
+            && ((Android.Views.ViewGroup)Platform.GetRenderer(image).View).GetChildAt(0) is Android.Widget.ImageView { Drawable: Android.Graphics.Drawables.BitmapDrawable { Bitmap: { } bitmap } }
+                ? $" ({bitmap.Width}x{bitmap.Height})" : "";
 
         /// <summary>The text a web view shows of its HTML.</summary>
         private static string HtmlText(string html) =>

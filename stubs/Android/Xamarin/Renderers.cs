@@ -1,6 +1,7 @@
 // Stand-in for the renderer bases of Xamarin.Forms.Platform.Android: a renderer is a plain native
 // view group bound to its element; it gets OnElementChanged when bound, OnElementPropertyChanged on
-// every property change and OnLayout when the host lays the screen out.
+// every property change and OnLayout when the host lays the screen out. Images are loaded into their
+// native view by the image handler registered for their source.
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -9,6 +10,8 @@ using Android.Views;
 using Android.Widget;
 using Xamarin.Forms.Internals;
 using AView = Android.Views.View;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Image), typeof(Xamarin.Forms.Platform.Android.ImageRenderer))]
 
 namespace Xamarin.Forms.Platform.Android
 {
@@ -154,6 +157,36 @@ namespace Xamarin.Forms.Platform.Android
     {
         public ViewRenderer(Context context) : base(context)
         {
+        }
+    }
+
+    public class ImageRenderer : ViewRenderer<Image, ImageView>
+    {
+        public ImageRenderer(Context context) : base(context)
+        {
+        }
+
+        protected override async void OnElementChanged(ElementChangedEventArgs<Image> e)
+        {
+            base.OnElementChanged(e);
+            if (Control == null)
+                SetNativeControl(new ImageView(Context));
+            await LoadAsync();
+        }
+
+        protected override async void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            if (e.PropertyName == Image.SourceProperty.PropertyName)
+                await LoadAsync();
+        }
+
+        private System.Threading.Tasks.Task LoadAsync()
+        {
+            Control.SetImageDrawable(null);
+            var source = Element?.Source;
+            var handler = source == null ? null : Registrar.Registered.GetHandlerForObject<IImageViewHandler>(source);
+            return handler?.LoadImageAsync(source, Control) ?? System.Threading.Tasks.Task.CompletedTask;
         }
     }
 
