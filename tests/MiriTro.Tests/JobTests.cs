@@ -158,13 +158,14 @@ namespace MiriTro.Tests
             var data = Steps.LoggedIn(server);
             var screens = Steps.Screens(AndroidHostRun.Run(data, "none", "tap Customers", "tap Acme",
                 "tap 1", "answer Take photo", "answer Take Photo", "camera " + picture,
-                "tap 1", "answer Open document", "answer Allow", "tap 1", "answer Report"));
+                "tap 1", "answer Open document", "answer Allow", "tap 1", "answer Report", "tap 1", "answer Save document"));
 
             Assert.Contains("camera: waiting for a picture", screens[5]);
             Assert.Contains("toast: Photo uploaded", screens[6]);
             Assert.Contains("permission: allow pelnolix.zalrebex WRITE_EXTERNAL_STORAGE", screens[8]);
             Assert.Matches("started: android.intent.action.VIEW content://pelnolix.zalrebex.fileprovider/.*/Documents/EDoc/CameraCapture_.*\\.jpg image/jpeg", screens[9]);
             Assert.Matches("started: .*/Documents/LanveRixReportOutput.pdf application/pdf", screens[11]);
+            Assert.Matches("toast: Saved: .*/Documents/CameraCapture_.*\\.jpg", screens[13]);
             Assert.StartsWith("%PDF", File.ReadAllText(Directory.GetFiles(data, "LanveRixReportOutput.pdf", SearchOption.AllDirectories).Single()));
         }
 
