@@ -35,6 +35,17 @@ namespace MiriTro.Tests
         }
 
         [Fact]
+        public void ABarcodePhotographedWithTheCameraIsDecoded()
+        {
+            using var server = new ServerRun();
+            var picture = Path.Combine(AndroidHostRun.RepositoryRoot(), "tests", "MiriTro.Tests", "Data", "barcode.png");
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none", "tap Tools", "tap Camera scan", "camera " + picture));
+
+            Assert.Contains("camera: waiting for a picture", screens[2]);
+            Assert.Contains("label CAM-4711", screens[3]);
+        }
+
+        [Fact]
         public void APushMessageShowsAndSetsTheNotificationBadge()
         {
             using var server = new ServerRun();
