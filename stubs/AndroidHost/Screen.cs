@@ -344,7 +344,6 @@ namespace Stubs.AndroidHost
         /// <summary>A printed item by its number, or the first whose text is the given one (exactly, then ignoring case, then containing it).</summary>
         private (string Kind, string Text, Element Element, object Target) Find(string reference)
         {
-            UiThread.Run(() => { }); // the last screen's items stand until the next one is printed
             if (int.TryParse(reference, out var number) && number >= 1 && number <= _items.Count)
                 return _items[number - 1];
             static string Clean(string t) => t.Trim('"', '(', ')', ' ');

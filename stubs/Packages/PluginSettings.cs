@@ -1,9 +1,6 @@
 // Stand-in for Xam.Plugins.Settings (not served by NuGet): CrossSettings keeps its values in a
 // settings file in the app's data folder, with only the members the project calls.
 using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Text.Json;
 using Plugin.Settings.Abstractions;
 
 namespace Plugin.Settings.Abstractions
@@ -25,33 +22,14 @@ namespace Plugin.Settings
 
         private class FileSettings : ISettings
         {
-            private readonly object _lock = new object();
+            private readonly Stubs.KeyValueFile _file = new Stubs.KeyValueFile("settings.json");
 
-            private static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "settings.json");
-
-            private Dictionary<string, string> Load()
-            {
-                return File.Exists(FilePath)
-                    ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath))
-                    : new Dictionary<string, string>();
-            }
-
-            private string Get(string key)
-            {
-                lock (_lock)
-                    return Load().TryGetValue(key, out var value) ? value : null;
-            }
+            private string Get(string key) => _file.Get(key);
 
             private bool Set(string key, string value)
             {
-                lock (_lock)
-                {
-                    var values = Load();
-                    values[key] = value;
-                    Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
-                    File.WriteAllText(FilePath, JsonSerializer.Serialize(values));
-                    return true;
-                }
+                _file.Set(key, value);
+                return true;
             }
 
             public bool GetValueOrDefault(string key, bool defaultValue) => bool.TryParse(Get(key), out var value) ? value : defaultValue;

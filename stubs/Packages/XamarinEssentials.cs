@@ -2,9 +2,7 @@
 // on every call off a device. Secure storage is a file in the app's data folder; pictures come
 // from the camera stand-in.
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Text.Json;
 using System.Threading.Tasks;
 using Stubs.Devices;
 
@@ -12,29 +10,13 @@ namespace Xamarin.Essentials
 {
     public static class SecureStorage
     {
-        private static readonly object _lock = new object();
+        private static readonly Stubs.KeyValueFile _file = new Stubs.KeyValueFile(".securestorage.json");
 
-        private static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ".securestorage.json");
-
-        private static Dictionary<string, string> Load() => File.Exists(FilePath)
-            ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath))
-            : new Dictionary<string, string>();
-
-        public static Task<string> GetAsync(string key)
-        {
-            lock (_lock)
-                return Task.FromResult(Load().TryGetValue(key, out var value) ? value : null);
-        }
+        public static Task<string> GetAsync(string key) => Task.FromResult(_file.Get(key));
 
         public static Task SetAsync(string key, string value)
         {
-            lock (_lock)
-            {
-                var values = Load();
-                values[key] = value;
-                Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
-                File.WriteAllText(FilePath, JsonSerializer.Serialize(values));
-            }
+            _file.Set(key, value);
             return Task.CompletedTask;
         }
     }
