@@ -80,6 +80,7 @@ namespace Stubs.AndroidHost
             Android.App.Activity.PermissionsRequested += (activity, permissions, requestCode) =>
                 _permissionRequests.Add((activity, permissions, requestCode));
             UiThread.UnhandledException += ex => _output.Add("crash: " + ex);
+            UiThread.Frame = Frame;
             UiThread.Start();
 
             UiThread.Run(() =>
@@ -107,12 +108,16 @@ namespace Stubs.AndroidHost
                 call(callback);
         }
 
-        /// <summary>The C# class of a Java class name, as the lower-case package naming gives it.</summary>
+        /// <summary>
+        /// The C# class of a Java class name, as the lower-case package naming gives it, among the
+        /// installed app's assemblies (those built against Mono.Android).
+        /// </summary>
         private static Type JavaType(string javaName)
         {
             var dot = javaName.LastIndexOf('.');
             var (package, name) = (javaName.Substring(0, dot), javaName.Substring(dot + 1));
-            return AppDomain.CurrentDomain.GetAssemblies().Concat(new[] { Assembly.Load("ZalreBex.Android") }).Distinct()
+            return Directory.GetFiles(AppContext.BaseDirectory, "*.dll").Select(f => AssemblyName.GetAssemblyName(f)).Select(Assembly.Load)
+                .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == "Mono.Android"))
                 .SelectMany(a => a.GetTypes())
                 .First(t => t.Name == name && string.Equals(t.Namespace, package, StringComparison.OrdinalIgnoreCase));
         }

@@ -14,7 +14,6 @@ using System.Text;
 using Android.App;
 using Activity = Android.App.Activity;
 using Android.Content.PM;
-using MiriTro.XCT.Effects;
 using Stubs.Devices;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -26,7 +25,9 @@ namespace Stubs.AndroidHost
     {
         private const double ScreenWidth = 360, ScreenHeight = 640, ToolbarHeight = 56;
 
-        private readonly ConditionalWeakTable<Element, object> _rendered = new();
+        /// <summary>How long a long press holds the finger down, in milliseconds.</summary>
+        private const int LongPressHold = 1000;
+
         private readonly ConditionalWeakTable<Element, List<View>> _itemViews = new();
         private readonly ConcurrentBag<string> _output = new();
         private readonly BlockingCollection<(Activity Activity, string[] Permissions, int RequestCode)> _permissionRequests = new();
@@ -52,7 +53,7 @@ namespace Stubs.AndroidHost
                     case "time": UiThread.Run(() => ((TimePicker)Find(Arg(1)).Element).Time = TimeSpan.ParseExact(Arg(2), "hh\\:mm", CultureInfo.InvariantCulture)); break;
                     case "refresh": UiThread.Run(() => Refresh(Find(Rest(1)))); break;
                     case "answer": Answer(Rest(1)); break;
-                    case "back": UiThread.Run(() => _activity.OnBackPressed()); break;
+                    case "back": Back(); break;
                     case "up": UiThread.Run(Up); break;
                     case "key": Key(Arg(1), Arg(2)); break;
                     case "scan": Scan(Rest(1)); break;
@@ -82,16 +83,10 @@ namespace Stubs.AndroidHost
                 yield return line;
         }
 
-        /// <summary>Waits for the app to be idle, lays out and renders the screen, and prints it.</summary>
+        /// <summary>Waits for the app to be idle (its frames drawn) and prints the screen.</summary>
         public string Screen()
         {
-            // A page that appears can bring another on top, which must appear and be laid out too.
-            for (var pass = 0; pass < 5 && (pass == 0 || UiThread.Run(TopPage) != _shownPage); pass++)
-            {
-                WaitIdle();
-                UiThread.Run(LayOut);
-                WaitIdle();
-            }
+            WaitIdle();
             var text = UiThread.Run(Render);
             if (AndroidSystem.Killed || _activity?.IsFinishing == true)
             {
@@ -113,17 +108,47 @@ namespace Stubs.AndroidHost
             return page;
         }
 
-        /// <summary>Shows the top page (sending appearing when it changes), lays it out and renders what is on it.</summary>
-        private void LayOut()
+        /// <summary>
+        /// A frame: when the top page changes, the old one disappears (its renderers disposed if it
+        /// left the navigation), the new one is rendered and laid out and then appears; then the
+        /// screen is laid out and rendered.
+        /// </summary>
+        private void Frame()
         {
-            var root = Xamarin.Forms.Application.Current?.MainPage;
             var page = TopPage();
             if (page != _shownPage)
             {
-                _shownPage?.SendDisappearing();
+                var old = _shownPage;
                 _shownPage = page;
+                old?.SendDisappearing();
+                if (old != null && !IsNavigated(old))
+                    DisposeRenderers(old);
+                LayOut();
                 page?.SendAppearing();
             }
+            LayOut();
+        }
+
+        /// <summary>Whether the page is still the root, on a navigation stack or on the modal stack.</summary>
+        private static bool IsNavigated(Page page)
+        {
+            var root = Xamarin.Forms.Application.Current?.MainPage;
+            return root != null && (page == root || root.Navigation.ModalStack.Contains(page)
+                || new[] { root }.Concat(root.Navigation.ModalStack).OfType<NavigationPage>().Any(n => n.Navigation.NavigationStack.Contains(page)));
+        }
+
+        private void DisposeRenderers(Element element)
+        {
+            var children = element is ListView or CollectionView ? _itemViews.TryGetValue(element, out var items) ? items : new List<View>() : Children(element);
+            foreach (var child in children.ToList())
+                DisposeRenderers(child);
+            if (element is VisualElement visual)
+                Platform.GetRenderer(visual)?.Dispose();
+        }
+
+        private void LayOut()
+        {
+            var root = Xamarin.Forms.Application.Current?.MainPage;
             if (root != null)
             {
                 var shownRoot = root.Navigation.ModalStack.LastOrDefault() ?? root;
@@ -198,8 +223,8 @@ namespace Stubs.AndroidHost
             {
                 if (!visual.IsVisible)
                     return;
-                if (!_rendered.TryGetValue(element, out _))
-                    _rendered.Add(element, Platform.CreateRendererWithContext(visual, _activity));
+                if (Platform.GetRenderer(visual) == null)
+                    Platform.CreateRendererWithContext(visual, _activity);
                 x += visual.X;
                 y += visual.Y;
                 var density = AndroidSystem.Density;
@@ -256,7 +281,7 @@ namespace Stubs.AndroidHost
         }
 
         private static bool IsTappable(Element element) =>
-            element is VisualElement visual && (visual.Effects.OfType<TouchEffect>().Any() || (visual as View)?.GestureRecognizers.Count > 0);
+            element is VisualElement visual && (Platform.GetRenderer(visual)?.View.ListensToTouches == true || (visual as View)?.GestureRecognizers.Count > 0);
 
         private static bool IsInput(Element element) =>
             element is InputView or Picker or DatePicker or TimePicker or Switch or CheckBox or Button or ImageButton or ListView or CollectionView;
@@ -402,11 +427,8 @@ namespace Stubs.AndroidHost
                         Focus((VisualElement)element);
                         return;
                 }
-                if (element is VisualElement visual && visual.Effects.OfType<TouchEffect>().Any())
-                {
-                    TouchEffect.HandleTouch(visual, TouchStatus.Completed, longPress ? (int)visual.GetValue(TouchEffect.LongPressDurationProperty) : 0);
+                if (element is VisualElement visual && Platform.GetRenderer(visual)?.View is { } native && Touch(native, longPress))
                     return;
-                }
                 if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } tap)
                 {
                     tap.SendTapped(view);
@@ -426,6 +448,19 @@ namespace Stubs.AndroidHost
                     return;
                 }
             }
+        }
+
+        /// <summary>
+        /// A finger put down in the middle of the native view and lifted at once, or after a long
+        /// press; false when nothing on the view takes the touch.
+        /// </summary>
+        private static bool Touch(Android.Views.View view, bool longPress)
+        {
+            var (x, y, down) = (view.Width / 2f, view.Height / 2f, Environment.TickCount64);
+            if (!view.DispatchTouchEvent(Android.Views.MotionEvent.Obtain(down, down, Android.Views.MotionEventActions.Down, x, y, 0)))
+                return false;
+            view.DispatchTouchEvent(Android.Views.MotionEvent.Obtain(down, down + (longPress ? LongPressHold : 50), Android.Views.MotionEventActions.Up, x, y, 0));
+            return true;
         }
 
         private static void Focus(VisualElement element) => element.Focus();
@@ -491,6 +526,19 @@ namespace Stubs.AndroidHost
                 default:
                     throw new InvalidOperationException($"`{item.Text}` can't be pulled to refresh");
             }
+        }
+
+        /// <summary>Back goes to the open dialog, which it cancels (a permission request is denied), else to the activity.</summary>
+        private void Back()
+        {
+            if (_permissionRequests.Count > 0)
+                Answer("Deny");
+            else
+                UiThread.Run(() =>
+                {
+                    if (!FormsAppCompatActivity.CancelDialog())
+                        _activity.OnBackPressed();
+                });
         }
 
         /// <summary>The toolbar's up arrow, through the listener the navigation renderer set on it.</summary>

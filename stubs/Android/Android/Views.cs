@@ -23,8 +23,6 @@ namespace Android.Views
 
     public enum Keycode
     {
-        Back = 4,
-        Enter = 66,
         F9 = 139
     }
 
@@ -39,6 +37,34 @@ namespace Android.Views
         public Keycode KeyCode { get; }
 
         public int RepeatCount { get; }
+    }
+
+    public enum MotionEventActions
+    {
+        Down = 0,
+        Up = 1,
+        Cancel = 3
+    }
+
+    /// <summary>A touch event, with its position in the view it is delivered to and its times in milliseconds.</summary>
+    public class MotionEvent : Java.Lang.Object
+    {
+        private float _x, _y;
+
+        public MotionEventActions Action { get; private set; }
+
+        public MotionEventActions ActionMasked => Action;
+
+        public long DownTime { get; private set; }
+
+        public long EventTime { get; private set; }
+
+        public float GetX() => _x;
+
+        public float GetY() => _y;
+
+        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
+            new MotionEvent { DownTime = downTime, EventTime = eventTime, Action = action, _x = x, _y = y };
     }
 
     [Register("android/view/View", DoNotGenerateAcw = true)]
@@ -58,37 +84,46 @@ namespace Android.Views
 
         public int MeasuredHeight { get; set; }
 
+        public int Width => MeasuredWidth;
+
+        public int Height => MeasuredHeight;
+
         public float X { get; private set; }
 
         public int AccessibilityTraversalAfter { get; set; } = -1;
 
         public int AccessibilityTraversalBefore { get; set; } = -1;
 
+        /// <summary>What a screen reader says for the view.</summary>
+        public string ContentDescription { get; set; }
+
+        public bool Selected { get; set; }
+
         public Drawable Background { get; set; }
 
         public ViewGroup Parent { get; internal set; }
 
-        internal IOnClickListener ClickListener { get; set; }
+        /// <summary>Raised with each touch on the view; a handler that leaves Handled true consumes it.</summary>
+        public event EventHandler<TouchEventArgs> Touch;
+
+        internal bool ListensToTouches => Touch != null;
 
         public void SetX(float x) => X = x;
 
         public void AnnounceForAccessibility(string text) => AndroidSystem.Announcements.Enqueue(text);
 
-        /// <summary>The view the screen reader's focus is on.</summary>
-        public static View AccessibilityFocused { get; private set; }
-
         public void SendAccessibilityEvent(Accessibility.EventTypes eventType)
         {
-            if (eventType == Accessibility.EventTypes.ViewFocused)
-                AccessibilityFocused = this;
         }
 
-        public void SetOnClickListener(IOnClickListener listener) => ClickListener = listener;
-
-        public bool PerformClick()
+        /// <summary>Offers a touch to the view; true when it was consumed.</summary>
+        public virtual bool DispatchTouchEvent(MotionEvent e)
         {
-            ClickListener?.OnClick(this);
-            return ClickListener != null;
+            if (Touch == null)
+                return false;
+            var args = new TouchEventArgs(true, e);
+            Touch(this, args);
+            return args.Handled;
         }
 
         public virtual View FindViewById(int id) => Id == id ? this : null;
@@ -109,6 +144,19 @@ namespace Android.Views
         public interface IOnClickListener : IJavaObject
         {
             void OnClick(View v);
+        }
+
+        public class TouchEventArgs : EventArgs
+        {
+            public TouchEventArgs(bool handled, MotionEvent e)
+            {
+                Handled = handled;
+                Event = e;
+            }
+
+            public bool Handled { get; set; }
+
+            public MotionEvent Event { get; }
         }
     }
 
@@ -131,7 +179,14 @@ namespace Android.Views
             _children.Add(child);
         }
 
-        public void RemoveView(View child) => _children.Remove(child);
+        /// <summary>A touch goes to the children, last drawn first, then to the group itself.</summary>
+        public override bool DispatchTouchEvent(MotionEvent e)
+        {
+            for (var i = _children.Count - 1; i >= 0; i--)
+                if (_children[i].DispatchTouchEvent(e))
+                    return true;
+            return base.DispatchTouchEvent(e);
+        }
 
         public override View FindViewById(int id)
         {
@@ -156,9 +211,7 @@ namespace Android.Views.Accessibility
 {
     public enum EventTypes
     {
-        ViewClicked = 1,
-        ViewFocused = 8,
-        Announcement = 16384
+        ViewFocused = 8
     }
 }
 
@@ -299,18 +352,12 @@ namespace Android.Graphics.Drawables
 
     public class GradientDrawable : Drawable
     {
-        public int StrokeWidth { get; private set; }
-
-        public Color StrokeColor { get; private set; }
-
-        public float CornerRadius { get; private set; }
-
         public void SetStroke(int width, Color color)
         {
-            StrokeWidth = width;
-            StrokeColor = color;
         }
 
-        public void SetCornerRadius(float radius) => CornerRadius = radius;
+        public void SetCornerRadius(float radius)
+        {
+        }
     }
 }

@@ -3,6 +3,7 @@
 // its pages send, for the host to show and answer.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.OS;
 using Xamarin.Forms.Internals;
 
@@ -49,6 +50,28 @@ namespace Xamarin.Forms.Platform.Android
             lock (Dialogs)
                 Dialogs.Add(dialog);
             answered.ContinueWith(_ => { lock (Dialogs) Dialogs.Remove(dialog); });
+        }
+
+        /// <summary>Back on an open dialog cancels it, as Android's dialogs do: an alert answers false, an action sheet and a prompt null.</summary>
+        internal static bool CancelDialog()
+        {
+            object dialog;
+            lock (Dialogs)
+                dialog = Dialogs.LastOrDefault();
+            switch (dialog)
+            {
+                case AlertArguments alert:
+                    alert.SetResult(false);
+                    return true;
+                case ActionSheetArguments sheet:
+                    sheet.SetResult(null);
+                    return true;
+                case PromptArguments prompt:
+                    prompt.SetResult(null);
+                    return true;
+                default:
+                    return false;
+            }
         }
 
         protected override void OnStart()

@@ -135,19 +135,33 @@ namespace Xamarin.Forms.Platform.Android
 
         public static void Run(Action action) => Run<object>(() => { action(); return null; });
 
+        /// <summary>Runs each time the queued work is done, as Android lays out and draws a frame after the work of a loop pass.</summary>
+        public static Action Frame { get; set; }
+
         private static void Loop()
         {
             SynchronizationContext.SetSynchronizationContext(new UiSynchronizationContext());
             foreach (var action in _queue.GetConsumingEnumerable())
             {
-                try
+                Execute(action);
+                if (_queue.Count == 0 && Frame is { } frame)
                 {
-                    action();
+                    Interlocked.Increment(ref _busy);
+                    Execute(frame);
+                    Interlocked.Decrement(ref _busy);
                 }
-                catch (Exception ex)
-                {
-                    UnhandledException?.Invoke(ex);
-                }
+            }
+        }
+
+        private static void Execute(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception ex)
+            {
+                UnhandledException?.Invoke(ex);
             }
         }
 

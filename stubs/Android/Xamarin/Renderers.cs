@@ -1,7 +1,9 @@
 // Stand-in for the renderer bases of Xamarin.Forms.Platform.Android: a renderer is a plain native
 // view group bound to its element; it gets OnElementChanged when bound, OnElementPropertyChanged on
 // every property change and OnLayout when the host lays the screen out. Images are loaded into their
-// native view by the image handler registered for their source.
+// native view by the image handler registered for their source. A renderer attaches the element's
+// effects, the platform effects exported for them getting its view as container and its native
+// control as control, and detaches them when it is disposed.
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -66,6 +68,11 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
+    /// <summary>An effect of the Android platform: the renderer's view is its container, the native control its control.</summary>
+    public abstract class PlatformEffect : PlatformEffect<ViewGroup, AView>
+    {
+    }
+
     public class DefaultRenderer : VisualElementRenderer<VisualElement>
     {
         public DefaultRenderer(Context context) : base(context)
@@ -78,7 +85,7 @@ namespace Xamarin.Forms.Platform.Android
         public static IVisualElementRenderer GetRenderer(this VisualElement self) => Platform.GetRenderer(self);
     }
 
-    public abstract class VisualElementRenderer<TElement> : ViewGroup, IVisualElementRenderer where TElement : VisualElement
+    public abstract class VisualElementRenderer<TElement> : ViewGroup, IVisualElementRenderer, IEffectControlProvider where TElement : VisualElement
     {
         protected VisualElementRenderer(Context context) : base(context)
         {
@@ -99,6 +106,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 oldElement.PropertyChanged -= ElementPropertyChanged;
                 oldElement.FocusChangeRequested -= OnFocusChangeRequested;
+                ((IElementController)oldElement).EffectControlProvider = null;
             }
             Element = element;
             if (element != null)
@@ -108,6 +116,20 @@ namespace Xamarin.Forms.Platform.Android
                 element.FocusChangeRequested += OnFocusChangeRequested;
             }
             OnElementChanged(new ElementChangedEventArgs<TElement>(oldElement, element));
+            if (element != null)
+                ((IElementController)element).EffectControlProvider = this;
+        }
+
+        /// <summary>The native control that the renderer wraps, if any.</summary>
+        protected virtual AView NativeControl => null;
+
+        void IEffectControlProvider.RegisterEffect(Effect effect)
+        {
+            if (effect is PlatformEffect platformEffect)
+            {
+                platformEffect.SetContainer(this);
+                platformEffect.SetControl(NativeControl);
+            }
         }
 
         private void ElementPropertyChanged(object sender, PropertyChangedEventArgs e) => OnElementPropertyChanged(sender, e);
@@ -133,7 +155,12 @@ namespace Xamarin.Forms.Platform.Android
         protected override void Dispose(bool disposing)
         {
             if (disposing && Element != null)
+            {
                 Element.PropertyChanged -= ElementPropertyChanged;
+                Element.FocusChangeRequested -= OnFocusChangeRequested;
+                ((IElementController)Element).EffectControlProvider = null;
+                Platform.SetRenderer(Element, null);
+            }
             base.Dispose(disposing);
         }
     }
@@ -145,6 +172,8 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         public TNativeView Control { get; private set; }
+
+        protected override AView NativeControl => Control;
 
         protected void SetNativeControl(TNativeView control)
         {
