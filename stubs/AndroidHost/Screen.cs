@@ -29,6 +29,8 @@ namespace Stubs.AndroidHost
         private const int LongPressHold = 1000;
 
         private readonly ConditionalWeakTable<Element, List<View>> _itemViews = new();
+        private readonly ConditionalWeakTable<Cell, View> _cellViews = new();
+        private readonly ConditionalWeakTable<object, HashSet<object>> _replacedItems = new();
         private readonly ConcurrentBag<string> _output = new();
         private readonly BlockingCollection<(Activity Activity, string[] Permissions, int RequestCode)> _permissionRequests = new();
         private readonly List<(string Kind, string Text, Element Element, object Target)> _items = new();
@@ -239,9 +241,9 @@ namespace Stubs.AndroidHost
             switch (element)
             {
                 case ListView listView:
-                    return ItemViews(listView, () => ((ITemplatedItemsView<Cell>)listView).TemplatedItems.Select(cell => (cell as ViewCell)?.View ?? (View)new Label { Text = (cell as TextCell)?.Text }));
+                    return ItemViews(listView, ((ITemplatedItemsView<Cell>)listView).TemplatedItems.Select(cell => CellView(listView, cell)).ToList());
                 case CollectionView collectionView:
-                    return ItemViews(collectionView, () => (collectionView.ItemsSource ?? Array.Empty<object>()).Cast<object>().Select(item => ItemView(collectionView, item)));
+                    return CollectionItemViews(collectionView);
                 case NavigationPage navigationPage:
                     return navigationPage.CurrentPage == null ? Enumerable.Empty<Element>() : new[] { navigationPage.CurrentPage };
                 default:
@@ -249,11 +251,42 @@ namespace Stubs.AndroidHost
             }
         }
 
-        /// <summary>The item views of a list, made again when its items change.</summary>
-        private IEnumerable<Element> ItemViews(View list, Func<IEnumerable<View>> make)
+        /// <summary>The view of a list's cell, made once through the cell renderer registered for it.</summary>
+        private View CellView(ListView list, Cell cell) => _cellViews.GetValue(cell, c =>
         {
-            var views = make().ToList();
-            if (_itemViews.TryGetValue(list, out var old) && old.Count == views.Count && old.Zip(views).All(p => p.First.BindingContext == p.Second.BindingContext))
+            CellFactory.GetCell(c, null, Platform.GetRenderer(list)?.View as Android.Views.ViewGroup, _activity, list);
+            return (c as ViewCell)?.View ?? new Label { Text = (c as TextCell)?.Text };
+        });
+
+        /// <summary>
+        /// The item views of a collection, made from its template as the adapter binds them: an
+        /// item keeps its view until the collection reports it replaced.
+        /// </summary>
+        private IEnumerable<Element> CollectionItemViews(CollectionView list)
+        {
+            var items = (list.ItemsSource ?? Array.Empty<object>()).Cast<object>().ToList();
+            var replaced = list.ItemsSource == null ? new HashSet<object>() : _replacedItems.GetValue(list.ItemsSource, itemsSource =>
+            {
+                var set = new HashSet<object>();
+                if (itemsSource is System.Collections.Specialized.INotifyCollectionChanged source)
+                    source.CollectionChanged += (_, e) =>
+                    {
+                        if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Replace)
+                            foreach (var item in e.NewItems)
+                                set.Add(item);
+                    };
+                return set;
+            });
+            var old = _itemViews.TryGetValue(list, out var views) ? views : new List<View>();
+            var made = items.Select(item => !replaced.Contains(item) && old.FirstOrDefault(v => v.BindingContext == item) is { } view ? view : ItemView(list, item)).ToList();
+            replaced.Clear();
+            return ItemViews(list, made);
+        }
+
+        /// <summary>The item views of a list, laid out at the list's width when they change.</summary>
+        private IEnumerable<Element> ItemViews(View list, List<View> views)
+        {
+            if (_itemViews.TryGetValue(list, out var old) && old.SequenceEqual(views))
                 return old;
             foreach (var view in views)
             {
@@ -299,7 +332,7 @@ namespace Stubs.AndroidHost
                 {
                     string Texts(Func<Element, bool> which) => string.Join(" ", inner.Where(which).Select(Text).Where(t => !string.IsNullOrEmpty(t)));
                     var texts = Texts(e => e is not Xamarin.Forms.Image);
-                    line = ("tile", texts.Length > 0 ? texts : AutomationProperties.GetName(element) ?? Texts(e => e is Xamarin.Forms.Image));
+                    line = ("tile", texts.Length > 0 ? texts : Platform.GetRenderer((VisualElement)element)?.View.ContentDescription ?? AutomationProperties.GetName(element) ?? Texts(e => e is Xamarin.Forms.Image));
                     descend = false;
                 }
             }
@@ -400,7 +433,8 @@ namespace Stubs.AndroidHost
             if (!Enabled(item.Element))
                 throw new InvalidOperationException($"`{item.Text}` is disabled");
             Unfocus(item.Element);
-            foreach (var element in SelfAndAncestors(item.Element))
+            // A view that is transparent to input, or inside one, lets the touch through to the views under it.
+            foreach (var element in SelfAndAncestors(item.Element).Where(e => !SelfAndAncestors(e).OfType<VisualElement>().Any(v => v.InputTransparent)))
             {
                 switch (element)
                 {

@@ -14,6 +14,7 @@ using Xamarin.Forms.Internals;
 using AView = Android.Views.View;
 
 [assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Image), typeof(Xamarin.Forms.Platform.Android.ImageRenderer))]
+[assembly: Xamarin.Forms.ExportCell(typeof(Xamarin.Forms.Cell), typeof(Xamarin.Forms.Platform.Android.CellRenderer))]
 
 namespace Xamarin.Forms.Platform.Android
 {
@@ -286,8 +287,21 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
+    /// <summary>A view cell's native view is the one of its view's renderer.</summary>
     public class ViewCellRenderer : CellRenderer
     {
+        protected override AView GetCellCore(Cell item, AView convertView, ViewGroup parent, Context context)
+        {
+            var view = ((ViewCell)item).View;
+            return (Platform.GetRenderer(view) ?? Platform.CreateRendererWithContext(view, context)).View;
+        }
+    }
+
+    /// <summary>Makes the native view of a list's cell through the cell renderer registered for it.</summary>
+    public static class CellFactory
+    {
+        public static AView GetCell(Cell item, AView convertView, ViewGroup parent, Context context, View view) =>
+            Registrar.Registered.GetHandlerForObject<CellRenderer>(item).GetCell(item, convertView, parent, context);
     }
 }
 
@@ -315,7 +329,24 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
         protected override void OnElementChanged(ElementChangedEventArgs<NavigationPage> e)
         {
             base.OnElementChanged(e);
+            if (e.OldElement != null)
+            {
+                ((INavigationPageController)e.OldElement).PopRequested -= OnPopRequested;
+                ((INavigationPageController)e.OldElement).PopToRootRequested -= OnPopRequested;
+            }
+            if (e.NewElement != null)
+            {
+                ((INavigationPageController)e.NewElement).PopRequested += OnPopRequested;
+                ((INavigationPageController)e.NewElement).PopToRootRequested += OnPopRequested;
+            }
             UpdateToolbar();
+        }
+
+        /// <summary>The page that leaves the screen disappears before the pop completes.</summary>
+        private void OnPopRequested(object sender, Xamarin.Forms.Internals.NavigationRequestedEventArgs e)
+        {
+            Element.CurrentPage?.SendDisappearing();
+            e.Task = System.Threading.Tasks.Task.FromResult(true);
         }
 
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
