@@ -42,10 +42,14 @@ namespace Stubs.AndroidHost
 
         public bool Ended { get; private set; }
 
-        public Host(string dataDir, string device = "none")
+        /// <summary>The extras of the intent that launches the activity, as a tapped notification gives them.</summary>
+        private readonly Dictionary<string, string> _launchExtras;
+
+        public Host(string dataDir, string device = "none", Dictionary<string, string> launchExtras = null)
         {
             _dataDir = Path.GetFullPath(dataDir);
             _device = device;
+            _launchExtras = launchExtras ?? new();
             _manifest = XElement.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"));
         }
 
@@ -92,6 +96,8 @@ namespace Stubs.AndroidHost
                 _activity = (Activity)Activator.CreateInstance(activityType);
                 _activity.Application = _application;
                 _activity.Intent = new Intent("android.intent.action.MAIN");
+                foreach (var (key, value) in _launchExtras)
+                    _activity.Intent.PutExtra(key, value);
                 Activity.Lifecycle.Create(_activity, null);
                 Each(c => c.OnActivityCreated(_activity, null));
                 Activity.Lifecycle.Start(_activity);
@@ -243,11 +249,17 @@ namespace Stubs.AndroidHost
         {
             values.Remove("title", out var title);
             values.Remove("body", out var body);
-            UiThread.Run(() =>
-            {
-                var service = (Firebase.Messaging.FirebaseMessagingService)Activator.CreateInstance(_messagingService);
-                service.OnMessageReceived(new Firebase.Messaging.RemoteMessage(values, title, body));
-            });
+            UiThread.Run(() => Firebase.Messaging.FirebaseMessagingService.Deliver(_messagingService, values, title, body));
+        }
+
+        /// <summary>A tap on the oldest notification in the tray opens the activity again with its intent.</summary>
+        private void TapNotification()
+        {
+            if (!AndroidSystem.Notifications.TryDequeue(out var notification))
+                throw new InvalidOperationException("The notification tray is empty");
+            Lifecycle("pause");
+            UiThread.Run(() => Activity.Lifecycle.NewIntent(_activity, notification.Intent));
+            Lifecycle("resume");
         }
 
         /// <summary>A link opens the running activity again, as singleTask does: paused, new intent, resumed.</summary>

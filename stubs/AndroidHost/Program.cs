@@ -12,7 +12,8 @@ namespace Stubs.AndroidHost
             string Option(string name, string fallback) =>
                 args.SkipWhile(a => a != name).Skip(1).FirstOrDefault() ?? fallback;
 
-            using var host = new Host(Option("--data", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "zalrebex-data")), Option("--device", "none"));
+            using var host = new Host(Option("--data", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "zalrebex-data")), Option("--device", "none"),
+                Host.Values(Option("--extras", "")));
             Console.Write(host.Start());
             string line;
             while (!host.Ended && (line = Console.ReadLine()) != null)

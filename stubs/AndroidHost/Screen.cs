@@ -35,6 +35,7 @@ namespace Stubs.AndroidHost
         private readonly BlockingCollection<(Activity Activity, string[] Permissions, int RequestCode)> _permissionRequests = new();
         private readonly List<(string Kind, string Text, Element Element, object Target)> _items = new();
         private Page _shownPage;
+        private string _shownClipboard;
 
         /// <summary>Runs one command and returns the screen after it (or what went wrong).</summary>
         public string Execute(string line)
@@ -54,6 +55,7 @@ namespace Stubs.AndroidHost
                     case "date": UiThread.Run(() => ((DatePicker)Find(Arg(1)).Element).Date = DateTime.ParseExact(Arg(2), "yyyy-MM-dd", CultureInfo.InvariantCulture)); break;
                     case "time": UiThread.Run(() => ((TimePicker)Find(Arg(1)).Element).Time = TimeSpan.ParseExact(Arg(2), "hh\\:mm", CultureInfo.InvariantCulture)); break;
                     case "refresh": UiThread.Run(() => Refresh(Find(Rest(1)))); break;
+                    case "scroll": UiThread.Run(() => Scroll(Find(Rest(1)))); break;
                     case "answer": Answer(Rest(1)); break;
                     case "back": Back(); break;
                     case "up": UiThread.Run(Up); break;
@@ -61,8 +63,10 @@ namespace Stubs.AndroidHost
                     case "scan": Scan(Rest(1)); break;
                     case "rfid": Rfid(Arg(1), parts.Length > 2 ? double.Parse(parts[2], CultureInfo.InvariantCulture) : -60); break;
                     case "camera": if (!Camera.Deliver(Rest(1))) throw new InvalidOperationException("The camera is not open"); break;
-                    case "push": Push(Rest(1).Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "")); break;
+                    case "push": Push(Values(Rest(1))); break;
+                    case "notification": TapNotification(); break;
                     case "link": Link(Rest(1)); break;
+                    case "network": AndroidSystem.Network = Arg(1) is "wifi" or "mobile" or "none" ? parts[1] : throw new ArgumentException("`network` is wifi, mobile or none"); break;
                     case "pause": case "resume": Lifecycle(parts[0]); break;
                     case "wait": System.Threading.Thread.Sleep(int.Parse(Arg(1), CultureInfo.InvariantCulture)); break;
                     case "screen": break;
@@ -77,6 +81,10 @@ namespace Stubs.AndroidHost
             }
             return Screen();
         }
+
+        /// <summary>KEY=VALUE pairs apart by spaces.</summary>
+        public static Dictionary<string, string> Values(string text) =>
+            text.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "");
 
         /// <summary>The app's log lines since the last call, as logcat shows them.</summary>
         private static IEnumerable<string> Logcat()
@@ -203,6 +211,12 @@ namespace Stubs.AndroidHost
                 sb.Append($"permission: allow {AndroidSystem.PackageName} {string.Join(", ", _permissionRequests.First().Permissions.Select(p => p.Split('.').Last()))}? [Allow] [Deny]\n");
             if (Camera.IsWaiting)
                 sb.Append("camera: waiting for a picture (camera FILE)\n");
+            foreach (var notification in AndroidSystem.Notifications)
+                sb.Append("notification: ").Append(notification.Title).Append(" | ").Append(notification.Text).Append('\n');
+            if (AndroidSystem.Clipboard != _shownClipboard)
+                sb.Append("clipboard: ").Append(_shownClipboard = AndroidSystem.Clipboard).Append('\n');
+            while (AndroidSystem.Announcements.TryDequeue(out var announcement))
+                sb.Append("announced: ").Append(announcement).Append('\n');
             while (AndroidSystem.Toasts.TryDequeue(out var toast))
                 sb.Append("toast: ").Append(toast).Append('\n');
             while (AndroidSystem.Sounds.TryDequeue(out var sound))
@@ -573,6 +587,15 @@ namespace Stubs.AndroidHost
                     if (!FormsAppCompatActivity.CancelDialog())
                         _activity.OnBackPressed();
                 });
+        }
+
+        /// <summary>Scrolling a list to its end reaches its remaining-items threshold, where it has one.</summary>
+        private static void Scroll((string Kind, string Text, Element Element, object Target) item)
+        {
+            if (SelfAndAncestors(item.Element).OfType<ItemsView>().FirstOrDefault() is not { } list)
+                throw new InvalidOperationException($"`{item.Text}` does not scroll");
+            if (list.RemainingItemsThreshold >= 0)
+                list.SendRemainingItemsThresholdReached();
         }
 
         /// <summary>The toolbar's up arrow, through the listener the navigation renderer set on it.</summary>

@@ -40,15 +40,16 @@ namespace Rg.Plugins.Popup.Services
                 return Task.CompletedTask;
             }
 
-            public Task PopAsync(bool animate = true)
+            /// <summary>The popup closes after the caller's current work, as the real one does after its animation.</summary>
+            public async Task PopAsync(bool animate = true)
             {
                 if (_stack.Count == 0)
                     throw new System.IndexOutOfRangeException("No popup page in the stack");
                 var page = _stack[_stack.Count - 1];
-                _stack.RemoveAt(_stack.Count - 1);
+                await Task.Yield();
+                _stack.Remove(page);
                 page.SendDisappearing();
                 page.Parent = null;
-                return Task.CompletedTask;
             }
         }
     }

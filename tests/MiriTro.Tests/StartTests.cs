@@ -23,6 +23,17 @@ namespace MiriTro.Tests
         }
 
         [Fact]
+        public void AServerIsEditedFromTheMenuOfItsTilesLongPress()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none",
+                "tap 2", "answer Log Out", "longpress 4", "answer Edit Server", "type 3 Office", "tap Update Server"));
+
+            Assert.Contains("action sheet: Options | [Delete Server] [Duplicate Server] [Edit Server] [Forgot Password] [Cancel]", screens[3]);
+            Assert.Contains("tile alice@Office", screens[6]);
+        }
+
+        [Fact]
         public void AFailedStartShowsTheAppsAlert()
         {
             var data = AndroidHostRun.NewDataFolder();

@@ -1,6 +1,7 @@
 // The Android system as the host sets it up and reads it back: the device profile, the app's
 // package and data folders, the granted permissions, and what the app asks the system to do
-// (started activities, toasts, sounds, log lines, clipboard), recorded for the host to show.
+// (started activities, toasts, sounds, log lines, clipboard, notifications), recorded for the host
+// to show.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -47,7 +48,8 @@ namespace Stubs
         public static ConcurrentQueue<Android.Content.Intent> StartedActivities { get; } = new();
         public static string Clipboard { get; set; }
         public static ConcurrentQueue<string> Announcements { get; } = new();
-        public static List<(string Id, string Name)> NotificationChannels { get; } = new();
+        /// <summary>The notifications posted to the tray and not yet tapped, each with the intent a tap starts.</summary>
+        public static ConcurrentQueue<(string Title, string Text, Android.Content.Intent Intent)> Notifications { get; } = new();
 
         /// <summary>Set when the app asks for its process to be killed; the host ends then.</summary>
         public static bool Killed { get; set; }

@@ -198,23 +198,15 @@ namespace Android.App
 {
     public enum NotificationImportance
     {
-        Low = 2,
-        Default = 3,
-        High = 4
+        Default = 3
     }
 
     public class NotificationChannel : Java.Lang.Object
     {
         public NotificationChannel(string id, string name, NotificationImportance importance)
         {
-            Id = id;
-            Name = name;
-            Importance = importance;
         }
 
-        public string Id { get; }
-        public string Name { get; }
-        public NotificationImportance Importance { get; }
         public string Description { get; set; }
     }
 
@@ -222,11 +214,6 @@ namespace Android.App
     {
         public void CreateNotificationChannel(NotificationChannel channel)
         {
-            lock (Stubs.AndroidSystem.NotificationChannels)
-            {
-                Stubs.AndroidSystem.NotificationChannels.RemoveAll(c => c.Id == channel.Id);
-                Stubs.AndroidSystem.NotificationChannels.Add((channel.Id, channel.Name));
-            }
         }
     }
 }

@@ -1,5 +1,7 @@
 // Stand-in for Firebase Cloud Messaging and Google Play Services: the device's messaging token,
-// and the push messages the host delivers (FirebaseCloud.Deliver).
+// and the push messages the host delivers (FirebaseMessagingService.Deliver): a message with a
+// notification that arrives while the app is not in the foreground goes to the notification tray,
+// any other to the app's messaging service.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -10,6 +12,20 @@ namespace Firebase.Messaging
 {
     public class FirebaseMessagingService : Android.App.Service
     {
+        /// <summary>Delivers a push message as Firebase does, to the tray or to the app's messaging service of the given class.</summary>
+        public static void Deliver(Type service, IDictionary<string, string> data, string title, string body)
+        {
+            if ((title != null || body != null) && Android.App.ActivityManager.ProcessImportance != Android.App.Importance.Foreground)
+            {
+                var intent = new Intent("android.intent.action.MAIN");
+                foreach (var (key, value) in data)
+                    intent.PutExtra(key, value);
+                AndroidSystem.Notifications.Enqueue((title, body, intent));
+                return;
+            }
+            ((FirebaseMessagingService)Activator.CreateInstance(service)).OnMessageReceived(new RemoteMessage(data, title, body));
+        }
+
         public virtual void OnNewToken(string token)
         {
         }

@@ -15,6 +15,7 @@ using AView = Android.Views.View;
 
 [assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Image), typeof(Xamarin.Forms.Platform.Android.ImageRenderer))]
 [assembly: Xamarin.Forms.ExportCell(typeof(Xamarin.Forms.Cell), typeof(Xamarin.Forms.Platform.Android.CellRenderer))]
+[assembly: Xamarin.Forms.ExportImageSourceHandler(typeof(Xamarin.Forms.StreamImageSource), typeof(Xamarin.Forms.Platform.Android.StreamImagesourceHandler))]
 
 namespace Xamarin.Forms.Platform.Android
 {
@@ -217,6 +218,19 @@ namespace Xamarin.Forms.Platform.Android
             var source = Element?.Source;
             var handler = source == null ? null : Registrar.Registered.GetHandlerForObject<IImageViewHandler>(source);
             return handler?.LoadImageAsync(source, Control) ?? System.Threading.Tasks.Task.CompletedTask;
+        }
+    }
+
+    /// <summary>A picture from a stream is decoded into the image view.</summary>
+    public sealed class StreamImagesourceHandler : IImageViewHandler
+    {
+        public async System.Threading.Tasks.Task LoadImageAsync(ImageSource imagesource, ImageView imageView, System.Threading.CancellationToken cancelationToken = default)
+        {
+            using var stream = await ((IStreamImageSource)imagesource).GetStreamAsync(cancelationToken);
+            using var data = new System.IO.MemoryStream();
+            await stream.CopyToAsync(data, cancelationToken);
+            if (await global::Android.Graphics.BitmapFactory.DecodeByteArrayAsync(data.ToArray(), 0, (int)data.Length) is { } bitmap)
+                imageView.SetImageDrawable(new global::Android.Graphics.Drawables.BitmapDrawable(imageView.Resources, bitmap));
         }
     }
 
