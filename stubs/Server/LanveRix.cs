@@ -192,6 +192,8 @@ namespace Stubs.Server
         private JObject Login(Call call)
         {
             var user = CheckUser(call.Token);
+            if (Convert.ToInt32(user["MustChangePassword"]) != 0)
+                throw new Fault("ChangePasswordFault", "Password change required");
             var sessionID = Guid.NewGuid().ToString();
             var userSessionID = Convert.ToInt32(_store.Scalar("SELECT COALESCE(MAX(UserSessionID), 0) + 1 FROM Sessions"));
             _store.Execute("INSERT INTO Sessions (SessionID, UserSessionID, UserName, DeviceID, PushNotificationDestination, Created, LastSeen) VALUES (@id, @usid, @user, @device, @push, @now, @now)",
@@ -215,12 +217,12 @@ namespace Stubs.Server
                 ["DatabaseName"] = server["DatabaseName"],
                 ["EmployeeID"] = Convert.ToInt32(user["EmployeeID"]),
                 ["UserID"] = Convert.ToInt32(user["ID"]),
-                ["LanguageID"] = 1,
+                ["LanguageID"] = _app.Languages.Select((l, i) => (l, i)).FirstOrDefault(p => string.Equals(p.l.Value<string>("Name"), user["LanguageName"].ToString(), StringComparison.OrdinalIgnoreCase)).i + 1,
                 ["LanguageName"] = user["LanguageName"].ToString(),
-                ["TimezoneID"] = 0,
-                ["SchedulingServiceCenterID"] = 0,
-                ["RentalServiceCenterID"] = 0,
-                ["ServiceShopID"] = 0
+                ["TimezoneID"] = Convert.ToInt32(user["TimezoneID"]),
+                ["SchedulingServiceCenterID"] = Convert.ToInt32(user["SchedulingServiceCenterID"]),
+                ["RentalServiceCenterID"] = Convert.ToInt32(user["RentalServiceCenterID"]),
+                ["ServiceShopID"] = Convert.ToInt32(user["ServiceShopID"])
             };
         }
 
@@ -230,14 +232,16 @@ namespace Stubs.Server
             return null;
         }
 
+        /// <summary>A user who must change the password may do so before a session is granted; others in a session.</summary>
         private object ChangePassword(Call call)
         {
-            InSession(call);
-            CheckUser(call.Token);
+            var user = CheckUser(call.Token);
+            if (Convert.ToInt32(user["MustChangePassword"]) == 0)
+                InSession(call);
             var password = Crypto.DecryptText(call.String("EncryptedPassword"));
             if (password.Length < (_app.Server.Value<int?>("MinPasswordLength") ?? 4))
                 throw new Fault("GenericFault", "The password is too short", new JObject { ["Title"] = "Change password", ["Message"] = $"A password needs at least {_app.Server.Value<int?>("MinPasswordLength") ?? 4} characters" });
-            _store.Execute("UPDATE Users SET PasswordHash = @hash WHERE UserName = @user", Store.Args(("hash", HashPassword(password)), ("user", call.UserName)));
+            _store.Execute("UPDATE Users SET PasswordHash = @hash, MustChangePassword = 0 WHERE UserName = @user", Store.Args(("hash", HashPassword(password)), ("user", user["UserName"])));
             return null;
         }
 

@@ -74,8 +74,9 @@ namespace MiriTro.Managers
         }
 
         /// <summary>
-        /// Result stays Undefined if the form could not be created. Waiting happens only when the
-        /// page was actually pushed.
+        /// A form that could not be created or was vetoed by its load events ends as cancelled, so
+        /// whoever waits for its close goes on. Waiting happens only when the page was actually
+        /// pushed.
         /// </summary>
         private async Task<FormResult> OpenForm(string itemID, string formName, bool waitForClose, Dictionary<string, object> initVariables)
         {
@@ -91,11 +92,15 @@ namespace MiriTro.Managers
                 retVal.ResultObject = resultObject;
                 // SetResult throws if the close callback runs a second time.
                 retVal.ClosedCompletionSource.SetResult(null);
-            }, initVariables) && waitForClose)
+            }, initVariables))
             {
-                // Skipped when creation failed, since the callback would then never fire and this
-                // would hang.
-                await retVal.ClosedCompletionSource.Task;
+                if (waitForClose)
+                    await retVal.ClosedCompletionSource.Task;
+            }
+            else if (!retVal.ClosedCompletionSource.Task.IsCompleted)
+            {
+                retVal.Result = FormResults.Cancelled;
+                retVal.ClosedCompletionSource.SetResult(null);
             }
 
             return retVal;

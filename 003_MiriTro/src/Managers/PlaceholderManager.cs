@@ -446,11 +446,13 @@ namespace MiriTro.Managers
                     if (jsonpld == null)
                         throw new Exception("No payload data available");
 
-                    // Simple values are returned as strings, anything else as the JSON token
-                    if (jsonpld["Data"] is JValue)
-                        return jsonpld.Value<string>("Data");
+                    // Simple values are returned as strings, anything else as the JSON token. A
+                    // picker names its value PropertyValue.
+                    var data = jsonpld["Data"] ?? jsonpld["PropertyValue"];
+                    if (data is JValue)
+                        return data.Value<string>();
                     else
-                        return jsonpld["Data"];
+                        return data;
                 }
                 else
                     throw new Exception("Invalid object named: " + parameters[0]?.ToString());

@@ -263,9 +263,9 @@ namespace MiriTro.Managers
                         {
                             return false;
                         }
-                        // HandlerParameters is optional, and without it the handler receives null.
-                        // Only an Error result counts as a failure.
-                        var handlerParameters = handlerParametersElement?.Elements("HandlerParameter")?.Select(p => p.Value)?.ToArray();
+                        // HandlerParameters is optional, and without it the handler receives no
+                        // arguments. Only an Error result counts as a failure.
+                        var handlerParameters = handlerParametersElement?.Elements("HandlerParameter")?.Select(p => p.Value)?.ToArray() ?? new string[0];
                         var handlerResult = await handlerManager.InvokeHandler(NullMiriTroEntity.Value, context: null, handlerNameElement.Value, handlerParameters);
                         if (handlerResult == HandlerManager.HandlerResults.Error)
                         {

@@ -107,19 +107,20 @@ namespace MiriTro.Managers
 
 		public async Task PerformLogin(IMiriTroPage miriTroPage, IServer server, CancellationToken cancellationToken = default)
 		{
-			// When a session already exists, the login is skipped and the main menu is shown
-			// directly.
-			if (LoginSession == null)
-			{
-				ActiveServer = server;
-
-				await TryPromptForCredentials(miriTroPage, cancellationToken);
-
-				// Activates the active server
-				await LoginActiveServer(true, false, true, cancellationToken);
-			}
 			try
 			{
+				// When a session already exists, the login is skipped and the main menu is shown
+				// directly.
+				if (LoginSession == null)
+				{
+					ActiveServer = server;
+
+					await TryPromptForCredentials(miriTroPage, cancellationToken);
+
+					// Activates the active server
+					await LoginActiveServer(true, false, true, cancellationToken);
+				}
+
 				await MainMenuPage.Show();
 			}
 			catch (RestfulException exc)

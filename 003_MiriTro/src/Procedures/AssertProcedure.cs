@@ -15,9 +15,9 @@ namespace MiriTro.Procedures
       // Evaluate
       if (!Evaluate(context, objectProcedure, parameters))
       {
-        string lhs = parameters.GetParam<string>(0, true);
-        string op = parameters.GetParam<string>(1, true);
-        string rhs = parameters.GetParam<string>(2, true);
+        string lhs = parameters.GetParam<string>(1, true);
+        string op = parameters.GetParam<string>(2, true);
+        string rhs = parameters.GetParam<string>(3, true);
 
         // Failed
         throw new Exception("Failed: " + lhs + " " + op + " " + rhs);

@@ -62,7 +62,7 @@ namespace MiriTro.Procedures
       try
       {
         var cryptoService = DependencyService.Get<IDESCryptoService>();
-        byte[] salt = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+        byte[] salt = new byte[] { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF };
         byte[] password = Encoding.UTF8.GetBytes(key.Substring(0, 8));
         byte[] encrypted = System.Convert.FromBase64String(encryptedString);
         byte[] decrypted = cryptoService.Decrypt(encrypted, password, salt);

@@ -222,6 +222,7 @@ namespace MiriTro.UI
 				DialogResult.Yes => Managers.LocalizationManager.t("Yes"),
 				DialogResult.No => Managers.LocalizationManager.t("No"),
 				DialogResult.Abort => Managers.LocalizationManager.t("Abort"),
+				DialogResult.Ignore => Managers.LocalizationManager.t("Ignore"),
 				_ => string.Empty,
 			};
 		}

@@ -5,7 +5,12 @@ CREATE TABLE Users (
     PasswordHash TEXT NOT NULL,
     EmployeeID INTEGER NOT NULL,
     LanguageName TEXT NOT NULL DEFAULT 'English',
+    TimezoneID INTEGER NOT NULL DEFAULT 0,
+    SchedulingServiceCenterID INTEGER NOT NULL DEFAULT 0,
+    RentalServiceCenterID INTEGER NOT NULL DEFAULT 0,
+    ServiceShopID INTEGER NOT NULL DEFAULT 0,
     Email TEXT,
+    MustChangePassword INTEGER NOT NULL DEFAULT 0,
     Disabled INTEGER NOT NULL DEFAULT 0
 );
 CREATE TABLE Sessions (

@@ -1,7 +1,9 @@
 -- Replacement server: the sample data every job of the client runs against.
-INSERT INTO Users (UserName, PasswordHash, EmployeeID, Email) VALUES
-    ('alice', 'pbkdf2-sha256$100000$bGFudmVyaXgtYWxpY2UtMQ==$NFq6zbfOf/k8hf1se60xPhpr5dclRi2zwM0KUMOYHsU=', 1, 'alice@example.com'),
-    ('bob', 'pbkdf2-sha256$100000$bGFudmVyaXgtYm9iLTAwMQ==$u8/9A7qZxOofMfAeBsmRBqyBYNk2sB1PFa68klV64PU=', 2, 'bob@example.com');
+-- carol must change her password at her next login; bob works in German.
+INSERT INTO Users (UserName, PasswordHash, EmployeeID, LanguageName, TimezoneID, SchedulingServiceCenterID, RentalServiceCenterID, ServiceShopID, Email, MustChangePassword) VALUES
+    ('alice', 'pbkdf2-sha256$100000$bGFudmVyaXgtYWxpY2UtMQ==$NFq6zbfOf/k8hf1se60xPhpr5dclRi2zwM0KUMOYHsU=', 1, 'English', 35, 10, 20, 30, 'alice@example.com', 0),
+    ('bob', 'pbkdf2-sha256$100000$bGFudmVyaXgtYm9iLTAwMQ==$u8/9A7qZxOofMfAeBsmRBqyBYNk2sB1PFa68klV64PU=', 2, 'Deutsch', 36, 11, 21, 31, 'bob@example.com', 0),
+    ('carol', 'pbkdf2-sha256$100000$bGFudmVyaXgtY2Fyb2wtMQ==$d6VwlXnFZYt5PmVT5xVmDUiWT45TNo6oP2AesvJJUTg=', 3, 'English', 35, 10, 20, 30, 'carol@example.com', 1);
 INSERT INTO Settings (Key, Value) VALUES
     ('DefaultWarehouse', 'Main'),
     ('ScanPrefix', 'SC-');

@@ -273,6 +273,9 @@ namespace MiriTro.UI.Objects
             IsVisible = true;
             TextColor = Color.Black;
             IsEnabled = Helpers.DefaultEnabledValue;
+            // The tap handling follows the first state too, which raises no change when it is the
+            // value IsEnabled already has.
+            OnPropertyChanged(nameof(IsEnabled));
             _textBox.Masked = this.IsPermissionMasked();
             // The lookup mode is used only when the server supports picker click events and this
             // object defines a Click event.

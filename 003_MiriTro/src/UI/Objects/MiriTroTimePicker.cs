@@ -110,6 +110,7 @@ namespace MiriTro.UI.Objects
             IsVisible = true;
             _timePicker.TextColor = Color.Black;
             IsEnabled = Helpers.DefaultEnabledValue;
+            UpdateGestures();
         }
 
         private async void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
