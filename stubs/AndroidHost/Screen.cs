@@ -346,7 +346,9 @@ namespace Stubs.AndroidHost
                 {
                     string Texts(Func<Element, bool> which) => string.Join(" ", inner.Where(which).Select(Text).Where(t => !string.IsNullOrEmpty(t)));
                     var texts = Texts(e => e is not Xamarin.Forms.Image);
-                    line = ("tile", texts.Length > 0 ? texts : Platform.GetRenderer((VisualElement)element)?.View.ContentDescription ?? AutomationProperties.GetName(element) ?? Texts(e => e is Xamarin.Forms.Image));
+                    var spoken = Platform.GetRenderer((VisualElement)element)?.View.ContentDescription;
+                    line = ("tile", texts.Length == 0 ? spoken ?? AutomationProperties.GetName(element) ?? Texts(e => e is Xamarin.Forms.Image)
+                        : spoken?.StartsWith(texts + ", ") == true ? $"{texts} ({spoken.Substring(texts.Length + 2)})" : texts);
                     descend = false;
                 }
             }
@@ -435,7 +437,7 @@ namespace Stubs.AndroidHost
 
         /// <summary>
         /// A touch reaches the view under it and goes up to the first one that takes it: a toolbar
-        /// item, a button, a switch, a field, a list item, a gesture or a touch effect.
+        /// item, a button, a switch, an editable field, a list item, a gesture or a touch effect.
         /// </summary>
         private void Tap((string Kind, string Text, Element Element, object Target) item, bool longPress)
         {
@@ -468,7 +470,7 @@ namespace Stubs.AndroidHost
                     case CheckBox c:
                         c.IsChecked = !c.IsChecked;
                         return;
-                    case InputView:
+                    case InputView { IsReadOnly: false }:
                         Focus((VisualElement)element);
                         return;
                     case Picker or DatePicker or TimePicker:

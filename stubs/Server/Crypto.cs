@@ -11,7 +11,7 @@ namespace Stubs.Server
     public static class Crypto
     {
         /// <summary>The client build's key: the same 32 characters as its EncryptionManager.</summary>
-        public static string Key { get; set; } = "YOUR_32_CHARACTER_ENCRYPTION_KEY";
+        public static string Key { get; } = "YOUR_32_CHARACTER_ENCRYPTION_KEY";
 
         private static Aes CreateAes()
         {

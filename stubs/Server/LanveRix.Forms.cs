@@ -274,7 +274,7 @@ namespace Stubs.Server
                     17 => TreeData(request, panel, obj, request.Value(panel, "ParentNodeItemID") ?? "0"),
                     20 when field != null => Convert.ToInt64(value ?? 0L) != 0 ? "1" : "0",
                     30 when field != null => value == null ? null : $"{PanelTable(request, panel)}:{request.ItemID}",
-                    _ when field != null => value == null ? "" : Convert.ToString(value, CultureInfo.InvariantCulture),
+                    _ when field != null => value == null ? JValue.CreateNull() : Convert.ToString(value, CultureInfo.InvariantCulture),
                     1 or 2 or 26 or 27 or 32 or 38 or 57 or 89 when AppData.Property(obj, Sql) != null => Scalar(Rows(request, panel, obj)),
                     _ => null
                 };

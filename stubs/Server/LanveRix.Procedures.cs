@@ -61,8 +61,8 @@ namespace Stubs.Server
         /// <summary>
         /// Runs the handler's steps from where its session stands: Sql steps run with the values as
         /// parameters (Into keeps a result), If steps test a value, Action steps answer the client.
-        /// Actions that need an answer (with a Key) end the round; the client calls again with its
-        /// response. Success or Error ends the handler.
+        /// Actions that need an answer (with a Key), and progress reports, end the round; the client
+        /// calls again with its response. Success or Error ends the handler.
         /// </summary>
         private JObject InvokeHandler(Call call)
         {
@@ -134,7 +134,8 @@ namespace Stubs.Server
                     var type = filled.Value<string>("HandlerActionType");
                     if (type is "HandlerActionSuccess" or "HandlerActionError")
                         return Answer(filled, true);
-                    if (ContinueActions.Contains(type) && filled.Value<string>("Key") != null)
+                    // The client goes on after a progress report by calling again, so it ends the round too.
+                    if (ContinueActions.Contains(type) && (filled.Value<string>("Key") != null || type == "HandlerActionReportProgress"))
                         return Answer(filled, false);
                     actions.Add(filled);
                 }

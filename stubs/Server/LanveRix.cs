@@ -49,7 +49,6 @@ namespace Stubs.Server
             _store = store;
             _app = app;
             _dataFolder = dataFolder;
-            Crypto.Key = app.Server.Value<string>("EncryptionKey") ?? Crypto.Key;
         }
 
         public async Task HandleAsync(HttpContext http)
@@ -115,13 +114,21 @@ namespace Stubs.Server
                     break;
                 case StreamedResult streamed:
                     http.Response.ContentType = "application/json; charset=utf-8";
-                    await http.Response.WriteAsync("Working\nRESULT:\n" + streamed.Session.ToString(Formatting.None));
+                    await http.Response.WriteAsync(string.Concat(Progress(streamed.Session["ResultAction"]).Select(p => p + "\n")) + "RESULT:\n" + streamed.Session.ToString(Formatting.None));
                     break;
                 default:
                     await WriteJsonAsync(http, result == null ? JValue.CreateNull() : JToken.FromObject(result));
                     break;
             }
         }
+
+        /// <summary>The progress steps that an answer of the handler reports, a line each.</summary>
+        private static IEnumerable<string> Progress(JToken action) => action?.Value<string>("HandlerActionType") switch
+        {
+            "HandlerActionReportProgress" => new[] { $"Progress {action["Value"]}" },
+            "HandlerActionCollection" => action["Actions"].SelectMany(Progress),
+            _ => Enumerable.Empty<string>()
+        };
 
         private static Task WriteJsonAsync(HttpContext http, JToken json)
         {
@@ -255,7 +262,7 @@ namespace Stubs.Server
             var pin = RandomNumberGenerator.GetInt32(0, 1000000).ToString("D6", CultureInfo.InvariantCulture);
             _store.Execute("INSERT OR REPLACE INTO Pins (UserName, Pin, Expires) VALUES (@user, @pin, @expires)",
                 Store.Args(("user", user["UserName"]), ("pin", pin), ("expires", DateTime.UtcNow.AddMinutes(15).ToString("o", CultureInfo.InvariantCulture))));
-            Console.WriteLine($"mail to {user["Email"]}: your PIN is {pin} (link: /pin?pin={pin})");
+            Console.WriteLine($"mail to {user["Email"]}: your PIN is {pin} (link: zalrebex://app/pin?pin={pin})");
             return null;
         }
 
