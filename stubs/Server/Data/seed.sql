@@ -21,3 +21,5 @@ INSERT INTO Folders (ID, ParentID, Name) VALUES
     (1, NULL, 'Documents'), (2, 1, 'Contracts'), (3, 1, 'Invoices'), (4, NULL, 'Pictures'), (5, 2, '2025');
 INSERT INTO Push_Notification_Destinations (UserName, Title, Body) VALUES
     ('alice', 'Welcome', 'Your account is ready');
+WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 25)
+INSERT INTO Scans (Code, Scanned) SELECT printf('SC-%04d', i), datetime('2026-01-01', '+' || i || ' minutes') FROM n;
