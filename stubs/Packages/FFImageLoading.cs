@@ -14,8 +14,6 @@ namespace FFImageLoading.Cache
 {
     public enum CacheType
     {
-        Memory,
-        Disk,
         All
     }
 }

@@ -28,7 +28,8 @@ namespace Xamarin.Essentials
 
     public static class DeviceInfo
     {
-        public static string VersionString => Environment.OSVersion.Version.ToString();
+        /// <summary>The device's Android release, which the Android half sets at Platform.Init.</summary>
+        public static string VersionString { get; internal set; }
     }
 
     public class FileResult

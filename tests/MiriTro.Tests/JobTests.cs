@@ -157,7 +157,7 @@ namespace MiriTro.Tests
                 "type 2 secret", "type 3 abc", "type 4 abc", "tap 5", "answer OK", "type 3 better1", "type 4 better1", "tap 5", "answer OK"));
 
             Assert.Contains("alert: Change password | A password needs at least 4 characters", screens[7]);
-            Assert.Contains("alert:", screens[11]);
+            Assert.Contains("alert: Password Changed | Password changed successfully", screens[11]);
             Assert.Contains("== Main Menu ==", AndroidHostRun.Run(AndroidHostRun.NewDataFolder(), "none", FormTests.AddServer(server, "alice", "better1")));
         }
 

@@ -15,7 +15,6 @@ namespace Android.App
     {
         public ScreenOrientation ScreenOrientation { get; set; }
         public LaunchMode LaunchMode { get; set; }
-        public bool MainLauncher { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -40,16 +39,11 @@ namespace Android.App
 
     public enum Result
     {
-        Canceled = 0,
-        Ok = -1,
-        FirstUser = 1
     }
 
     public enum Importance
     {
         Foreground = 100,
-        Visible = 200,
-        Service = 300,
         Cached = 400
     }
 
@@ -131,14 +125,6 @@ namespace Android.App
         {
         }
 
-        protected virtual void OnStop()
-        {
-        }
-
-        protected virtual void OnDestroy()
-        {
-        }
-
         public virtual void OnBackPressed() => Finish();
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
@@ -164,9 +150,7 @@ namespace Android.App
             public static void Start(Activity activity) => activity.OnStart();
             public static void Resume(Activity activity) => activity.OnResume();
             public static void Pause(Activity activity) => activity.OnPause();
-            public static void Stop(Activity activity) => activity.OnStop();
             public static void NewIntent(Activity activity, Intent intent) => activity.OnNewIntent(intent);
-            public static void ActivityResult(Activity activity, int requestCode, Result resultCode, Intent data) => activity.OnActivityResult(requestCode, resultCode, data);
         }
     }
 

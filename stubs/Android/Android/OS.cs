@@ -21,8 +21,7 @@ namespace Android.OS
     {
         Lollipop = 21,
         M = 23,
-        O = 26,
-        Tiramisu = 33
+        O = 26
     }
 
     public static class Build

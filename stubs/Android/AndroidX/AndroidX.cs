@@ -14,7 +14,6 @@ namespace AndroidX.AppCompat.App
     public static class AppCompatDelegate
     {
         public const int ModeNightNo = 1;
-        public const int ModeNightYes = 2;
 
         public static int DefaultNightMode { get; set; } = -1;
     }

@@ -95,9 +95,6 @@ namespace Stubs.JavaVM
                 _objects.TryRemove(handle, out _);
         }
 
-        /// <summary>Number of live local references, for checking that callers release theirs.</summary>
-        public static int LocalCount => _locals.Count;
-
         public static IntPtr ToHandle(object value) => value switch
         {
             null => IntPtr.Zero,

@@ -1,6 +1,6 @@
 // The Android halves of package stand-ins: Xamarin.Essentials' Platform, the FFImageLoading and
-// Rg.Plugins.Popup start-up calls, and MSAL's Android-only AuthenticationContinuationHelper, which
-// hands interactive sign-in results back to the sign-in that waits for them.
+// Rg.Plugins.Popup start-up calls, and MSAL's Android-only AuthenticationContinuationHelper (no
+// interactive sign-in runs here).
 using System;
 using Android.App;
 using Android.Content;
@@ -13,7 +13,11 @@ namespace Xamarin.Essentials
     {
         public static Activity CurrentActivity { get; private set; }
 
-        public static void Init(Activity activity, Bundle bundle) => CurrentActivity = activity;
+        public static void Init(Activity activity, Bundle bundle)
+        {
+            CurrentActivity = activity;
+            DeviceInfo.VersionString = Build.VERSION.Release;
+        }
 
         public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
         {
@@ -52,9 +56,9 @@ namespace Microsoft.Identity.Client
 {
     public static class AuthenticationContinuationHelper
     {
-        /// <summary>Raised with each activity result, for an interactive sign-in waiting for one.</summary>
-        public static event Action<int, Result, Intent> ActivityResult;
-
-        public static void SetAuthenticationContinuationEventArgs(int requestCode, Result resultCode, Intent data) => ActivityResult?.Invoke(requestCode, resultCode, data);
+        /// <summary>No interactive sign-in runs here, so no activity result is waited for.</summary>
+        public static void SetAuthenticationContinuationEventArgs(int requestCode, Result resultCode, Intent data)
+        {
+        }
     }
 }

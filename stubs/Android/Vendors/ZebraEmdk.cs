@@ -107,8 +107,7 @@ namespace Symbol.XamarinEMDK.Barcode
 
     public enum ScannerResults
     {
-        Success,
-        Failure
+        Success
     }
 
     public class ScanDataCollection : Java.Lang.Object
@@ -141,9 +140,7 @@ namespace Symbol.XamarinEMDK.Barcode
         public enum ScannerStates
         {
             Idle,
-            Waiting,
-            Scanning,
-            Disabled
+            Waiting
         }
     }
 
@@ -223,9 +220,7 @@ namespace Symbol.XamarinEMDK.Barcode
 
         public enum TriggerTypes
         {
-            Hard,
-            SoftAlways,
-            SoftOnce
+            SoftAlways
         }
 
         public class DataEventArgs : EventArgs
