@@ -14,9 +14,6 @@ namespace Stubs.Devices
         internal static readonly BlockingCollection<JavaTag> Tags = new();
         internal static readonly BlockingCollection<string> Barcodes = new();
 
-        /// <summary>False makes RFID.open() fail as it does on a device without a reader.</summary>
-        public static bool ReaderPresent { get; set; } = true;
-
         /// <summary>A tag comes into the reader's field; the running (or next) inventory reports it.</summary>
         public static void Tag(string epc, double rssi) => Tags.Add(new JavaTag(epc, rssi));
 
@@ -61,7 +58,7 @@ namespace Stubs.Devices
     internal static class JavaRFID
     {
         [JavaMember("open.()Lcom/alien/rfid/RFIDReader;")]
-        private static JavaRFIDReader Open() => AlienDevice.ReaderPresent ? new JavaRFIDReader() : throw new Java.Lang.Exception("ReaderException: no RFID reader");
+        private static JavaRFIDReader Open() => new JavaRFIDReader();
     }
 
     [JavaClass("com/alien/rfid/RFIDReader")]
