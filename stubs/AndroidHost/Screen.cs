@@ -449,8 +449,9 @@ namespace Stubs.AndroidHost
             if (!Enabled(item.Element))
                 throw new InvalidOperationException($"`{item.Text}` is disabled");
             Unfocus(item.Element);
-            // A view that is transparent to input, or inside one, lets the touch through to the views under it.
-            foreach (var element in SelfAndAncestors(item.Element).Where(e => !SelfAndAncestors(e).OfType<VisualElement>().Any(v => v.InputTransparent)))
+            // A view that is transparent to input, or inside one that cascades it, lets the touch through to the views under it.
+            foreach (var element in SelfAndAncestors(item.Element).Where(e => !(e is VisualElement { InputTransparent: true }
+                || SelfAndAncestors(e.Parent).OfType<VisualElement>().Any(v => v.InputTransparent && (v as Layout)?.CascadeInputTransparent != false))))
             {
                 switch (element)
                 {

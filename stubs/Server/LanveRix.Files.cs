@@ -212,13 +212,13 @@ namespace Stubs.Server
         {
             byte[] answer = null;
             string type = "application/octet-stream";
-            if (path == "/MobileApp/Version.txt")
-            {
-                answer = Encoding.UTF8.GetBytes(_app.Server.Value<string>("AppVersion") ?? "0.0.1");
-                type = "text/plain";
-            }
-            else if (path.StartsWith("/MobileApp/") && File.Exists(Path.Combine(Folder("MobileApp"), SafeName(path.Substring(11)))))
+            // A published update is its package and its Version.txt in the data folder's MobileApp.
+            if (path.StartsWith("/MobileApp/") && File.Exists(Path.Combine(Folder("MobileApp"), SafeName(path.Substring(11)))))
                 answer = File.ReadAllBytes(Path.Combine(Folder("MobileApp"), SafeName(path.Substring(11))));
+            else if (path == "/MobileApp/Version.txt")
+                answer = Encoding.UTF8.GetBytes(_app.Server.Value<string>("AppVersion") ?? "0.0.1");
+            if (path.EndsWith(".txt"))
+                type = "text/plain";
             else if (path.StartsWith("/Graphics/Entities/"))
                 answer = File.Exists(Path.Combine(Folder("entities"), SafeName(Uri.UnescapeDataString(path.Substring(19))))) ? File.ReadAllBytes(Path.Combine(Folder("entities"), SafeName(Uri.UnescapeDataString(path.Substring(19))))) : null;
             else if (path.StartsWith("/Graphics/"))
