@@ -338,7 +338,7 @@ namespace Stubs.AndroidHost
             if (element is VisualElement { IsVisible: false })
                 return;
             var line = Describe(element);
-            var descend = line == null || element is ListView or CollectionView;
+            var descend = line == null || element is ListView or CollectionView or RefreshView;
             if (line == null && IsTappable(element))
             {
                 var inner = Flatten(element).ToList();
@@ -397,6 +397,7 @@ namespace Stubs.AndroidHost
             CheckBox c => ("checkbox", c.IsChecked ? "checked" : "unchecked"),
             Xamarin.Forms.Image i => ("image", (Source(i.Source) ?? "") + Loaded(i)),
             ActivityIndicator { IsRunning: true } => ("busy", "…"),
+            RefreshView { IsRefreshing: true } => ("busy", "refreshing"),
             WebView w => ("html", w.Source is HtmlWebViewSource html ? HtmlText(html.Html) : (w.Source as UrlWebViewSource)?.Url ?? ""),
             ListView => ("list", ""),
             CollectionView => ("list", ""),

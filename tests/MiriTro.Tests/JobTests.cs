@@ -193,3 +193,121 @@ namespace MiriTro.Tests
         }
     }
 }
+
+namespace MiriTro.Tests
+{
+    /// <summary>The settings page and the main menu's own jobs.</summary>
+    public class SettingsJobTests
+    {
+        private static readonly string[] OpenSettings = { "tap MenuMeatballs_White.png", "answer Settings" };
+
+        [Fact]
+        public void ClearingTheCacheShowsItsSizeAsksAndRemovesTheCachedForms()
+        {
+            using var server = new ServerRun();
+            var data = Steps.LoggedIn(server);
+            AndroidHostRun.Run(data, "none", "tap Tools");
+            var cachedForm = Path.Combine(data, "cache", "WebCache", "GetFormByName_Tools.json");
+            Assert.True(File.Exists(cachedForm));
+
+            var screens = Steps.Screens(AndroidHostRun.Run(data, "none", OpenSettings.Concat(new[] { "tap Clear Cache", "answer Yes" }).ToArray()));
+            Assert.Matches("tile Clear Cache \\(\\d+\\.\\d\\dMB\\)", screens[2]);
+            Assert.Contains("alert: Clear Cache? | Do you want to clear the caches", screens[3]);
+            Assert.False(File.Exists(cachedForm));
+        }
+
+        [Fact]
+        public void VersionHistoryAndAboutShowFromTheSettingsAndTheInfoBar()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none",
+                OpenSettings.Concat(new[] { "tap Version History", "back", "tap About", "back", "back", "tap alice@LanveRix" }).ToArray()));
+
+            Assert.Matches("label Version History\\n.*label 1.0\\n.*label First version of the app.", screens[3]);
+            Assert.Matches("label About\\n(.*\\n)*.*label URL\\n.*label http://127.0.0.1:\\d+\\n.*label User Name\\n.*label alice", screens[5]);
+            Assert.Matches("label Server Description\\n.*label LanveRix stand-in", screens[8]);
+        }
+
+        [Fact]
+        public void AnUpdateTheServerPublishesIsDownloadedAndHandedToTheInstaller()
+        {
+            using var server = new ServerRun();
+            var data = Steps.LoggedIn(server);
+            Directory.CreateDirectory(Path.Combine(server.DataFolder, "MobileApp"));
+            File.WriteAllText(Path.Combine(server.DataFolder, "MobileApp", "Version.txt"), "2.0");
+            File.WriteAllBytes(Path.Combine(server.DataFolder, "MobileApp", "pelnolix.zalrebex.apk"), new byte[] { 0x50, 0x4B, 3, 4 });
+
+            var screens = Steps.Screens(AndroidHostRun.Run(data, "none",
+                new[] { "answer No" }.Concat(OpenSettings).Concat(new[] { "tap Check for update", "answer Yes", "answer Allow", "wait 1000", "screen" }).ToArray()));
+
+            Assert.Contains("alert: Update Available | An update is available", screens[0]);
+            Assert.Contains("Available Version: 2.0", screens[4]);
+            Assert.Contains("label Downloading update", screens[5]);
+            Assert.Contains("started: android.intent.action.VIEW content://pelnolix.zalrebex.fileprovider/", string.Concat(screens.Skip(6)));
+            Assert.Contains("Updates/pelnolix.zalrebex.apk application/vnd.android.package-archive", string.Concat(screens.Skip(6)));
+        }
+
+        [Fact]
+        public void DeveloperModeOpensTheTestFormWithTheSessionsValues()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none",
+                OpenSettings.Concat(Enumerable.Repeat("tap General Settings", 5)).Concat(Enumerable.Repeat("tap Developer", 5)).ToArray()));
+
+            Assert.DoesNotContain("Developer", screens[2]);
+            Assert.Contains("label Developer Mode", screens[7]);
+            Assert.Contains("== Test ==", screens[12]);
+            Assert.Contains("label Employee 1, user 1, language 1 English, time zone 35, centres 10/20, shop 30", screens[12]);
+        }
+
+        [Fact]
+        public void WifiOnlyKeepsTheAppOffMobileData()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none",
+                OpenSettings.Concat(new[] { "tap 3", "back", "network mobile", "wait 1100", "tap Tools", "answer OK", "network wifi", "wait 1100", "tap Tools" }).ToArray()));
+
+            Assert.Contains("3 tile Check Box, ON", screens[3]);
+            Assert.Contains("alert: Server Error | Server unreachable", screens[7]);
+            Assert.Contains("== Tools ==", screens[11]);
+        }
+
+        [Fact]
+        public void AutoFocusFocusesTheFormsScanBox()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none",
+                OpenSettings.Concat(new[] { "tap 6", "back", "tap Tools" }).ToArray()));
+
+            Assert.Contains("6 tile Check Box, ON", screens[3]);
+            Assert.Contains("entry (Scan a barcode) (focused)", screens[5]);
+        }
+
+        [Fact]
+        public void WhatsNewShowsAfterAnUpgrade()
+        {
+            using var server = new ServerRun();
+            var data = Steps.LoggedIn(server);
+            var settings = Path.Combine(data, "Documents", "settings.json");
+            File.WriteAllText(settings, File.ReadAllText(settings).Replace("\"LastShownVersionNotes\":\"1.0\"", "\"LastShownVersionNotes\":\"0.9\""));
+
+            var screens = Steps.Screens(AndroidHostRun.Run(data, "none", "back", "screen"));
+
+            Assert.Matches("label What's New\\n.*label Version 1.0\\n.*label First version of the app.", screens[0]);
+            Assert.DoesNotContain("What's New", screens[2]);
+        }
+
+        [Fact]
+        public void TheMainMenuIsPulledToRefreshAndAFormsBottomStripRunsItsItems()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none", "refresh Customers", "tap Tools", "tap Count", "tap Scans"));
+
+            Assert.Contains("tile 2 Customers", screens[1]);
+            Assert.DoesNotContain("busy", screens[1]);
+            Assert.Matches("tile Scans\\n\\d+ tile Count", screens[2]);
+            Assert.Contains("toast: 3 open orders", screens[3]);
+            Assert.Contains("tile Refresh row", screens[4]);
+        }
+    }
+}

@@ -10,7 +10,7 @@ namespace MiriTro.Tests
         public void StartsToTheServersPageAndOpensTheServerPage()
         {
             var output = AndroidHostRun.Run(AndroidHostRun.NewDataFolder(), "none",
-                "tap New Server", "answer On Premise Server", "back", "quit");
+                "tap New Server", "answer On Premise Server", "tap Add Server", "answer OK", "back", "quit");
 
             var screens = Regex.Split(output, "^> ", RegexOptions.Multiline);
             Assert.Contains("== Servers ==", screens[0]);
@@ -18,7 +18,8 @@ namespace MiriTro.Tests
             Assert.Contains("action sheet: Server Type | [On Premise Server] [On Premise OAuth] [Cancel]", screens[1]);
             Assert.Contains("== New Server ==", screens[2]);
             Assert.Contains("entry (URL)", screens[2]);
-            Assert.Contains("== Servers ==", screens[3]);
+            Assert.Contains("alert: Error | Must specify a URL", screens[3]);
+            Assert.Contains("== Servers ==", screens[5]);
             Assert.DoesNotContain("crash", output);
         }
 
@@ -31,6 +32,31 @@ namespace MiriTro.Tests
 
             Assert.Contains("action sheet: Options | [Delete Server] [Duplicate Server] [Edit Server] [Forgot Password] [Cancel]", screens[3]);
             Assert.Contains("tile alice@Office", screens[6]);
+        }
+
+        [Fact]
+        public void AServerIsDuplicatedAndDeletedFromTheTilesMenu()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none",
+                "tap 2", "answer Log Out", "longpress 4", "answer Duplicate Server", "back", "longpress 4", "answer Delete Server"));
+
+            Assert.Contains("== New Server ==", screens[4]);
+            Assert.Contains($"entry \"{server.Url}\"", screens[4]);
+            Assert.Contains("entry \"alice\"", screens[4]);
+            Assert.Contains("tile alice@", screens[5]);
+            Assert.DoesNotContain("tile alice@", screens[7]);
+        }
+
+        [Fact]
+        public void AnAppLinkFillsTheNewServerPage()
+        {
+            var screens = Steps.Screens(AndroidHostRun.Run(AndroidHostRun.NewDataFolder(), "none",
+                "link zalrebex://app/newserver?url=http://lanverix.example&username=bob", "wait 700", "screen"));
+
+            Assert.Contains("== New Server ==", screens[3]);
+            Assert.Contains("entry \"http://lanverix.example\"", screens[3]);
+            Assert.Contains("entry \"bob\"", screens[3]);
         }
 
         [Fact]
