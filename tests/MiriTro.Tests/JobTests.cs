@@ -89,6 +89,110 @@ namespace MiriTro.Tests
         }
 
         [Fact]
+        public void APopupMenuTakesEachBranchOfItsScript()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none", "tap Tools", "tap Menu", "answer Table", "tap Menu", "answer Cancel"));
+
+            Assert.Contains("action sheet: Choose | [Setting] [Row] [Table] [Cancel]", screens[2]);
+            Assert.Matches("label \\[\\n\\s*\\{\\n\\s*\"ID\": 1,\\n\\s*\"Name\": \"Acme Ltd\"", screens[3]);
+            Assert.Matches("label \\[\\n\\s*\\{\\n\\s*\"ID\": 1,", screens[5]);
+        }
+
+        [Fact]
+        public void InputBoxesAndThePickerAnswerOrAreCancelledAndAFailedAssertStops()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none", "tap Tools",
+                "tap Ask name", "type Name Zed", "tap OK", "tap Ask name", "tap Cancel", "tap Read label",
+                "tap Ask number", "type 42 3", "tap OK", "tap Ask number", "type 42 0", "tap OK", "answer OK", "tap Raise event",
+                "tap Pick customer", "tap Cancel"));
+
+            Assert.Contains("label Hello Zed", screens[4]);
+            Assert.Contains("label Hello Zed", screens[6]);
+            Assert.Contains("toast: Label: Hello Zed", screens[7]);
+            Assert.Contains("label Count 3", screens[10]);
+            Assert.Contains("alert: Error | Failed: 0 > 0", screens[13]);
+            Assert.Contains("toast: Label: Count 3", screens[15]);
+            Assert.Contains("tile Globex GmbH", screens[16]);
+            Assert.DoesNotContain("alert:", screens[17]);
+            Assert.Contains("entry \"Acme Ltd\" (read-only)", screens[17]);
+        }
+
+        [Fact]
+        public void ListItemsAreAddedRemovedClearedAndReloadedAndPanelsRefreshed()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none", "tap Tools",
+                "tap List", "tap Remove added", "tap Clear list", "tap Reload list", "tap Clear list", "tap Refresh", "tap Tools (Tab)"));
+
+            Assert.Contains("label Added", screens[2]);
+            Assert.DoesNotContain("label Added", screens[3]);
+            Assert.DoesNotContain("label SC-", screens[4]);
+            Assert.Contains("label SC-0025", screens[5]);
+            Assert.Contains("tile Refresh row", screens[7]);
+            Assert.Contains("label SC-0025", screens[8]);
+        }
+
+        [Fact]
+        public void ScriptsOpenAndCloseFormsAndAVetoedFormLetsTheCallerGoOn()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none", "tap Tools",
+                "tap Open customers", "back", "tap Open locked", "answer OK", "tap Read customer", "tap Close"));
+
+            Assert.Contains("== Customers ==", screens[2]);
+            Assert.Contains("alert: Invalid Versions | Invalid App Version", screens[4]);
+            Assert.Contains("== Tools ==", screens[5]);
+            Assert.Contains("toast: Customer 1", screens[6]);
+            Assert.Contains("== Main Menu ==", screens[7]);
+        }
+
+        [Fact]
+        public void AFieldIsEncryptedAndDecryptedAndTheSessionIsOpenedAgain()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none", "tap Tools",
+                "type 3 Hello World 12345", "tap Encrypt", "tap Reconnect"));
+
+            Assert.Contains("entry \"Hello World 12345\"", screens[3]);
+            lock (server.Console)
+                Assert.Equal(2, server.Console.Count(l => l.EndsWith("/api/App/Auth/v1/Login")));
+        }
+
+        [Fact]
+        public void EveryMessageBoxButtonSetAndACustomDialogAnswerTheHandler()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none", "tap Tools", "tap Dialogs",
+                "answer OK", "answer Cancel", "answer Retry", "answer Yes", "tap No", "tap Ignore", "tap Skip"));
+
+            Assert.Contains("alert: Dialogs | OK only | [OK]", screens[2]);
+            Assert.Contains("alert: Dialogs | OK or Cancel? | [OK] [Cancel]", screens[3]);
+            Assert.Contains("alert: Dialogs | Retry or Cancel? | [Retry] [Cancel]", screens[4]);
+            Assert.Contains("alert: Dialogs | Yes or No? | [Yes] [No]", screens[5]);
+            Assert.Matches("label Yes, No or Cancel\\?\\n.*tile Yes\\n.*tile No\\n.*tile Cancel", screens[6]);
+            Assert.Matches("label Abort, Retry or Ignore\\?\\n.*tile Abort\\n.*tile Retry\\n.*tile Ignore", screens[7]);
+            Assert.Matches("label Pick a custom button\\n.*tile Go\\n.*tile Skip\\n.*tile Halt", screens[8]);
+            Assert.Contains("toast: Answers 1 2 4 6 7 5 7", screens[9]);
+        }
+
+        [Fact]
+        public void NotificationActionsOpenAFormShowAMessageAndRaiseAHandler()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none", "tap Notifications",
+                "tap 1", "answer Show message", "answer OK", "tap 1", "answer Run confirm", "tap Carry on", "tap 1", "answer Open customer"));
+
+            Assert.Contains("action sheet: Options | [Open customer] [Show message] [Run confirm] [Cancel]", screens[2]);
+            Assert.Contains("alert: Notice | The warehouse closes at 6 pm", screens[3]);
+            Assert.Matches("label Carry on\\?\\n.*label Carry on with the next step\\?", screens[6]);
+            Assert.Contains("toast: Answer 1", screens[7]);
+            Assert.Contains("== Customer ==", screens[9]);
+            Assert.Contains("entry \"Acme Ltd\"", screens[9]);
+        }
+
+        [Fact]
         public void HandlerDialogueAddsACustomerAndOpensIt()
         {
             using var server = new ServerRun();
