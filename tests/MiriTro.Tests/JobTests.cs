@@ -58,6 +58,34 @@ namespace MiriTro.Tests
             Assert.Contains("tile Notifications", screens[4]);
             Assert.DoesNotContain("tile 3 Notifications", screens[4]);
         }
+
+        [Fact]
+        public void APushWhileAwayGoesToTheTrayAndItsTapOpensTheItem()
+        {
+            using var server = new ServerRun();
+            var data = Steps.LoggedIn(server);
+            var screens = Steps.Screens(AndroidHostRun.Run(data, "none", "pause", "push lanverix_id=1 lanverix_serverid=LANVERIX-STUB-1 title=Hello body=World", "notification"));
+
+            Assert.Contains("notification: Hello | World", screens[2]);
+            Assert.DoesNotContain("toast: World", screens[2]);
+            Assert.Contains("== Notifications ==", screens[3]);
+            Assert.Contains("tile Welcome Your account is ready", screens[3]);
+
+            // Tapped while the app is not running: the notification's data comes with the launch.
+            Assert.Contains("== Notifications ==", AndroidHostRun.Run(data, "none --extras \"lanverix_id=1 lanverix_serverid=LANVERIX-STUB-1\""));
+        }
+
+        [Fact]
+        public void TheZebraReaderCanBeTurnedOffInTheSettings()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server, "zebra"), "zebra", "tap MenuMeatballs_White.png", "answer Settings",
+                "tap Disable Zebra", "back", "tap Tools", "key 10036 down", "scan 4006381333931", "key 10036 up"));
+
+            Assert.Matches("label Disable Zebra Native Reader\\n\\d+ tile Check Box, ON", screens[3]);
+            Assert.Contains("entry (Scan a barcode)", screens[8]);
+            Assert.DoesNotContain("toast: Scanned", screens[8]);
+        }
     }
 
     /// <summary>Jobs driven by server handlers and procedures.</summary>
@@ -86,6 +114,16 @@ namespace MiriTro.Tests
             Assert.Contains("label {\"Name\":\"Acme Ltd\",\"Phone\":\"+49 30 1234\"}", screens[6]);
             Assert.Contains("tile Initech AG", screens[7]);
             Assert.Contains("entry \"Globex GmbH\" (read-only)", screens[8]);
+        }
+
+        [Fact]
+        public void TheCustomersScriptsGreetThroughAVariableAndCopyThePhone()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none", "tap Customers", "tap Acme", "tap Greet and save", "answer OK", "tap 1", "answer Copy phone"));
+
+            Assert.Contains("alert: Greeting | Hello Acme Ltd | [OK]", screens[3]);
+            Assert.Contains("clipboard: +49 30 1234", screens[6]);
         }
 
         [Fact]
@@ -239,17 +277,58 @@ namespace MiriTro.Tests
             using var server = new ServerRun();
             var data = Steps.LoggedIn(server);
             var screens = Steps.Screens(AndroidHostRun.Run(data, "none", "tap 2", "answer Log Out", "longpress 4", "answer Forgot Password", "tap Request PIN"));
+            Assert.Contains("== Servers ==", screens[2]);
             Assert.Contains("== Forgot Password ==", screens[4]);
-            var pin = Regex.Match(string.Join("\n", server.Console), "your PIN is (\\d{6})").Groups[1].Value;
+            string mail;
+            lock (server.Console)
+            {
+                Assert.Single(server.Console, l => l.EndsWith("/api/App/Auth/v1/Logout"));
+                mail = string.Join("\n", server.Console);
+            }
+            var pin = Regex.Match(mail, "your PIN is (\\d{6}) \\(link: (\\S+)\\)");
 
             screens = Steps.Screens(AndroidHostRun.Run(data, "none", "longpress 4", "answer Forgot Password",
                 "type 4 000000", "type 5 fresh1", "type 6 fresh1", "tap Change Password", "answer OK",
-                "type 4 " + pin, "tap Change Password", "answer OK"));
+                "link " + pin.Groups[2].Value, "tap Change Password", "answer OK"));
             Assert.Contains("alert: Reset password | The PIN is wrong or has expired", screens[6]);
+            Assert.Contains($"entry \"{pin.Groups[1].Value}\"", screens[8]);
             Assert.Contains("alert: Password Changed", screens[9]);
             Assert.Contains("== Main Menu ==", screens[10]);
 
             Assert.Contains("== Main Menu ==", AndroidHostRun.Run(AndroidHostRun.NewDataFolder(), "none", FormTests.AddServer(server, "alice", "fresh1")));
+        }
+
+        [Fact]
+        public void AUserWhoseServerRequiresANewPasswordChangesItAtLogin()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(AndroidHostRun.NewDataFolder(), "none", FormTests.AddServer(server, "carol", "carol")
+                .Concat(new[] { "answer OK", "type 2 carol", "type 3 better1", "type 4 better1", "tap 5", "answer OK" }).ToArray()));
+
+            Assert.Contains("alert: Change Password | Password change required", screens[6]);
+            Assert.Contains("== Change Password ==", screens[7]);
+            Assert.Contains("alert: Password Changed | Password changed successfully", screens[11]);
+            Assert.Contains("label carol@LanveRix stand-in", screens[12]);
+        }
+
+        [Fact]
+        public void AUserOnTheSecondLanguageSeesItsTextsAndCulture()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(AndroidHostRun.NewDataFolder(), "none", FormTests.AddServer(server, "bob", "bob")
+                .Concat(new[] { "tap Customers", "tap Acme" }).ToArray()));
+
+            Assert.Contains("== Hauptmenü ==", screens[6]);
+            Assert.Contains("date 01.04.2019", screens[8]);
+        }
+
+        [Fact]
+        public void TheAppsErrorLogReachesTheServer()
+        {
+            using var server = new ServerRun();
+            AndroidHostRun.Run(Steps.LoggedIn(server), "none", "tap Tools", "tap Ask number", "type 42 0", "tap OK", "answer OK", "back", "tap Customers");
+
+            Assert.Contains("Failed: 0 > 0", File.ReadAllText(Path.Combine(server.DataFolder, "logs", "alice.jsonl")));
         }
 
         [Fact]
