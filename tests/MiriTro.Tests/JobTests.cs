@@ -117,6 +117,20 @@ namespace MiriTro.Tests
         }
 
         [Fact]
+        public void AnOrderWithoutDeliveryTimeHasItsQuantityAdjustedOrLeftOnCancel()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none", "tap Customers", "tap Acme", "tap Orders", "tap SO-0044",
+                "tap Adjust qty", "tap Cancel", "tap Adjust qty", "type 8 7", "tap OK"));
+
+            Assert.Contains("== Order ==", screens[4]);
+            Assert.Contains("label Quantity", screens[5]);
+            Assert.DoesNotContain("alert:", screens[6]);
+            Assert.Contains("entry \"1\"", screens[6]);
+            Assert.Contains("entry \"7\"", screens[9]);
+        }
+
+        [Fact]
         public void TheCustomersScriptsGreetThroughAVariableAndCopyThePhone()
         {
             using var server = new ServerRun();
