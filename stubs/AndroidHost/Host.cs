@@ -114,18 +114,18 @@ namespace Stubs.AndroidHost
                 call(callback);
         }
 
-        /// <summary>
-        /// The C# class of a Java class name, as the lower-case package naming gives it, among the
-        /// installed app's assemblies (those built against Mono.Android).
-        /// </summary>
+        /// <summary>The classes of the installed app's assemblies (those built against Mono.Android), read once.</summary>
+        private static readonly Lazy<Type[]> AppTypes = new(() => Directory.GetFiles(AppContext.BaseDirectory, "*.dll")
+            .Select(f => Assembly.Load(AssemblyName.GetAssemblyName(f)))
+            .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == "Mono.Android"))
+            .SelectMany(a => a.GetTypes()).ToArray());
+
+        /// <summary>The C# class of a Java class name, as the lower-case package naming gives it.</summary>
         private static Type JavaType(string javaName)
         {
             var dot = javaName.LastIndexOf('.');
             var (package, name) = (javaName.Substring(0, dot), javaName.Substring(dot + 1));
-            return Directory.GetFiles(AppContext.BaseDirectory, "*.dll").Select(f => AssemblyName.GetAssemblyName(f)).Select(Assembly.Load)
-                .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == "Mono.Android"))
-                .SelectMany(a => a.GetTypes())
-                .First(t => t.Name == name && string.Equals(t.Namespace, package, StringComparison.OrdinalIgnoreCase));
+            return AppTypes.Value.First(t => t.Name == name && string.Equals(t.Namespace, package, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>The app's resources: the files under res/ and the ids aapt gave them.</summary>
@@ -257,16 +257,16 @@ namespace Stubs.AndroidHost
         {
             if (!AndroidSystem.Notifications.TryDequeue(out var notification))
                 throw new InvalidOperationException("The notification tray is empty");
-            Lifecycle("pause");
-            UiThread.Run(() => Activity.Lifecycle.NewIntent(_activity, notification.Intent));
-            Lifecycle("resume");
+            OpenAgain(notification.Intent);
         }
 
-        /// <summary>A link opens the running activity again, as singleTask does: paused, new intent, resumed.</summary>
-        private void Link(string url)
+        private void Link(string url) => OpenAgain(new Intent(Intent.ActionView, Android.Net.Uri.Parse(url)));
+
+        /// <summary>An intent opens the running activity again, as singleTask does: paused, new intent, resumed.</summary>
+        private void OpenAgain(Intent intent)
         {
             Lifecycle("pause");
-            UiThread.Run(() => Activity.Lifecycle.NewIntent(_activity, new Intent(Intent.ActionView, Android.Net.Uri.Parse(url))));
+            UiThread.Run(() => Activity.Lifecycle.NewIntent(_activity, intent));
             Lifecycle("resume");
         }
     }

@@ -292,6 +292,9 @@ namespace Stubs.AndroidHost
                 return set;
             });
             var old = _itemViews.TryGetValue(list, out var views) ? views : new List<View>();
+            // Each frame reads the lists: unless an item came or went or was replaced, the views stay.
+            if (replaced.Count == 0 && old.Select(v => v.BindingContext).SequenceEqual(items))
+                return old;
             var made = items.Select(item => !replaced.Contains(item) && old.FirstOrDefault(v => v.BindingContext == item) is { } view ? view : ItemView(list, item)).ToList();
             replaced.Clear();
             return ItemViews(list, made);
