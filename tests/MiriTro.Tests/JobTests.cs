@@ -196,6 +196,7 @@ namespace MiriTro.Tests
             Assert.Contains("== Customers ==", screens[2]);
             Assert.Contains("alert: Invalid Versions | Invalid App Version", screens[4]);
             Assert.Contains("== Tools ==", screens[5]);
+            Assert.Contains("toast: Locked form closed", screens[5]);
             Assert.Contains("toast: Customer 1", screens[6]);
             Assert.Contains("== Main Menu ==", screens[7]);
         }
@@ -449,12 +450,14 @@ namespace MiriTro.Tests
         {
             using var server = new ServerRun();
             var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none",
-                OpenSettings.Concat(Enumerable.Repeat("tap General Settings", 5)).Concat(Enumerable.Repeat("tap Developer", 5)).ToArray()));
+                OpenSettings.Concat(Enumerable.Repeat("tap General Settings", 5)).Append("back").Concat(OpenSettings)
+                    .Concat(Enumerable.Repeat("tap Developer", 5)).ToArray()));
 
             Assert.DoesNotContain("Developer", screens[2]);
             Assert.Contains("label Developer Mode", screens[7]);
-            Assert.Contains("== Test ==", screens[12]);
-            Assert.Contains("label Employee 1, user 1, language 1 English, time zone 35, centres 10/20, shop 30", screens[12]);
+            Assert.Contains("== Main Menu ==", screens[8]);
+            Assert.Contains("== Test ==", screens[15]);
+            Assert.Contains("label Employee 1, user 1, language 1 English, time zone 35, centres 10/20, shop 30", screens[15]);
         }
 
         [Fact]

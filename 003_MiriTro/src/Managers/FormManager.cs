@@ -74,9 +74,8 @@ namespace MiriTro.Managers
         }
 
         /// <summary>
-        /// A form that could not be created or was vetoed by its load events ends as cancelled, so
-        /// whoever waits for its close goes on. Waiting happens only when the page was actually
-        /// pushed.
+        /// Result stays Undefined if the form could not be created, and whoever waits for its close
+        /// goes on. Waiting happens only when the page was actually pushed.
         /// </summary>
         private async Task<FormResult> OpenForm(string itemID, string formName, bool waitForClose, Dictionary<string, object> initVariables)
         {
@@ -99,7 +98,6 @@ namespace MiriTro.Managers
             }
             else if (!retVal.ClosedCompletionSource.Task.IsCompleted)
             {
-                retVal.Result = FormResults.Cancelled;
                 retVal.ClosedCompletionSource.SetResult(null);
             }
 

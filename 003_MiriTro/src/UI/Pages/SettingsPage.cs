@@ -373,23 +373,11 @@ namespace MiriTro.UI.Pages
                 switch (extraAction)
                 {
                     case ExtraActions.DeveloperMode:
+                        // Setting the value makes IsDeveloperMode_OnValueChanged push a fresh page
+                        // that lists the Developer section and remove this one.
                         SettingsManager.IsDeveloperMode.Value = true;
 
-                        try
-                        {
-                            // A fresh page is pushed and this one removed because
-                            // CreateSettingViews reads IsDeveloperMode only while building. The
-                            // new page lists the Developer section.
-                            await Show();
-
-                            NavigationHelper.RemovePage(this);
-
-                            toastNotification?.Show("You a now a developer", 2500);
-                        }
-                        catch
-                        {
-                            // ignored
-                        }
+                        toastNotification?.Show("You a now a developer", 2500);
 
                         break;
                     case ExtraActions.TestPage:
