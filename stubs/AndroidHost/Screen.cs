@@ -82,9 +82,10 @@ namespace Stubs.AndroidHost
             return Screen();
         }
 
-        /// <summary>KEY=VALUE pairs apart by spaces.</summary>
+        /// <summary>KEY=VALUE pairs apart by spaces; a value in double quotes keeps its spaces.</summary>
         public static Dictionary<string, string> Values(string text) =>
-            text.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "");
+            System.Text.RegularExpressions.Regex.Matches(text, "(\\S+?)(?:=(?:\"([^\"]*)\"|(\\S*)))?(?=\\s|$)")
+                .ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Success ? m.Groups[2].Value : m.Groups[3].Value);
 
         /// <summary>The app's log lines since the last call, as logcat shows them.</summary>
         private static IEnumerable<string> Logcat()
@@ -588,6 +589,8 @@ namespace Stubs.AndroidHost
         {
             if (_permissionRequests.Count > 0)
                 Answer("Deny");
+            else if (Camera.IsWaiting)
+                Camera.Deliver(null);
             else
                 UiThread.Run(() =>
                 {

@@ -84,9 +84,11 @@ namespace Stubs.Server
         private FileResult Document(string id)
         {
             var document = int.TryParse(id, out var documentID) ? _store.Row("SELECT FileName, Path FROM EDocuments WHERE ID = @id", Store.Args(("id", documentID))) : null;
-            if (document == null || !File.Exists((string)document["Path"]))
+            // A seeded document's path is relative to the data folder.
+            var path = document == null ? null : Path.Combine(_dataFolder, (string)document["Path"]);
+            if (path == null || !File.Exists(path))
                 throw new Fault("GenericFault", $"Unknown document {id}", new JObject { ["Title"] = "Document", ["Message"] = $"There is no document {id}" });
-            return new FileResult(File.ReadAllBytes((string)document["Path"]), (string)document["FileName"]);
+            return new FileResult(File.ReadAllBytes(path), (string)document["FileName"]);
         }
 
         private object DownloadData(Call call) => call.String("DataType") switch

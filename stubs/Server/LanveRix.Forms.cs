@@ -96,6 +96,7 @@ namespace Stubs.Server
             public JObject Variables;
             public JObject PanelVariables;
             public string UserName;
+            public CultureInfo Culture;
 
             public string Value(JToken panel, string name)
             {
@@ -115,7 +116,8 @@ namespace Stubs.Server
                 ItemID = int.TryParse(colon >= 0 ? item.Substring(colon + 1) : item, out var id) && id > 0 ? id : null,
                 Variables = call.Body["Variables"] as JObject,
                 PanelVariables = call.Body["PanelVariables"] as JObject,
-                UserName = call.UserName
+                UserName = call.UserName,
+                Culture = call.Culture
             };
         }
 
@@ -182,7 +184,7 @@ namespace Stubs.Server
         /// Replaces each [placeholder] of a FROM / WHERE / SQL property by a parameter holding the
         /// value the client resolved for it (the text inside the brackets is its name).
         /// </summary>
-        private static (string Sql, Dictionary<string, object> Args) Bind(string text, Func<string, string> value)
+        private static (string Sql, Dictionary<string, object> Args) Bind(string text, Func<string, object> value)
         {
             var sql = new StringBuilder();
             var args = new Dictionary<string, object>();
@@ -209,12 +211,12 @@ namespace Stubs.Server
         /// <summary>The rows an object shows: its SQL, else its FROM (or table) with WHERE, and the foreign key to the form item.</summary>
         private (List<string> Columns, List<object[]> Rows) Rows(PayloadRequest request, JToken panel, JToken obj, string extraWhere = null, object extraValue = null)
         {
-            string Lookup(string name) => request.Value(panel, name) ?? name switch
+            object Lookup(string name) => ClientValue(request.Value(panel, name) ?? name switch
             {
                 _ when name.StartsWith("ItemID") => request.ItemID?.ToString(),
                 "UserName" => request.UserName,
                 _ => null
-            };
+            }, request.Culture);
             string sql;
             if (AppData.Property(obj, Sql) is string query)
                 sql = query;
@@ -274,8 +276,8 @@ namespace Stubs.Server
                     17 => TreeData(request, panel, obj, request.Value(panel, "ParentNodeItemID") ?? "0"),
                     20 when field != null => Convert.ToInt64(value ?? 0L) != 0 ? "1" : "0",
                     30 when field != null => value == null ? null : $"{PanelTable(request, panel)}:{request.ItemID}",
-                    _ when field != null => value == null ? JValue.CreateNull() : Convert.ToString(value, CultureInfo.InvariantCulture),
-                    1 or 2 or 26 or 27 or 32 or 38 or 57 or 89 when AppData.Property(obj, Sql) != null => Scalar(Rows(request, panel, obj)),
+                    _ when field != null => value == null ? JValue.CreateNull() : Convert.ToString(value, request.Culture),
+                    1 or 2 or 26 or 27 or 32 or 38 or 57 or 89 when AppData.Property(obj, Sql) != null => Scalar(Rows(request, panel, obj), request.Culture),
                     _ => null
                 };
                 if (data != null)
@@ -283,8 +285,8 @@ namespace Stubs.Server
             }
         }
 
-        private static string Scalar((List<string> Columns, List<object[]> Rows) result) =>
-            result.Rows.Count == 0 ? "" : Convert.ToString(result.Rows[0][0], CultureInfo.InvariantCulture);
+        private static string Scalar((List<string> Columns, List<object[]> Rows) result, CultureInfo culture) =>
+            result.Rows.Count == 0 ? "" : Convert.ToString(result.Rows[0][0], culture);
 
         /// <summary>
         /// A grid's rows, one value a column by the column's name; the columns after a grouping
@@ -353,7 +355,7 @@ namespace Stubs.Server
                 ["Rows"] = new JArray(rows.Select(row => new JArray(new object[]
                     {
                         $"{table}:{Column(columns, row, "ID")}",
-                        hasData ? Column(columns, row, "Data") : string.Join("\n", lines.Select(l => Convert.ToString(Column(columns, row, l), CultureInfo.InvariantCulture)))
+                        hasData ? Column(columns, row, "Data") : string.Join("\n", lines.Select(l => Convert.ToString(Column(columns, row, l), request.Culture)))
                     }.Concat(passed.Select(p => Column(columns, row, p)))))),
                 ["TotalRowCount"] = rows.Count,
                 ["GridOffset"] = 0
@@ -386,7 +388,7 @@ namespace Stubs.Server
                 ["Rows"] = new JArray(rows.Select(row => new JObject
                 {
                     ["ItemID"] = Convert.ToInt32(Column(columns, row, "ItemID") ?? Column(columns, row, "ID")),
-                    ["Text"] = Convert.ToString(Column(columns, row, "Text"), CultureInfo.InvariantCulture),
+                    ["Text"] = Convert.ToString(Column(columns, row, "Text"), request.Culture),
                     ["ChildCount"] = Convert.ToInt32(Column(columns, row, "ChildCount") ?? 0)
                 }))
             };
@@ -425,6 +427,7 @@ namespace Stubs.Server
                     10 or 44 => entry.Value<string>("PropertyValue") is var id && id != "-1" ? int.Parse(id) : null,
                     20 => entry.Value<string>("Data") == "1" ? 1 : 0,
                     30 => entry.Value<string>("Data") is string picture ? Convert.FromBase64String(picture) : null,
+                    32 or 89 => ClientValue(entry.Value<string>("Data"), call.Culture),
                     _ => ((JValue)entry["Data"])?.Value
                 };
                 Update(table, itemID, field, data);

@@ -21,7 +21,7 @@ namespace Stubs.Server
             var procedure = _app.Procedures.GetValueOrDefault(id) ?? throw new Fault("GenericFault", $"Unknown procedure {id}");
             var p = (call.Body["Parameters"] as JArray ?? new JArray()).Select(t => t.Type == JTokenType.Null ? null : Crypto.DecryptText(t.Value<string>())).ToArray();
             string P(int i) => i < p.Length ? p[i] : throw new Fault("GenericFault", $"{procedure.Value<string>("Procedure_Name")} needs parameter {i}");
-            var args = p.Skip(1).Select((value, i) => ("p" + (i + 1), (object)value)).ToArray();
+            var args = p.Skip(1).Select((value, i) => ("p" + (i + 1), ClientValue(value, call.Culture))).ToArray();
             switch (procedure.Value<string>("Procedure_Name"))
             {
                 case "ExecuteSQLStatement":
@@ -36,7 +36,7 @@ namespace Stubs.Server
                 case "ExecuteStoredProcedure":
                     var statement = _app.Statements.GetValueOrDefault(P(0)) ?? throw new Fault("GenericFault", $"Unknown stored procedure {P(0)}");
                     return statement.TrimStart().StartsWith("SELECT", StringComparison.OrdinalIgnoreCase)
-                        ? Convert.ToString(_store.Scalar(statement, Store.Args(args)), CultureInfo.InvariantCulture)
+                        ? Convert.ToString(_store.Scalar(statement, Store.Args(args)), call.Culture)
                         : _store.Execute(statement, Store.Args(args)).ToString(CultureInfo.InvariantCulture);
                 case "ShowPicker":
                     var (pickColumns, pickRows) = _store.Query(P(0), Store.Args(args));
@@ -113,9 +113,9 @@ namespace Stubs.Server
                 var current = steps[step++];
                 if (current["Sql"] is JToken sql)
                 {
-                    var (text, args) = Template(sql.Value<string>(), values);
+                    var (text, args) = Template(sql.Value<string>(), values, call.Culture);
                     if (current.Value<string>("Into") is string into)
-                        values[into] = Convert.ToString(_store.Scalar(text, args), CultureInfo.InvariantCulture);
+                        values[into] = Convert.ToString(_store.Scalar(text, args), call.Culture);
                     else
                         _store.Execute(text, args);
                 }
@@ -155,13 +155,13 @@ namespace Stubs.Server
         };
 
         /// <summary>SQL of a handler step with {name} turned into parameters holding the values.</summary>
-        private static (string Sql, Dictionary<string, object> Args) Template(string sql, Dictionary<string, string> values)
+        private static (string Sql, Dictionary<string, object> Args) Template(string sql, Dictionary<string, string> values, CultureInfo culture)
         {
             var args = new Dictionary<string, object>();
             var text = TemplateValue.Replace(sql, m =>
             {
                 var parameter = "@t" + args.Count;
-                args[parameter] = values.GetValueOrDefault(m.Groups[1].Value);
+                args[parameter] = ClientValue(values.GetValueOrDefault(m.Groups[1].Value), culture);
                 return parameter;
             });
             return (text, args);

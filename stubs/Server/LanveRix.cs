@@ -34,6 +34,8 @@ namespace Stubs.Server
         public JObject Token { get; init; }
         public string UserName { get; set; }
         public HttpContext Http { get; init; }
+        /// <summary>The culture the client takes from the session user's language: numbers go out and come in written in it.</summary>
+        public CultureInfo Culture { get; set; } = CultureInfo.InvariantCulture;
 
         public string String(string name) => Body.Value<string>(name);
     }
@@ -166,8 +168,14 @@ namespace Stubs.Server
                 throw new Fault("InvalidSessionFault", "Session expired");
             _store.Execute("UPDATE Sessions SET LastSeen = @now WHERE SessionID = @id", Store.Args(("now", Now()), ("id", sessionID)));
             call.UserName = (string)session["UserName"];
+            call.Culture = CultureInfo.GetCultureInfo(GetLanguage(call).Value<string>("Code") ?? "en");
             return call;
         }
+
+        /// <summary>A number the client wrote in the user's culture ("2500,75" in German) as a number; other values as they came.</summary>
+        private static object ClientValue(object value, CultureInfo culture) =>
+            value is string text && text.Contains(culture.NumberFormat.NumberDecimalSeparator)
+                && double.TryParse(text, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, culture, out var number) ? number : value;
 
         private static string Now() => DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture);
 

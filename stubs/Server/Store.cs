@@ -18,9 +18,14 @@ namespace Stubs.Server
             var file = Path.Combine(dataFolder, "app.db");
             var exists = File.Exists(file);
             _connectionString = new SqliteConnectionStringBuilder { DataSource = file }.ToString();
-            if (!exists)
-                foreach (var script in new[] { "schema.sql", "seed.sql" })
-                    Execute(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", script)));
+            if (exists)
+                return;
+            foreach (var script in new[] { "schema.sql", "seed.sql" })
+                Execute(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", script)));
+            // The seeded documents' files.
+            var documents = Directory.CreateDirectory(Path.Combine(dataFolder, "edocs")).FullName;
+            foreach (var document in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Data", "edocs")))
+                File.Copy(document, Path.Combine(documents, Path.GetFileName(document)));
         }
 
         private SqliteConnection Open()

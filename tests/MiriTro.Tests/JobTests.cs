@@ -39,10 +39,11 @@ namespace MiriTro.Tests
         {
             using var server = new ServerRun();
             var picture = Path.Combine(AndroidHostRun.RepositoryRoot(), "tests", "MiriTro.Tests", "Data", "barcode.png");
-            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none", "tap Tools", "tap Camera scan", "camera " + picture));
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none", "tap Tools", "tap Camera scan", "back", "tap Camera scan", "camera " + picture));
 
             Assert.Contains("camera: waiting for a picture", screens[2]);
-            Assert.Contains("label CAM-4711", screens[3]);
+            Assert.Contains("== Tools ==", screens[3]);
+            Assert.Contains("label CAM-4711", screens[5]);
         }
 
         [Fact]
@@ -331,10 +332,11 @@ namespace MiriTro.Tests
         {
             using var server = new ServerRun();
             var screens = Steps.Screens(AndroidHostRun.Run(AndroidHostRun.NewDataFolder(), "none", FormTests.AddServer(server, "bob", "bob")
-                .Concat(new[] { "tap Customers", "tap Acme" }).ToArray()));
+                .Concat(new[] { "tap Customers", "tap Acme", "back", "tap Globex" }).ToArray()));
 
             Assert.Contains("== Hauptmenü ==", screens[6]);
             Assert.Contains("date 01.04.2019", screens[8]);
+            Assert.Contains("entry \"2500,75\" (disabled)", screens[10]);
         }
 
         [Fact]
@@ -366,15 +368,16 @@ namespace MiriTro.Tests
             var picture = Path.Combine(AndroidHostRun.RepositoryRoot(), "002_ZalreBex", "Resources", "drawable", "icon.png");
             var data = Steps.LoggedIn(server);
             var screens = Steps.Screens(AndroidHostRun.Run(data, "none", "tap Customers", "tap Acme",
-                "tap 1", "answer Take photo", "answer Take Photo", "camera " + picture,
-                "tap 1", "answer Open document", "answer Allow", "tap 1", "answer Report", "tap 1", "answer Save document"));
+                "tap 1", "answer Open document", "answer Allow", "tap 1", "answer Take photo", "answer Take Photo", "camera " + picture,
+                "tap 1", "answer Report", "tap 1", "answer Save document"));
 
-            Assert.Contains("camera: waiting for a picture", screens[5]);
-            Assert.Contains("toast: Photo uploaded", screens[6]);
-            Assert.Contains("permission: allow pelnolix.zalrebex WRITE_EXTERNAL_STORAGE", screens[8]);
-            Assert.Matches("started: android.intent.action.VIEW content://pelnolix.zalrebex.fileprovider/.*/Documents/EDoc/CameraCapture_.*\\.jpg image/jpeg", screens[9]);
+            Assert.Contains("permission: allow pelnolix.zalrebex WRITE_EXTERNAL_STORAGE", screens[4]);
+            Assert.Matches("started: android.intent.action.VIEW content://pelnolix.zalrebex.fileprovider/.*/Documents/EDoc/Acme-terms.txt text/plain", screens[5]);
+            Assert.Contains("camera: waiting for a picture", screens[8]);
+            Assert.Contains("toast: Photo uploaded", screens[9]);
+            Assert.Single(Directory.GetFiles(Path.Combine(server.DataFolder, "edocs"), "*_CameraCapture_*.jpg"));
             Assert.Matches("started: .*/Documents/LanveRixReportOutput.pdf application/pdf", screens[11]);
-            Assert.Matches("toast: Saved: .*/Documents/CameraCapture_.*\\.jpg", screens[13]);
+            Assert.Matches("toast: Saved: .*/Documents/Acme-terms.txt", screens[13]);
             Assert.StartsWith("%PDF", File.ReadAllText(Directory.GetFiles(data, "LanveRixReportOutput.pdf", SearchOption.AllDirectories).Single()));
         }
 

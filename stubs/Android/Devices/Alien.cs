@@ -14,10 +14,10 @@ namespace Stubs.Devices
         internal static readonly BlockingCollection<JavaTag> Tags = new();
         internal static readonly BlockingCollection<string> Barcodes = new();
 
-        /// <summary>A tag comes into the reader's field; the running (or next) inventory reports it.</summary>
+        /// <summary>A tag comes into the reader's field; a running inventory reports it, with none it is lost.</summary>
         public static void Tag(string epc, double rssi) => Tags.Add(new JavaTag(epc, rssi));
 
-        /// <summary>A barcode comes in front of the imager; the running (or next) scan reports it.</summary>
+        /// <summary>A barcode comes in front of the imager; a running scan reports it, with none it is lost.</summary>
         public static void Barcode(string code) => Barcodes.Add(code);
     }
 
@@ -37,6 +37,10 @@ namespace Stubs.Devices
             if (_running)
                 throw new Java.Lang.Exception("Reader is already running");
             _running = true;
+            // What came in while no reader ran is lost.
+            while (_source.TryTake(out _))
+            {
+            }
             _thread = new Thread(() =>
             {
                 while (_running)

@@ -200,6 +200,10 @@ namespace Symbol.XamarinEMDK.Barcode
             if (_read != null)
                 throw new InvalidOperationException("ScannerException: a read is already pending");
             var read = _read = new CancellationTokenSource();
+            // A barcode put in front of the imager while no read ran is lost.
+            while (Stubs.Devices.ZebraDevice.Barcodes.TryTake(out _))
+            {
+            }
             Status?.Invoke(this, new StatusEventArgs { P0 = new StatusData(StatusData.ScannerStates.Waiting) });
             new Thread(() =>
             {

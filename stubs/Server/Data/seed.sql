@@ -10,8 +10,11 @@ INSERT INTO Settings (Key, Value) VALUES
 INSERT INTO Cities (ID, Name) VALUES (1, 'Berlin'), (2, 'Hamburg'), (3, 'Munich');
 INSERT INTO Customers (ID, Name, CityID, Phone, CreditLimit, Active, CustomerSince, Notes) VALUES
     (1, 'Acme Ltd', 1, '+49 30 1234', 5000, 1, '2019-04-01T00:00:00', 'Pays on time'),
-    (2, 'Globex GmbH', 2, '+49 40 5678', 2500, 1, '2021-09-15T00:00:00', NULL),
+    (2, 'Globex GmbH', 2, '+49 40 5678', 2500.75, 1, '2021-09-15T00:00:00', NULL),
     (3, 'Initech AG', 3, '+49 89 9012', 0, 0, '2017-01-20T00:00:00', 'On hold');
+-- Its file is copied from Data/edocs into the data folder on the first start; uploads are kept there too.
+INSERT INTO EDocuments (ID, Category, FileName, Path, UserName, Uploaded) VALUES
+    (1, 'Customer:1', 'Acme-terms.txt', 'edocs/Acme-terms.txt', 'alice', '2026-01-05T09:00:00.0000000Z');
 INSERT INTO Orders (ID, CustomerID, OrderNo, Qty, Status, Region, DeliveryTime) VALUES
     (41, 1, 'SO-0041', 3, 'Open', 'North', '1900-01-01T09:30:00'),
     (42, 1, 'SO-0042', 10, 'Shipped', 'North', '1900-01-01T14:00:00'),
