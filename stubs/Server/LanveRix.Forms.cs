@@ -38,11 +38,7 @@ namespace Stubs.Server
             _ => throw new Fault("UnsupportedFault", $"Unknown call {call}")
         };
 
-        private JToken GetLanguage(Call call)
-        {
-            var name = _store.Scalar("SELECT LanguageName FROM Users WHERE UserName = @user", Store.Args(("user", call.UserName)))?.ToString();
-            return _app.Languages.FirstOrDefault(l => string.Equals(l.Value<string>("Name"), name, StringComparison.OrdinalIgnoreCase)) ?? _app.Languages.First();
-        }
+        private static JToken GetLanguage(Call call) => call.Language;
 
         private int Count(string sql, Call call) => Convert.ToInt32(_store.Scalar(sql, Store.Args(("UserName", call.UserName))));
 

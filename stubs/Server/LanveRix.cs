@@ -34,8 +34,10 @@ namespace Stubs.Server
         public JObject Token { get; init; }
         public string UserName { get; set; }
         public HttpContext Http { get; init; }
-        /// <summary>The culture the client takes from the session user's language: numbers go out and come in written in it.</summary>
-        public CultureInfo Culture { get; set; } = CultureInfo.InvariantCulture;
+        /// <summary>The language of the session's user.</summary>
+        public JToken Language { get; set; }
+        /// <summary>The culture the client takes from that language: numbers go out and come in written in it.</summary>
+        public CultureInfo Culture => Language == null ? CultureInfo.InvariantCulture : CultureInfo.GetCultureInfo(Language.Value<string>("Code") ?? "en");
 
         public string String(string name) => Body.Value<string>(name);
     }
@@ -162,13 +164,13 @@ namespace Stubs.Server
         {
             var sessionID = call.Token?.Value<string>("SessionID");
             var userName = call.Token?.Value<string>("UserName");
-            var session = sessionID == null ? null : _store.Row("SELECT UserName FROM Sessions WHERE SessionID = @id AND UserName = @user AND Ended = 0",
+            var session = sessionID == null ? null : _store.Row("SELECT s.UserName, u.LanguageName FROM Sessions s JOIN Users u ON u.UserName = s.UserName WHERE s.SessionID = @id AND s.UserName = @user AND s.Ended = 0",
                 Store.Args(("id", sessionID), ("user", userName)));
             if (session == null)
                 throw new Fault("InvalidSessionFault", "Session expired");
             _store.Execute("UPDATE Sessions SET LastSeen = @now WHERE SessionID = @id", Store.Args(("now", Now()), ("id", sessionID)));
             call.UserName = (string)session["UserName"];
-            call.Culture = CultureInfo.GetCultureInfo(GetLanguage(call).Value<string>("Code") ?? "en");
+            call.Language = _app.Languages.FirstOrDefault(l => string.Equals(l.Value<string>("Name"), (string)session["LanguageName"], StringComparison.OrdinalIgnoreCase)) ?? _app.Languages.First();
             return call;
         }
 
