@@ -239,9 +239,17 @@ namespace Stubs.AndroidHost
 
         private void Rfid(string epc, double rssi)
         {
-            if (_device != "alien")
-                throw new InvalidOperationException("This device has no RFID reader");
-            AlienDevice.Tag(epc, rssi);
+            switch (_device)
+            {
+                case "alien":
+                    AlienDevice.Tag(epc, rssi);
+                    break;
+                case "zebra":
+                    ZebraDevice.Tag(epc, rssi);
+                    break;
+                default:
+                    throw new InvalidOperationException("This device has no RFID reader");
+            }
         }
 
         /// <summary>A push message from the messaging service: title and body are its notification, the rest its data.</summary>

@@ -22,6 +22,15 @@ namespace MiriTro.Tests
         }
 
         [Fact]
+        public void RfidTagsReadThroughAZebraSledAreListed()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server, "zebra"), "zebra", "tap RFID Scan", "rfid E200001722110144 -57.46"));
+
+            Assert.Contains("tile E200001722110144 RSSI -57", screens[2]);
+        }
+
+        [Fact]
         public void AScannedBarcodeFillsTheScanFieldAndIsStored()
         {
             using var server = new ServerRun();

@@ -11,7 +11,7 @@ using Symbol.XamarinEMDK.Barcode;
 
 namespace Stubs.Devices
 {
-    public static class ZebraDevice
+    public static partial class ZebraDevice
     {
         internal static readonly BlockingCollection<string> Barcodes = new();
 
