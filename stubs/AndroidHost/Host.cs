@@ -83,6 +83,8 @@ namespace Stubs.AndroidHost
             _subscriptions.Add(DiagnosticListener.AllListeners.Subscribe(this));
             Android.App.Activity.PermissionsRequested += (activity, permissions, requestCode) =>
                 _permissionRequests.Add((activity, permissions, requestCode));
+            Android.App.Activity.ActivityForResultStarted += (activity, intent, requestCode) =>
+                _resultRequests.Add((activity, intent, requestCode));
             UiThread.UnhandledException += ex => _output.Add("crash: " + ex);
             UiThread.Frame = Frame;
             UiThread.Start();

@@ -33,6 +33,7 @@ namespace Stubs.AndroidHost
         private readonly ConditionalWeakTable<object, HashSet<object>> _replacedItems = new();
         private readonly ConcurrentBag<string> _output = new();
         private readonly BlockingCollection<(Activity Activity, string[] Permissions, int RequestCode)> _permissionRequests = new();
+        private readonly BlockingCollection<(Activity Activity, Android.Content.Intent Intent, int RequestCode)> _resultRequests = new();
         private readonly List<(string Kind, string Text, Element Element, object Target)> _items = new();
         private Page _shownPage;
         private string _shownClipboard;
@@ -57,6 +58,7 @@ namespace Stubs.AndroidHost
                     case "refresh": UiThread.Run(() => Refresh(Find(Rest(1)))); break;
                     case "scroll": UiThread.Run(() => Scroll(Find(Rest(1)))); break;
                     case "answer": Answer(Rest(1)); break;
+                    case "signin": SignIn(Result.Ok, new Android.Content.Intent("submit").PutExtra("username", Arg(1)).PutExtra("password", parts.Length > 2 ? parts[2] : "")); break;
                     case "back": Back(); break;
                     case "up": UiThread.Run(Up); break;
                     case "key": Key(Arg(1), Arg(2)); break;
@@ -210,6 +212,8 @@ namespace Stubs.AndroidHost
                 });
             if (_permissionRequests.Count > 0)
                 sb.Append($"permission: allow {AndroidSystem.PackageName} {string.Join(", ", _permissionRequests.First().Permissions.Select(p => p.Split('.').Last()))}? [Allow] [Deny]\n");
+            if (_resultRequests.Count > 0)
+                sb.Append($"sign-in page: {_resultRequests.First().Intent.Data} | [user name] [password]\n");
             if (Camera.IsWaiting)
                 sb.Append("camera: waiting for a picture (camera FILE)\n");
             foreach (var notification in AndroidSystem.Notifications)
@@ -584,11 +588,13 @@ namespace Stubs.AndroidHost
             }
         }
 
-        /// <summary>Back goes to the open dialog, which it cancels (a permission request is denied), else to the activity.</summary>
+        /// <summary>Back goes to the open dialog, which it cancels (a permission request is denied, a sign-in page closed), else to the activity.</summary>
         private void Back()
         {
             if (_permissionRequests.Count > 0)
                 Answer("Deny");
+            else if (_resultRequests.Count > 0)
+                SignIn(Result.Canceled, null);
             else if (Camera.IsWaiting)
                 Camera.Deliver(null);
             else
@@ -627,6 +633,14 @@ namespace Stubs.AndroidHost
                     if (FindToolbar(group.GetChildAt(i)) is { } found)
                         return found;
             return null;
+        }
+
+        /// <summary>The sign-in page ends: the activity that started it gets its result.</summary>
+        private void SignIn(Result resultCode, Android.Content.Intent data)
+        {
+            if (!_resultRequests.TryTake(out var request))
+                throw new InvalidOperationException("No sign-in page is open");
+            UiThread.Run(() => Activity.Lifecycle.ActivityResult(request.Activity, request.RequestCode, resultCode, data));
         }
 
         /// <summary>Answers the open dialog: a permission request, an alert or action sheet by its button, a prompt by its text.</summary>

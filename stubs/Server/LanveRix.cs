@@ -1,7 +1,8 @@
 // Replacement server: the transport as the client speaks it (JSON bodies carrying an encrypted
-// AuthToken, faults as HTTP 500 with Fault/Message/Detail), sessions kept in the database, and the
-// Auth calls.
+// AuthToken, faults as HTTP 500 with Fault/Message/Detail), sessions kept in the database, the
+// Auth calls, and the sign-in endpoint of its OAuth authority with the access tokens it hands out.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -27,7 +28,7 @@ namespace Stubs.Server
         public JObject Detail { get; }
     }
 
-    /// <summary>One call: its body, the decrypted token and, for calls made in a session, the user.</summary>
+    /// <summary>One call: its body, the decrypted token and the user: the one its access token was handed out to, or the session's.</summary>
     public class Call
     {
         public JObject Body { get; init; }
@@ -48,6 +49,9 @@ namespace Stubs.Server
         private readonly AppData _app;
         private readonly string _dataFolder;
 
+        /// <summary>The access tokens handed out since the server started, with their user and expiry.</summary>
+        private readonly ConcurrentDictionary<string, (string UserName, DateTime Expires)> _accessTokens = new();
+
         public LanveRix(Store store, AppData app, string dataFolder)
         {
             _store = store;
@@ -65,7 +69,25 @@ namespace Stubs.Server
                     await GetAsync(http, path);
                     return;
                 }
+                if (path == "/adfs/oauth2/token")
+                {
+                    await IssueAccessTokenAsync(http);
+                    return;
+                }
                 var call = await ReadCallAsync(http);
+                var accessToken = http.Request.Headers.Authorization.ToString() is var authorization && authorization.StartsWith("Bearer ")
+                    ? authorization.Substring("Bearer ".Length) : call.Token?.Value<string>("JWT");
+                if (!string.IsNullOrEmpty(accessToken))
+                {
+                    // A token that this server does not hold (or no longer: they go when it restarts) asks for a new sign-in.
+                    if (!_accessTokens.TryGetValue(accessToken, out var holder) || holder.Expires < DateTime.UtcNow)
+                    {
+                        http.Response.StatusCode = 401;
+                        http.Response.Headers.WWWAuthenticate = "Bearer authorization_uri=" + Authority(http);
+                        return;
+                    }
+                    call.UserName = holder.UserName;
+                }
                 Console.WriteLine($"{call.Token?.Value<string>("UserName")} {path}");
                 object result = path switch
                 {
@@ -163,7 +185,7 @@ namespace Stubs.Server
         private Call InSession(Call call)
         {
             var sessionID = call.Token?.Value<string>("SessionID");
-            var userName = call.Token?.Value<string>("UserName");
+            var userName = call.UserName ?? call.Token?.Value<string>("UserName");
             var session = sessionID == null ? null : _store.Row("SELECT s.UserName, u.LanguageName FROM Sessions s JOIN Users u ON u.UserName = s.UserName WHERE s.SessionID = @id AND s.UserName = @user AND s.Ended = 0",
                 Store.Args(("id", sessionID), ("user", userName)));
             if (session == null)
@@ -208,8 +230,9 @@ namespace Stubs.Server
 
         private JObject Login(Call call)
         {
-            var user = CheckUser(call.Token);
-            if (Convert.ToInt32(user["MustChangePassword"]) != 0)
+            // A user signed in at the authority has no password here to change.
+            var user = call.UserName != null ? _store.Row("SELECT * FROM Users WHERE UserName = @user", Store.Args(("user", call.UserName))) : CheckUser(call.Token);
+            if (call.UserName == null && Convert.ToInt32(user["MustChangePassword"]) != 0)
                 throw new Fault("ChangePasswordFault", "Password change required");
             var sessionID = Guid.NewGuid().ToString();
             var userSessionID = Convert.ToInt32(_store.Scalar("SELECT COALESCE(MAX(UserSessionID), 0) + 1 FROM Sessions"));
@@ -288,8 +311,34 @@ namespace Stubs.Server
             return null;
         }
 
-        /// <summary>This server signs users in with their password; it has no OAuth configuration.</summary>
-        private static object GetOAuthInfo(Call call) => null;
+        /// <summary>The authority where "On Premise OAuth" servers sign their users in: this server's own, under /adfs.</summary>
+        private static string Authority(HttpContext http) => $"{http.Request.Scheme}://{http.Request.Host}{http.Request.PathBase}/adfs";
+
+        private object GetOAuthInfo(Call call) => new JObject
+        {
+            ["Authority"] = Authority(call.Http),
+            ["ClientID"] = _app.Server["OAuthClientID"],
+            ["RedirectURI"] = "urn:ietf:wg:oauth:2.0:oob",
+            ["ResourceURI"] = $"{call.Http.Request.Scheme}://{call.Http.Request.Host}{call.Http.Request.PathBase}"
+        };
+
+        /// <summary>The authority's token endpoint: a user name and password of the users for an access token that lasts an hour.</summary>
+        private async Task IssueAccessTokenAsync(HttpContext http)
+        {
+            var form = await http.Request.ReadFormAsync();
+            try
+            {
+                var user = CheckUser(new JObject { ["UserName"] = form["username"].ToString(), ["Password"] = form["password"].ToString() });
+                var accessToken = Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
+                _accessTokens[accessToken] = ((string)user["UserName"], DateTime.UtcNow.AddHours(1));
+                await WriteJsonAsync(http, new JObject { ["access_token"] = accessToken, ["token_type"] = "bearer", ["expires_in"] = 3600 });
+            }
+            catch (Fault refused)
+            {
+                http.Response.StatusCode = 400;
+                await WriteJsonAsync(http, new JObject { ["error"] = "invalid_grant", ["error_description"] = refused.Message });
+            }
+        }
 
         private object UploadLogs(Call call)
         {

@@ -60,6 +60,18 @@ namespace MiriTro.Tests
         }
 
         [Fact]
+        public void AnOAuthServerSignsItsUserInOnTheSignInPage()
+        {
+            using var server = new ServerRun();
+            var screens = Steps.Screens(AndroidHostRun.Run(AndroidHostRun.NewDataFolder(), "none",
+                "tap New Server", "answer On Premise OAuth", $"type 3 {server.Url}", "tap Add Server", "signin alice wrong", "answer OK", "tap Add Server", "signin alice secret"));
+
+            Assert.Contains($"sign-in page: {server.Url}/adfs/oauth2/authorize", screens[4]);
+            Assert.Contains("alert: Error | Invalid user name or password", screens[5]);
+            Assert.Contains("== Main Menu ==", screens[8]);
+        }
+
+        [Fact]
         public void AFailedStartShowsTheAppsAlert()
         {
             var data = AndroidHostRun.NewDataFolder();

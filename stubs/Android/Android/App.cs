@@ -39,6 +39,8 @@ namespace Android.App
 
     public enum Result
     {
+        Canceled = 0,
+        Ok = -1
     }
 
     public enum Importance
@@ -107,6 +109,11 @@ namespace Android.App
 
         public void RequestPermissions(string[] permissions, int requestCode) => PermissionsRequested?.Invoke(this, permissions, requestCode);
 
+        /// <summary>The activities started for a result that have not finished yet.</summary>
+        public static event Action<Activity, Intent, int> ActivityForResultStarted;
+
+        public void StartActivityForResult(Intent intent, int requestCode) => ActivityForResultStarted?.Invoke(this, intent, requestCode);
+
         public void Finish() => IsFinishing = true;
 
         protected virtual void OnCreate(Bundle savedInstanceState)
@@ -151,6 +158,7 @@ namespace Android.App
             public static void Resume(Activity activity) => activity.OnResume();
             public static void Pause(Activity activity) => activity.OnPause();
             public static void NewIntent(Activity activity, Intent intent) => activity.OnNewIntent(intent);
+            public static void ActivityResult(Activity activity, int requestCode, Result resultCode, Intent data) => activity.OnActivityResult(requestCode, resultCode, data);
         }
     }
 

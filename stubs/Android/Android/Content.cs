@@ -130,6 +130,12 @@ namespace Android.Content
             return this;
         }
 
+        public Intent SetData(Android.Net.Uri data)
+        {
+            Data = data;
+            return this;
+        }
+
         public Intent SetDataAndType(Android.Net.Uri data, string type)
         {
             Data = data;

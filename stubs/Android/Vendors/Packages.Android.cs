@@ -1,6 +1,6 @@
 // The Android halves of package stand-ins: Xamarin.Essentials' Platform, the FFImageLoading and
-// Rg.Plugins.Popup start-up calls, and MSAL's Android-only AuthenticationContinuationHelper (no
-// interactive sign-in runs here).
+// Rg.Plugins.Popup start-up calls, and MSAL's Android-only part: the sign-in page as an activity
+// started for a result, whose result AuthenticationContinuationHelper hands back.
 using System;
 using Android.App;
 using Android.Content;
@@ -56,9 +56,18 @@ namespace Microsoft.Identity.Client
 {
     public static class AuthenticationContinuationHelper
     {
-        /// <summary>No interactive sign-in runs here, so no activity result is waited for.</summary>
-        public static void SetAuthenticationContinuationEventArgs(int requestCode, Result resultCode, Intent data)
-        {
-        }
+        /// <summary>Opens the sign-in page as MSAL's embedded web view does on Android: an activity the parent starts for a result.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void UseActivities() => EmbeddedWebView.Open = (parent, page, requestCode) =>
+            ((Activity)parent).StartActivityForResult(new Intent((Context)parent, typeof(AuthenticationActivity)).SetData(Android.Net.Uri.Parse(page)), requestCode);
+
+        /// <summary>Hands the sign-in page's result (the user name and password typed there) to the call that waits for it.</summary>
+        public static void SetAuthenticationContinuationEventArgs(int requestCode, Result resultCode, Intent data) =>
+            EmbeddedWebView.Complete(requestCode, resultCode == Result.Ok ? (data?.Extras?.GetString("username"), data?.Extras?.GetString("password")) : null);
+    }
+
+    /// <summary>The activity that shows the sign-in page.</summary>
+    public class AuthenticationActivity : Activity
+    {
     }
 }
