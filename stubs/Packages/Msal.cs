@@ -160,13 +160,15 @@ namespace Microsoft.Identity.Client
 
         private bool Mine(CacheEntry entry) => entry.ClientId == ClientId && entry.Authority == Authority;
 
+        private bool Mine(CacheEntry entry, string username) => Mine(entry) && entry.Username == username;
+
         public Task<IEnumerable<IAccount>> GetAccountsAsync() =>
             Task.FromResult<IEnumerable<IAccount>>(Entries.Where(Mine).Select(e => e.Username).Distinct().Select(u => new Account(u)).ToList());
 
         public Task RemoveAsync(IAccount account)
         {
             lock (_cache)
-                Entries = Entries.Where(e => !(Mine(e) && e.Username == account.Username)).ToList();
+                Entries = Entries.Where(e => !Mine(e, account.Username)).ToList();
             return Task.CompletedTask;
         }
 
@@ -175,7 +177,7 @@ namespace Microsoft.Identity.Client
             var scope = string.Join(" ", scopes);
             return new AcquireTokenSilentParameterBuilder(_ =>
             {
-                var entry = Entries.FirstOrDefault(e => Mine(e) && e.Username == account.Username && e.Scope == scope && e.ExpiresOn > DateTimeOffset.UtcNow)
+                var entry = Entries.FirstOrDefault(e => Mine(e, account.Username) && e.Scope == scope && e.ExpiresOn > DateTimeOffset.UtcNow)
                     ?? throw new MsalUiRequiredException("invalid_grant", "No token of the account is cached for these scopes; the user has to sign in");
                 return Task.FromResult(new AuthenticationResult(entry.AccessToken, new Account(entry.Username)));
             });
@@ -213,7 +215,7 @@ namespace Microsoft.Identity.Client
             var entry = new CacheEntry(ClientId, Authority, credentials.UserName, scope, json.GetProperty("access_token").GetString(),
                 DateTimeOffset.UtcNow.AddSeconds(json.GetProperty("expires_in").GetInt32()));
             lock (_cache)
-                Entries = Entries.Where(e => !(Mine(e) && e.Username == entry.Username && e.Scope == scope)).Append(entry).ToList();
+                Entries = Entries.Where(e => !(Mine(e, entry.Username) && e.Scope == scope)).Append(entry).ToList();
             return new AuthenticationResult(entry.AccessToken, new Account(entry.Username));
         }
     }

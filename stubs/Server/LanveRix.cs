@@ -220,9 +220,11 @@ namespace Stubs.Server
             return CryptographicOperations.FixedTimeEquals(hash, Convert.FromBase64String(parts[3]));
         }
 
+        private Dictionary<string, object> UserRow(string userName) => _store.Row("SELECT * FROM Users WHERE UserName = @user", Store.Args(("user", userName)));
+
         private Dictionary<string, object> CheckUser(JObject token)
         {
-            var user = _store.Row("SELECT * FROM Users WHERE UserName = @user", Store.Args(("user", token?.Value<string>("UserName"))));
+            var user = UserRow(token?.Value<string>("UserName"));
             if (user == null || Convert.ToInt32(user["Disabled"]) != 0 || !CheckPassword(token.Value<string>("Password"), (string)user["PasswordHash"]))
                 LoginFailed();
             return user;
@@ -231,7 +233,7 @@ namespace Stubs.Server
         private JObject Login(Call call)
         {
             // A user signed in at the authority has no password here to change.
-            var user = call.UserName != null ? _store.Row("SELECT * FROM Users WHERE UserName = @user", Store.Args(("user", call.UserName))) : CheckUser(call.Token);
+            var user = call.UserName != null ? UserRow(call.UserName) : CheckUser(call.Token);
             if (call.UserName == null && Convert.ToInt32(user["MustChangePassword"]) != 0)
                 throw new Fault("ChangePasswordFault", "Password change required");
             var sessionID = Guid.NewGuid().ToString();
@@ -311,18 +313,24 @@ namespace Stubs.Server
             return null;
         }
 
+        /// <summary>How long an access token lasts.</summary>
+        private static readonly TimeSpan AccessTokenLifetime = TimeSpan.FromHours(1);
+
+        /// <summary>The URL the client called this server by.</summary>
+        private static string ServerUrl(HttpContext http) => $"{http.Request.Scheme}://{http.Request.Host}{http.Request.PathBase}";
+
         /// <summary>The authority where "On Premise OAuth" servers sign their users in: this server's own, under /adfs.</summary>
-        private static string Authority(HttpContext http) => $"{http.Request.Scheme}://{http.Request.Host}{http.Request.PathBase}/adfs";
+        private static string Authority(HttpContext http) => ServerUrl(http) + "/adfs";
 
         private object GetOAuthInfo(Call call) => new JObject
         {
             ["Authority"] = Authority(call.Http),
             ["ClientID"] = _app.Server["OAuthClientID"],
             ["RedirectURI"] = "urn:ietf:wg:oauth:2.0:oob",
-            ["ResourceURI"] = $"{call.Http.Request.Scheme}://{call.Http.Request.Host}{call.Http.Request.PathBase}"
+            ["ResourceURI"] = ServerUrl(call.Http)
         };
 
-        /// <summary>The authority's token endpoint: a user name and password of the users for an access token that lasts an hour.</summary>
+        /// <summary>The authority's token endpoint: a user name and password of the users for an access token.</summary>
         private async Task IssueAccessTokenAsync(HttpContext http)
         {
             var form = await http.Request.ReadFormAsync();
@@ -330,8 +338,8 @@ namespace Stubs.Server
             {
                 var user = CheckUser(new JObject { ["UserName"] = form["username"].ToString(), ["Password"] = form["password"].ToString() });
                 var accessToken = Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
-                _accessTokens[accessToken] = ((string)user["UserName"], DateTime.UtcNow.AddHours(1));
-                await WriteJsonAsync(http, new JObject { ["access_token"] = accessToken, ["token_type"] = "bearer", ["expires_in"] = 3600 });
+                _accessTokens[accessToken] = ((string)user["UserName"], DateTime.UtcNow + AccessTokenLifetime);
+                await WriteJsonAsync(http, new JObject { ["access_token"] = accessToken, ["token_type"] = "bearer", ["expires_in"] = (int)AccessTokenLifetime.TotalSeconds });
             }
             catch (Fault refused)
             {
