@@ -167,7 +167,7 @@ namespace ZalreBex.Shared.Services
                 try
                 {
                     _logEntries = new List<string>(_logEntries.Skip(skipCount));
-                    File.WriteAllText(_fullLogFileName, string.Join(Environment.NewLine, _logEntries));
+                    File.WriteAllLines(_fullLogFileName, _logEntries);
                 }
                 catch
                 {
