@@ -135,6 +135,7 @@ namespace MiriTro
             {
             case nameof(Source):        _source = (ImageSource)GetValue(SourceProperty); SyncProperties(); break;
             case nameof(Aspect):        _aspect = (Aspect)GetValue(AspectProperty);      SyncProperties(); break;
+            case nameof(IsVisible):     SyncProperties(); break;
             }
         }
 
