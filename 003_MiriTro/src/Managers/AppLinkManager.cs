@@ -76,7 +76,9 @@ namespace MiriTro.Managers
 				switch (parameter.Key.ToLower())
 				{
 					case "type":
-						appLinkServerInfo.ServerType = (ServerTypes)Enum.Parse(typeof(ServerTypes), parameter.Value);
+						if (!Enum.TryParse(parameter.Value, out ServerTypes serverType))
+							return false;
+						appLinkServerInfo.ServerType = serverType;
 						break;
 					case "url":
 						appLinkServerInfo.URL = parameter.Value;
