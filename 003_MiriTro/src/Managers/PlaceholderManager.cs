@@ -143,10 +143,10 @@ namespace MiriTro.Managers
                                 strEval = (strEval as JObject)[placeholderParts[1].ToString()];
                             else if (strEval is JArray)
                             {
-                                // "count" returns the array length at once, matched
+                                // "count" gives the array length, matched
                                 // case-insensitively and ignoring surrounding spaces.
                                 if (placeholderParts[1].ToString().ToLower().Trim() == "count")
-                                    return (strEval as JArray).Count;
+                                    strEval = (strEval as JArray).Count;
                                 else
                                     strEval = (strEval as JArray)[Helpers.ChangeType<int>(placeholderParts[1].ToString())];
                             }
