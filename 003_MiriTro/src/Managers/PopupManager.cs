@@ -68,7 +68,7 @@ namespace MiriTro.Managers
             // Captured before the push, so the page disabled on Appearing is the one underneath,
             // not the new popup.
             var topPage = TopPage;
-            page.Appearing += (s, e) => { topPage.IsEnabled = false; };
+            page.Appearing += (s, e) => { if (topPage != null) topPage.IsEnabled = false; };
             page.Disappearing += (s, e) => 
             {
                 try { disappearing?.Invoke(); } catch { } // Silent try/catch. We do not want a problem with the procedure stop the procedure invoker.
