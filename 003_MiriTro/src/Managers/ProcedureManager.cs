@@ -194,9 +194,8 @@ namespace MiriTro.Managers
                 }
 
                 // Runs after all procedures so a procedure requesting a close does not cut off the
-                // ones after it. It is not awaited, so its failures are not caught by the handler
-                // below.
-                ProcessPendingCloseForm(context);
+                // ones after it. It is awaited, so its failures are caught by the handler below.
+                await ProcessPendingCloseForm(context);
             }
             catch(Exception ex)
             {
@@ -204,7 +203,7 @@ namespace MiriTro.Managers
             }
         }
 
-        private async void ProcessPendingCloseForm(EventContext context)
+        private async Task ProcessPendingCloseForm(EventContext context)
         {
             if (context.TryGetCloseFormPendingResultObject(out object result))
             {
