@@ -216,7 +216,7 @@ namespace MiriTro.Managers
 
             // The type name is matched ignoring case, e.g. "OpenItemDetailsForm" and
             // "openitemdetailsform" both work.
-            switch (actionTypeElement.Value.ToLower())
+            switch (actionTypeElement.Value.ToLowerInvariant())
             {
                 case "openitemdetailsform":
                     {
