@@ -102,7 +102,8 @@ namespace MiriTro.Managers
 				return;
 			
 			await LoginActiveServer(false, false, true, cancellationToken);
-			ShowConnectedToast();
+			if (IsLoggedIn)
+				ShowConnectedToast();
 		}
 
 		public async Task PerformLogin(IMiriTroPage miriTroPage, IServer server, CancellationToken cancellationToken = default)
