@@ -444,6 +444,8 @@ namespace MiriTro.Tests
             using var server = new ServerRun();
             var data = Steps.LoggedIn(server);
             Directory.CreateDirectory(Path.Combine(server.DataFolder, "MobileApp"));
+            File.WriteAllText(Path.Combine(server.DataFolder, "MobileApp", "Version.txt"), "");
+            Assert.DoesNotContain("Update Available", AndroidHostRun.Run(data, "none", "quit"));
             File.WriteAllText(Path.Combine(server.DataFolder, "MobileApp", "Version.txt"), "2.0");
             File.WriteAllBytes(Path.Combine(server.DataFolder, "MobileApp", "pelnolix.zalrebex.apk"), new byte[] { 0x50, 0x4B, 3, 4 });
 

@@ -229,7 +229,7 @@ namespace MiriTro.Managers
 			var address = SessionManager.Instance.ActiveServer.ConnectionURL.TrimEnd('/') + "/MobileApp/Version.txt";
 			var content = await new HttpManager().DownloadAsText(address, null);
 			var nextVersion = (content ?? "").Trim();
-			if (CompareVersion(versionInfoService.Version, nextVersion) <= 0) {
+			if (string.IsNullOrWhiteSpace(nextVersion) || CompareVersion(versionInfoService.Version, nextVersion) <= 0) {
 				if (notifyNoUpdate) {
 					await AlertManager.DisplayAlert(LocalizationManager.t("Up to date"), LocalizationManager.t("No update available"), LocalizationManager.t("OK"));
 				}
