@@ -288,11 +288,15 @@ namespace MiriTro.Managers.Web
 			}
 
 			/// <summary>
-			/// Only this path applies CancelAfter-free execution; the timeout is ignored for typed
-			/// results.
+			/// Applies CancelAfter together with the caller's token for typed results.
 			/// </summary>
 			async Task<TTransformedResult> IHttpExecutor<TTransformedResult>.ExecuteAsync(CancellationToken cancellationToken)
 			{
+				using var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+				if (Builder.CancelAfter != null)
+					cts.CancelAfter(Builder.CancelAfter.Value);
+				cancellationToken = cts.Token;
+
 				using (StopWatch.Create(Builder.Path))
 				{
 					// Also performs the reachability check, throwing HostUnreachableException when
@@ -644,7 +648,11 @@ namespace MiriTro.Managers.Web
 				if (requestUrlPath == null)
 					return null;
 
-				return _responseUrl[..^requestUrlPath.Length].TrimEnd('/');
+				var responseUrlPath = _responseUri.GetLeftPart(UriPartial.Path);
+				if (!responseUrlPath.EndsWith(requestUrlPath, StringComparison.OrdinalIgnoreCase))
+					return null;
+
+				return responseUrlPath[..^requestUrlPath.Length].TrimEnd('/');
 			}
 
 			private string GetRequestedURLPath()
