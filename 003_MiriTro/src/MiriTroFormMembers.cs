@@ -44,7 +44,7 @@ namespace MiriTro
             // argument.
             if (IsNewItemForm)
             {
-                ItemID = DataID.Parse(NewItemForm_InsertedItemID);
+                ItemID = DataID.Parse(NewItemForm_InsertedItemID) ?? new DataID() { Table = "", ID = -10 };
             }
 
             _formObject = GetFormObject(formData);
