@@ -72,12 +72,12 @@ namespace MiriTro
         /// <summary>
         /// Passes both handler arguments as an array, in order, even when they are null.
         /// </summary>
-        private ValueTask<HandlerManager.HandlerResults> InvokeHandler(IMiriTroEntity sender)
+        private async ValueTask<HandlerManager.HandlerResults> InvokeHandler(IMiriTroEntity sender)
         {
             using (var context = new EventContext(sender))
             {
                 var handlerManager = new HandlerManager();
-                return handlerManager.InvokeHandler(sender, context, Handler, new string[]
+                return await handlerManager.InvokeHandler(sender, context, Handler, new string[]
                 {
                     HandlerArguments,
                     HandlerArguments2
@@ -90,13 +90,12 @@ namespace MiriTro
             return _events.InvokeEvent(sender, context, eventType);
         }
 
-        public ValueTask InvokeEvent(IMiriTroEntity sender, EventTypes eventType)
+        public async ValueTask InvokeEvent(IMiriTroEntity sender, EventTypes eventType)
         {
-            // The context is disposed when this method returns, which can happen before the
-            // returned ValueTask completes.
+            // The context is disposed once the event has completed.
             using (var context = new EventContext(sender))
             {
-                return InvokeEvent(sender, context, eventType);
+                await InvokeEvent(sender, context, eventType);
             }
         }
 
