@@ -470,7 +470,7 @@ namespace MiriTro.UI.Navigation
                     tb.Model.Width = width;
 
                 //Make sure that we are visible
-                await EnsureVisible(TabIndex);
+                await EnsureVisible(SelectedTab);
             }
         }
 
