@@ -762,12 +762,12 @@ namespace MiriTro.UI.Objects {
         private bool FindItem(DataID id, out TRowData foundItem) {
             foundItem = default(TRowData);
 
-            if (id == null) {
+            if (id == null || Data == null) {
                 return false;
             }
 
-            // Uses DataID.Equals, so the first row with an equal id wins. Data must not be null
-            // here.
+            // Uses DataID.Equals, so the first row with an equal id wins. A null Data finds
+            // nothing.
             foreach (var item in Data) {
                 if (id.Equals(item.ItemID)) {
                     foundItem = item;
