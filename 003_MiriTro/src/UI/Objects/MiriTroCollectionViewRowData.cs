@@ -67,10 +67,9 @@ namespace MiriTro.UI.Objects
                 return false;
             }
 
-            // When this row's value is null the comparison is skipped, so a null BoundData here
-            // matches any value on the other row. The same applies to Style and DividerStyle
-            // below.
-            if (this.BoundData?.Equals(rowData.BoundData) == false)
+            // For Style and DividerStyle below, the comparison is skipped when this row's value is
+            // null, so a null there matches any value on the other row.
+            if (!object.Equals(this.BoundData, rowData.BoundData))
             {
                 return false;
             }
