@@ -213,9 +213,16 @@ namespace MiriTro.UI.Objects
             {
                 return;
             }
-            IsNullDate = !_nullDateSwitch.IsToggled;
-            UpdateEnabledState();
-            await PickerValueChanged(_nullDateSwitch);
+            try
+            {
+                IsNullDate = !_nullDateSwitch.IsToggled;
+                UpdateEnabledState();
+                await PickerValueChanged(_nullDateSwitch);
+            }
+            catch (Exception ex)
+            {
+                LogManager.Error(ex, "DatePicker null date toggled", true);
+            }
         }
 
         /// <summary>
