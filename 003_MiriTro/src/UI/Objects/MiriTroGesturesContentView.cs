@@ -83,6 +83,17 @@ namespace MiriTro.UI.Objects
             base.BackgroundColor = _backgroundColor;
         }
 
+        protected override void OnPropertyChanged(string propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+            // Colors set through XAML, styles, bindings or a base-type reference skip the hidden
+            // setter, so they are remembered here as well.
+            if (propertyName == BackgroundColorProperty.PropertyName && _backgroundColor != base.BackgroundColor)
+            {
+                BackgroundColor = base.BackgroundColor;
+            }
+        }
+
         void UpdateEffect()
         {
             // The effect stays attached only while at least one handler is set; removing both
