@@ -1405,7 +1405,7 @@ namespace MiriTro.UI.Objects
                 {
                     // Each layout column is summed on its own and the tallest one sets the row
                     // height. This relies on columns being ordered by ColumnDefinitionIndex.
-                    if (_gridTemplate.Columns[colIndex].ColumnDefinitionIndex != lastColDefIndex)
+                    if (_gridTemplate.Columns[colIndex].ColumnDefinitionIndex != -1 && _gridTemplate.Columns[colIndex].ColumnDefinitionIndex != lastColDefIndex)
                     {
                         lastColDefIndex = _gridTemplate.Columns[colIndex].ColumnDefinitionIndex;
                         maxRowHeight = Math.Max(maxRowHeight, rowHeight);
