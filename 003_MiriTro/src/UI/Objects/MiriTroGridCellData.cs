@@ -36,14 +36,14 @@ namespace MiriTro.UI.Objects
         public virtual bool CanClick => IsEnabled && !GridTemplate.IsReadOnly && GridColumn.MiriTroObjectMembers.ContainsEvent(EventTypes.Click);
 
         /// <summary>
-        /// Equality requires the base value match and the other object to be a visible cell, so a
-        /// data-only cell never equals another cell here.
+        /// Equality requires the base value match and the other object to be a grid cell with the
+        /// same template, column and clickability.
         /// </summary>
         public override bool Equals(object obj)
         {
             if (!base.Equals(obj)) return false;
 
-            var other = obj as MiriTroGridVisibleCellData;
+            var other = obj as MiriTroGridCellData;
             if (other == null) return false;
 
             if (CanClick != other.CanClick) return false;
