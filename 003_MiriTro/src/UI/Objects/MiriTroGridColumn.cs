@@ -119,7 +119,7 @@ namespace MiriTro.UI.Objects
         /// </summary>
         public JObject GeneratePayloadData()
         {
-            if (Grid == null) return null;
+            if (Grid == null || Grid.SelectedItem == null) return null;
             // Data-only columns live in a separate cell list, so the search must use the list that
             // matches this column's kind.
             System.Collections.Generic.IReadOnlyList<MiriTroGridCellData> cells = IsDataOnly ? Grid.SelectedItem.DataOnlyCells : Grid.SelectedItem.Cells;
