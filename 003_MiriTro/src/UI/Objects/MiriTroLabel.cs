@@ -229,9 +229,12 @@ namespace MiriTro.UI.Objects
             // in red; unknown names fall back to black.
             if (_format.ToLower() == "color status")
             {
-                // The text is assumed to contain a comma; a value without one reaches Substring
-                // with -1.
+                // A value without a comma is left as it is.
                 int index = Text.IndexOf(',');
+                if (index < 0)
+                {
+                    return;
+                }
                 TextColor = Converters.GetColorFromName(Text.Substring(0, index), Color.Black);
                 // Reassigning Text does not call ApplyFormat again, so the colour prefix is
                 // stripped only once per assignment.
