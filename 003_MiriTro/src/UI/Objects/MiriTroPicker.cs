@@ -279,6 +279,8 @@ namespace MiriTro.UI.Objects
             _textBox.Masked = this.IsPermissionMasked();
             // The lookup mode is used only when the server supports picker click events and this
             // object defines a Click event.
+            _isClickPicker = false;
+            _textBox.ShowDropDownArrow = true;
             if (ServerFeaturesManager.PICKER_CLICK_EVENT.Supports())
             {
                 if (_miriTroObjectMembers?.ContainsEvent(EventTypes.Click) == true)
