@@ -41,7 +41,7 @@ namespace MiriTro.UI.Pages
 
                 // Binding-context changes can still arrive after disposal; returning early stops
                 // this.Server from being dereferenced on a torn-down tile.
-                if (this.IsDisposed)
+                if (this.IsDisposed || this.Server == null)
                 {
                     return;
                 }
