@@ -819,7 +819,7 @@ namespace MiriTro.UI.Pages
                 // This stops the star loop and AnimateLogo. Both poll this flag between steps.
                 _stop = true;
 
-                this._logo.CancelAnimations();
+                this._logo?.CancelAnimations();
 
                 foreach (var btn in _stars)
                 {
