@@ -76,10 +76,10 @@ namespace MiriTro.UI
 		public bool IsStrikeThroughHasValue() => _isStrikeThrough != null;
 		
 		/// <summary>
-		/// Reads the parent's own field, not its property, so FontAttributes skips the grandparent
+		/// Reads the parent's property, so FontAttributes follows the grandparent
 		/// and beyond; TextType below does the same.
 		/// </summary>
-		public FontAttributes FontAttributes { get => _fontAttributes ?? _parentStyle?._fontAttributes ?? DEFAULT_FONT_ATTRIBUTES; set => _fontAttributes = value; }
+		public FontAttributes FontAttributes { get => _fontAttributes ?? _parentStyle?.FontAttributes ?? DEFAULT_FONT_ATTRIBUTES; set => _fontAttributes = value; }
 		public void ResetFontAttributes() => _fontAttributes = null;
 		public bool FontAttributesHasValue() => _fontAttributes != null;
 		
@@ -97,7 +97,7 @@ namespace MiriTro.UI
 		public Thickness? Padding { get => _padding ?? _parentStyle?.Padding; set => _padding = value; }
 		public bool PaddingHasValue() => _padding != null;
 		
-		public TextType TextType { get => _textType ?? _parentStyle?._textType ?? DEFAULT_TEXT_TYPE; set => _textType = value; }
+		public TextType TextType { get => _textType ?? _parentStyle?.TextType ?? DEFAULT_TEXT_TYPE; set => _textType = value; }
 		public void ResetTextType() => _textType = null;
 		
 		private static int CalcBaseLabelHeight()
@@ -154,7 +154,7 @@ namespace MiriTro.UI
 				_foreColor != ts._foreColor ? false :
 				_isStrikeThrough != ts._isStrikeThrough ? false :
 				_isUnderline != ts._isUnderline ? false :
-				_parentStyle?.Equals(ts._parentStyle) == false ? false :
+				!object.Equals(_parentStyle, ts._parentStyle) ? false :
 				!Nullable.Equals(_alignments, ts._alignments) ? false :
 				_textType != ts._textType ? false :
 			true;
