@@ -65,12 +65,15 @@ namespace MiriTro.Utilities
 
         public void Remove(TDisposable item)
         {
-            // Unlike Add, this runs without taking the lock.
-            if (_isDisposed || item == null || _items == null)
+            // Like Add, this runs under the lock.
+            lock (_lockObj)
             {
-                return;
+                if (_isDisposed || item == null || _items == null)
+                {
+                    return;
+                }
+                _items.Remove(item);
             }
-            _items.Remove(item);
         }
 
         public void Dispose()
