@@ -30,7 +30,7 @@ namespace MiriTro.Utilities
         /// specifier.
         /// </summary>
         private static readonly Regex _formatRegex = new Regex(
-            "{0.+}",
+            "{0.*}",
             RegexOptions.Compiled | RegexOptions.Singleline);
         private static readonly string FUNCTION_SEPARATOR = "=";
         private static readonly Dictionary<string, Action<ExtendedFormat, string>> PARSE_FUNCTIONS = new Dictionary<string, Action<ExtendedFormat, string>>(StringComparer.CurrentCultureIgnoreCase)
@@ -95,7 +95,9 @@ namespace MiriTro.Utilities
                     var index = _format.IndexOf("%>");
                     if (index > 0)
                     {
+                        var currentValue = Value;
                         Parse(_format.Substring(0, index + 2));
+                        Value = currentValue;
                         _format = _format.Substring(index + 2);
                     }
                 }
@@ -180,7 +182,7 @@ namespace MiriTro.Utilities
                     {
                         dash = "\\-";
                     }
-                    else if (value is IConvertible && Convert.ToDouble(value) < 0)
+                    else if (value is IConvertible && IsNegative(value))
                     {
                         dash = "-";
                     }
@@ -217,6 +219,18 @@ namespace MiriTro.Utilities
                 FormatTypes.Full => string.Format(ResolveFormat(), value),
                 _ => value.ToString(),
             };
+        }
+
+        private static bool IsNegative(object value)
+        {
+            try
+            {
+                return Convert.ToDouble(value) < 0;
+            }
+            catch (Exception e) when (e is FormatException || e is InvalidCastException)
+            {
+                return false;
+            }
         }
 
         private void Parse(object value)
@@ -443,7 +457,6 @@ namespace MiriTro.Utilities
             hashCode.Add(Style);
             hashCode.Add(ImageSource);
             hashCode.Add(Format);
-            hashCode.Add(Value);
             hashCode.Add(IsMasked);
             hashCode.Add(DividerStyle);
             hashCode.Add(ContextColor);
