@@ -449,9 +449,9 @@ public static class Helpers
     /// </summary>
     private const string _isValidJSONPattern =
         "^\\s*" +
-        "(\\{.*\\})" +
+        "((\\{.*\\})" +
         "|" +
-        "(\\[.*\\])" +
+        "(\\[.*\\]))" +
         "\\s*$";
 
     private static readonly Regex _isValidJSONRegex =
