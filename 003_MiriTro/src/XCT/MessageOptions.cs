@@ -22,6 +22,6 @@ namespace MiriTro.XCT
 
         public Color Foreground { get; set; } = DefaultForeground;
 
-        public Thickness Padding { get; set; }
+        public Thickness Padding { get; set; } = DefaultPadding;
     }
 }
