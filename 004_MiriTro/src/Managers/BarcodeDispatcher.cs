@@ -144,16 +144,25 @@ namespace MiriTro.Managers
 
         private void DispatchBarcodeToCallback(string barcode)
         {
-            if (!IsCurrentFormActive())
+            CallbackInfo info;
+            lock (_callbacks)
             {
-                return;
+                if (!IsCurrentFormActive())
+                {
+                    return;
+                }
+
+                info = _callbacks.Peek();
             }
 
             _activity.RunOnUiThread(() =>
             {
-                // The stack top is read when the posted action runs on the UI thread, not when the
-                // barcode arrived.
-                _callbacks.Peek().Callback(barcode);
+                // The stack top is captured when the barcode arrived and is used only if that form
+                // is still on top when the posted action runs on the UI thread.
+                if (IsActive(info.Form))
+                {
+                    info.Callback(barcode);
+                }
             });
         }
 
