@@ -70,6 +70,9 @@ namespace MiriTro.XCT
         /// </summary>
         private void SetAccessibilityElements()
         {
+            if (AccessibilityContentView == null)
+                return;
+
             var orderedViews = AccessibilityContentView.ViewOrder.OfType<View>().ToList();
 
             for (int i = 1; i < orderedViews.Count; i++)
