@@ -168,6 +168,7 @@ namespace MiriTro.Zebra
 
 			_barcodeManager.Connection -= BarcodeManager_Connection;
 			_barcodeManager = null;
+			_scannerList = null;
 		}
 
 		private void BarcodeManager_Connection(object sender, _BarcodeManager.ScannerConnectionEventArgs e)
