@@ -101,7 +101,8 @@ namespace MiriTro.Managers
         {
             try
             {
-                if (!CanDispatch())
+                var info = TopCallback();
+                if (info == null)
                 {
                     return;
                 }
@@ -121,7 +122,7 @@ namespace MiriTro.Managers
                 {
                     validTags.ForEach(i =>
                     {
-                        DispatchRFIDInternal(i.epc, i.rssi);
+                        DispatchRFIDInternal(info, i.epc, i.rssi);
                     });
                 }, "");
             }
@@ -137,7 +138,8 @@ namespace MiriTro.Managers
         /// </summary>
         public void DispatchRFID(string epc, double rssi)
         {
-            if (!CanDispatch())
+            var info = TopCallback();
+            if (info == null)
             {
                 return;
             }
@@ -149,15 +151,29 @@ namespace MiriTro.Managers
 
             Helpers.SafeBeginInvokeOnMainThread(() =>
             {
-                DispatchRFIDInternal(epc, rssi);
+                DispatchRFIDInternal(info, epc, rssi);
             }, "");
         }
 
-        private void DispatchRFIDInternal(string epc, double rssi)
+        /// <summary>
+        /// The top entry while the current form is on top, else null; taken when the tags arrive.
+        /// </summary>
+        private CallbackInfo TopCallback()
         {
-            // The stack top is read when each posted tag is delivered, so every tag goes to
-            // whichever form is on top at that moment.
-            _callbacks.Peek().Callback(new RFIDEventArgs(epc, rssi));
+            lock (_callbacks)
+            {
+                return CanDispatch() ? _callbacks.Peek() : null;
+            }
+        }
+
+        private void DispatchRFIDInternal(CallbackInfo info, string epc, double rssi)
+        {
+            // A tag goes to the form that was on top when it arrived, and only while that form is
+            // still on top when the posted action runs.
+            if (IsActive(info.Form))
+            {
+                info.Callback(new RFIDEventArgs(epc, rssi));
+            }
         }
 
         private bool IsValidEPC(string epc)
