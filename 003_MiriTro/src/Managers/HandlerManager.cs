@@ -152,7 +152,7 @@ namespace MiriTro.Managers
             // set.
             if (parameters.Length > 2)
             {
-                handlerSession.HandlerArguments = parameters.Select(rha => rha.ToString()).ToArray();
+                handlerSession.HandlerArguments = parameters.Select(parameter => parameter.ToString()).ToArray();
             }
             else
             {

@@ -53,39 +53,39 @@ namespace MiriTro.Managers
             int idx = 0;
             while (true)
             {
-                int StartOPLdx = text.IndexOf('[', idx);
-                if (StartOPLdx == -1)
+                int placeholderStartIdx = text.IndexOf('[', idx);
+                if (placeholderStartIdx == -1)
                     return text; // return whats left
 
                 // The search starts just after the '[' with a depth of one, so nested brackets are
                 // skipped and the matching ']' is found.
-                int EndOPLdx = FindEndOfPlaceholder(text, StartOPLdx + 1);
+                int placeholderEndIdx = FindEndOfPlaceholder(text, placeholderStartIdx + 1);
                 // An unbalanced '[' ends processing and leaves the rest of the text, including
                 // earlier substitutions, as it is.
-                if (EndOPLdx == -1)
+                if (placeholderEndIdx == -1)
                     return text; // failed to locate closing ']'
 
-                string? extractedPlaceholder = text.Substring(StartOPLdx + 1, (EndOPLdx - StartOPLdx) - 1);
+                string? extractedPlaceholder = text.Substring(placeholderStartIdx + 1, (placeholderEndIdx - placeholderStartIdx) - 1);
                 // The first part is the placeholder name; the other parts are its arguments, still
                 // unresolved at this point.
                 string[] placeholderParts = GetPlaceholderParts(extractedPlaceholder);
-                var deletegate = GetPlaceholderFunction(placeholderParts[0]);
+                var placeholderFunction = GetPlaceholderFunction(placeholderParts[0]);
 
-                string strFront = (StartOPLdx == 0) ? "" : text.Substring(0, StartOPLdx);
+                string strFront = (placeholderStartIdx == 0) ? "" : text.Substring(0, placeholderStartIdx);
                 object? strEval = "";
 
                 // strFront and strBack hold the literal text around the placeholder; when both are
                 // empty the placeholder is the whole text and its raw value can be returned
                 // untyped.
-                string strBack = (EndOPLdx == (text.Length - 1)) ? "" : text.Substring(EndOPLdx + 1, text.Length - EndOPLdx - 1);
+                string strBack = (placeholderEndIdx == (text.Length - 1)) ? "" : text.Substring(placeholderEndIdx + 1, text.Length - placeholderEndIdx - 1);
 
                 object? placeholderResult = null;
-                if (deletegate != null)
+                if (placeholderFunction != null)
                 {
                     // Every argument is resolved recursively before the function runs, so
                     // functions receive final values (JTokens, dates, booleans) and not
                     // placeholder text. And and Or therefore see every argument already evaluated.
-                    placeholderResult = deletegate(entity, context, placeholderParts.Skip(1).Select(p => Process(entity, context, p, ignoreInvalid)).ToArray());
+                    placeholderResult = placeholderFunction(entity, context, placeholderParts.Skip(1).Select(p => Process(entity, context, p, ignoreInvalid)).ToArray());
                 }
                 else if ("IsNull".Equals(placeholderParts[0], StringComparison.CurrentCultureIgnoreCase))
                 {
@@ -179,7 +179,7 @@ namespace MiriTro.Managers
                         throw new ArgumentOutOfRangeException("Invalid placeholder value: " + extractedPlaceholder);
                     // The unresolved placeholder stays in the text and the search continues after
                     // its closing bracket.
-                    idx = EndOPLdx + 1;
+                    idx = placeholderEndIdx + 1;
                 }
             }
         }
@@ -398,12 +398,12 @@ namespace MiriTro.Managers
 
                 // The first argument names an object on the entity that must be an items view; the
                 // optional second one picks the id or the table.
-                var itmvew = Helpers.FindObject(entity, parameters[0].ToString()) as IMiriTroItemsView;
+                var itemsView = Helpers.FindObject(entity, parameters[0].ToString()) as IMiriTroItemsView;
 
-                if (itmvew == null)
+                if (itemsView == null)
                     throw new Exception("Object must be a items view");
 
-                return GetPlaceholderDataIDValue("Grid.SelectedItemID", itmvew.SelectedItemID, (parameters.Skip(1).FirstOrDefault() ?? "").ToString());
+                return GetPlaceholderDataIDValue("Grid.SelectedItemID", itemsView.SelectedItemID, (parameters.Skip(1).FirstOrDefault() ?? "").ToString());
             }
 
             // Example: [SchedulingServiceCenterID]
@@ -442,13 +442,13 @@ namespace MiriTro.Managers
                 var obj = Helpers.FindObject(entity, parameters[0].ToString());
                 if (obj != null)
                 {
-                    var jsonpld = obj.GeneratePayloadData();
-                    if (jsonpld == null)
+                    var payloadData = obj.GeneratePayloadData();
+                    if (payloadData == null)
                         throw new Exception("No payload data available");
 
                     // Simple values are returned as strings, anything else as the JSON token. A
                     // picker names its value PropertyValue.
-                    var data = jsonpld["Data"] ?? jsonpld["PropertyValue"];
+                    var data = payloadData["Data"] ?? payloadData["PropertyValue"];
                     if (data is JValue)
                         return data.Value<string>();
                     else

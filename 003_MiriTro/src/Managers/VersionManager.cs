@@ -66,7 +66,7 @@ namespace MiriTro.Managers
 			var changes = new List<ItemInfo>();
 			
 			var versionInfoService = DependencyService.Get<IVersionInfoService>();
-			void clc(string name, string value) {
+			void addItem(string name, string value) {
 				if (!string.IsNullOrWhiteSpace(value)) {
 					changes.Add(new ItemInfo {
 						Title = name,
@@ -75,18 +75,18 @@ namespace MiriTro.Managers
 				}
 			}
 
-			clc(LocalizationManager.t("App Version"), versionInfoService.Version);
-			clc(LocalizationManager.t("Culture"), CultureInfo.CurrentCulture?.Name ?? LocalizationManager.t("n/a"));
-			clc(LocalizationManager.t("Device Local"), LocalizationManager.CurrentDeviceLocale?.NativeName ?? LocalizationManager.t("n/a"));
+			addItem(LocalizationManager.t("App Version"), versionInfoService.Version);
+			addItem(LocalizationManager.t("Culture"), CultureInfo.CurrentCulture?.Name ?? LocalizationManager.t("n/a"));
+			addItem(LocalizationManager.t("Device Local"), LocalizationManager.CurrentDeviceLocale?.NativeName ?? LocalizationManager.t("n/a"));
 			
 			if (SessionManager.Instance.IsLoggedIn) {
-				clc(LocalizationManager.t("Connection"), SessionManager.Instance.ActiveServer.ServerName);
-				clc(LocalizationManager.t("URL"), SessionManager.Instance.ActiveServer.PremiseUrl);
-				clc(LocalizationManager.t("User Name"), SessionManager.Instance.ActiveServer.UserName);
-				clc(LocalizationManager.t("Server Version"), SessionManager.Instance.ServerVersion);
-				clc(LocalizationManager.t("Server Description"), SessionManager.Instance.LoginSession.ServerDescription);
-				clc(LocalizationManager.t("Database Version"), SessionManager.Instance.DBVersion);
-				clc(LocalizationManager.t("Database Name"), SessionManager.Instance.LoginSession.DatabaseName);
+				addItem(LocalizationManager.t("Connection"), SessionManager.Instance.ActiveServer.ServerName);
+				addItem(LocalizationManager.t("URL"), SessionManager.Instance.ActiveServer.PremiseUrl);
+				addItem(LocalizationManager.t("User Name"), SessionManager.Instance.ActiveServer.UserName);
+				addItem(LocalizationManager.t("Server Version"), SessionManager.Instance.ServerVersion);
+				addItem(LocalizationManager.t("Server Description"), SessionManager.Instance.LoginSession.ServerDescription);
+				addItem(LocalizationManager.t("Database Version"), SessionManager.Instance.DBVersion);
+				addItem(LocalizationManager.t("Database Name"), SessionManager.Instance.LoginSession.DatabaseName);
 			}
 
 			await Helpers.InvokeOnMainThread(async () => {

@@ -789,7 +789,7 @@ public static class Helpers
             faultException.Fault switch
             {
                 "UnauthorizedFault" => ProcessRestfulException_UnauthorizedFault(ex),
-                "InvalidSessionFault" => ProcessResfulException_InvalidSessionFault(ex),
+                "InvalidSessionFault" => ProcessRestfulException_InvalidSessionFault(ex),
                 "UnsupportedFault" => ProcessRestfulException_UnsupportedFault(ex),
                 "GenericFault" => ProcessRestfulException_GenericFault(faultException),
                 _ => ProcessRestfulException_Default(ex)
@@ -807,7 +807,7 @@ public static class Helpers
         /// The first invalid-session fault triggers one retry, which recreates the session. A
         /// second one aborts with an alert.
         /// </summary>
-        private readonly TryResultActions ProcessResfulException_InvalidSessionFault(Exception ex)
+        private readonly TryResultActions ProcessRestfulException_InvalidSessionFault(Exception ex)
         {
             if (IsRetry())
             {

@@ -14,9 +14,9 @@ namespace ZalreBex.Droid.CustomRenderers
 {
     public class CustomNavigationPageRenderer : Xamarin.Forms.Platform.Android.AppCompat.NavigationPageRenderer
     {
-        private ToolbackNavigationOnClickListener _toolbackNavigationOnClickListener;
+        private ToolbarNavigationOnClickListener _toolbarNavigationOnClickListener;
 
-        private class ToolbackNavigationOnClickListener : Java.Lang.Object, global::Android.Views.View.IOnClickListener
+        private class ToolbarNavigationOnClickListener : Java.Lang.Object, global::Android.Views.View.IOnClickListener
         {
             public async void OnClick(global::Android.Views.View v)
             {
@@ -116,10 +116,10 @@ namespace ZalreBex.Droid.CustomRenderers
                 }
 
 
-                if (_toolbackNavigationOnClickListener == null)
-                    _toolbackNavigationOnClickListener = new ToolbackNavigationOnClickListener();
+                if (_toolbarNavigationOnClickListener == null)
+                    _toolbarNavigationOnClickListener = new ToolbarNavigationOnClickListener();
 
-                toolbar.SetNavigationOnClickListener(_toolbackNavigationOnClickListener);
+                toolbar.SetNavigationOnClickListener(_toolbarNavigationOnClickListener);
             }
             catch { }
         }

@@ -67,7 +67,7 @@ namespace ZalreBex.Shared.Services
                         return null;
 
                     string[] entries = _logEntries.Take(MAX_UPLOAD_LOG_COUNT).ToArray();
-                    TrucateLogs(entries.Length);
+                    TruncateLogs(entries.Length);
                     return new LogContent
                     {
                         Content = string.Join(Environment.NewLine, entries),
@@ -147,7 +147,7 @@ namespace ZalreBex.Shared.Services
                     return;
                 }
 
-                TrucateLogs(_logEntries.Count / 2);
+                TruncateLogs(_logEntries.Count / 2);
             }
         }
 
@@ -160,7 +160,7 @@ namespace ZalreBex.Shared.Services
             }
         }
 
-        private void TrucateLogs(int skipCount)
+        private void TruncateLogs(int skipCount)
         {
             lock (_lockObj)
             {

@@ -22,7 +22,7 @@ namespace MiriTro.UI.Pages {
         public override bool IsRoot => true;
 
         MenuGroupCollectionView _menuGroupCollectionView;
-        bool _bageRefreshEnabled;
+        bool _badgeRefreshEnabled;
 
         public MainMenuPage() {
             Title = LocalizationManager.t("Main Menu");
@@ -43,7 +43,7 @@ namespace MiriTro.UI.Pages {
                 await RefreshAsync();
                 // Badge refresh on appearing stays off until the first login and menu load finish,
                 // so OnAppearing during start-up does not download badges before a session exists.
-                _bageRefreshEnabled = true;
+                _badgeRefreshEnabled = true;
             }, ProgressTypes.Delayed, false, false) == false)
                 throw new Exception("Failed to initialize application");
 
@@ -79,7 +79,7 @@ namespace MiriTro.UI.Pages {
         /// InvokeUIAction.
         /// </summary>
         async void TryRefreshBadges() {
-            if (_menuGroupCollectionView != null && _bageRefreshEnabled) {
+            if (_menuGroupCollectionView != null && _badgeRefreshEnabled) {
                 await this.InvokeUIAction(async () => {
                     await FormBadgeManager.Instance.DownloadBadgesAsync();
                     InvalidateBadges();
