@@ -374,7 +374,7 @@ namespace MiriTro.Tests
         public void APhotoIsUploadedAndDocumentsAndReportsOpenInAViewer()
         {
             using var server = new ServerRun();
-            var picture = Path.Combine(AndroidHostRun.RepositoryRoot(), "002_ZalreBex", "Resources", "drawable", "icon.png");
+            var picture = Path.Combine(AndroidHostRun.RepositoryRoot(), "ZalreBex.Android", "Resources", "drawable", "icon.png");
             var data = Steps.LoggedIn(server);
             var screens = Steps.Screens(AndroidHostRun.Run(data, "none", "tap Customers", "tap Acme",
                 "tap 1", "answer Open document", "answer Allow", "tap 1", "answer Take photo", "answer Take Photo", "camera " + picture,
