@@ -53,10 +53,10 @@ namespace MiriTro.Alien
         public void Init(Activity activity)
         {
             Xamarin.Forms.DependencyService.Register<IBarcodeScannerService, AlienBarcodeScannerService>();
-            _barcodeScanner = (IBarcodeScannerService)Xamarin.Forms.DependencyService.Get<IBarcodeScannerService>() as AlienBarcodeScannerService;
+            _barcodeScanner = Xamarin.Forms.DependencyService.Get<IBarcodeScannerService>() as AlienBarcodeScannerService;
             _barcodeScanner.Init(activity);
             Xamarin.Forms.DependencyService.Register<IRFIDScannerService, AlienRFIDScannerService>();
-            _rfidScanner = (IRFIDScannerService)Xamarin.Forms.DependencyService.Get<IRFIDScannerService>() as AlienRFIDScannerService;
+            _rfidScanner = Xamarin.Forms.DependencyService.Get<IRFIDScannerService>() as AlienRFIDScannerService;
             _rfidScanner.Init(activity);
 
             OnResume();

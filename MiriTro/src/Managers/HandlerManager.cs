@@ -473,7 +473,7 @@ namespace MiriTro.Managers
                 buttons.Add(new ButtonInfo(handlerActionLanveRixDialog.RetryButtonText, DialogResult.Retry));
 
             await Helpers.InvokeOnMainThread(async () => {
-                dialogResult = (DialogResult?)(await AlertManager.DisplayAlert(handlerActionLanveRixDialog.Caption, handlerActionLanveRixDialog.Text, buttons.ToArray()));
+                dialogResult = await AlertManager.DisplayAlert(handlerActionLanveRixDialog.Caption, handlerActionLanveRixDialog.Text, buttons.ToArray());
             });
 
             if (handlerActionLanveRixDialog.Key == null)
@@ -615,9 +615,9 @@ namespace MiriTro.Managers
         {
             // The procedure takes positional slots: 0 is the object name, 1 the id, 2 the text.
             new SetComboBoxSelectedValueProcedure().Execute(sender, context, null, new ProcedureParameters(
-                (0, (object)handlerActionSetComboBoxSelectedValue.ObjectName),
-                (1, (object)handlerActionSetComboBoxSelectedValue.Id),
-                (2, (object)handlerActionSetComboBoxSelectedValue.Text)
+                (0, handlerActionSetComboBoxSelectedValue.ObjectName),
+                (1, handlerActionSetComboBoxSelectedValue.Id),
+                (2, handlerActionSetComboBoxSelectedValue.Text)
                 ));
 
             return ActionContinueOptions.Done;
@@ -626,9 +626,9 @@ namespace MiriTro.Managers
         private async ValueTask<ActionContinueOptions> ProcessSetMobileObjectPropertyActionAsync(IMiriTroEntity sender, EventContext context, HandlerActionSetMobileObjectProperty handlerActionSetMobileObjectProperty)
         {
             await new SetMobileObjectPropertyProcedure().ExecuteAsync(sender, context, null, new ProcedureParameters(
-                (0, (object)handlerActionSetMobileObjectProperty.ObjectName),
-                (1, (object)handlerActionSetMobileObjectProperty.Property),
-                (2, (object)handlerActionSetMobileObjectProperty.Value)
+                (0, handlerActionSetMobileObjectProperty.ObjectName),
+                (1, handlerActionSetMobileObjectProperty.Property),
+                (2, handlerActionSetMobileObjectProperty.Value)
                 ));
 
             return ActionContinueOptions.Done;
@@ -642,8 +642,8 @@ namespace MiriTro.Managers
         private async Task<ActionContinueOptions> ProcessInputBoxTextActionAsync(IMiriTroEntity sender, EventContext context, HandlerActionInputBoxText handlerActionInputBoxText, List<HandlerActionResponse> responses)
         {
             await new ShowInputBoxStringProcedure().ExecuteAsync(sender, context, null, new ProcedureParameters(
-                (1, (object)handlerActionInputBoxText.Value),
-                (2, (object)handlerActionInputBoxText.Caption)
+                (1, handlerActionInputBoxText.Value),
+                (2, handlerActionInputBoxText.Caption)
                 ));
 
             responses.Add(new HandlerActionResponseInputBoxText() { Key = handlerActionInputBoxText.Key, DialogResult = context.Result.HasValue, Value = context.Result.Get<string>(null) });
@@ -656,9 +656,9 @@ namespace MiriTro.Managers
             // Slot 3 carries the decimal places. When no value was entered, the value sent back is
             // 0 and DialogResult is false.
             await new ShowInputBoxNumericProcedure().ExecuteAsync(sender, context, null, new ProcedureParameters(
-                (1, (object)handlerActionInputBoxNumeric.Value),
-                (2, (object)handlerActionInputBoxNumeric.Caption),
-                (3, (object)handlerActionInputBoxNumeric.DecimalPlaces)
+                (1, handlerActionInputBoxNumeric.Value),
+                (2, handlerActionInputBoxNumeric.Caption),
+                (3, handlerActionInputBoxNumeric.DecimalPlaces)
                 ));
 
             responses.Add(new HandlerActionResponseInputBoxNumeric() { Key = handlerActionInputBoxNumeric.Key, DialogResult = context.Result.HasValue, Value = context.Result.Get<decimal>(0m) });

@@ -328,7 +328,7 @@ namespace MiriTro.Managers
 
                 return parameters[0].ToString().Trim().ToLower() switch
                 {
-                    "jobject" => (object)new JObject(),
+                    "jobject" => new JObject(),
                     "jarray" => new JArray(),
                     _ => throw new NotSupportedException("Can't create object type: " + parameters[0].ToString().Trim()),
                 };
@@ -717,7 +717,7 @@ namespace MiriTro.Managers
 
                 return parameters[0]?.ToString().ToLower() switch
                 {
-                    "time" => (object)diff,
+                    "time" => diff,
                     "second" => diff.TotalSeconds,
                     "minute" => diff.TotalMinutes,
                     "hour" => diff.TotalHours,

@@ -76,7 +76,7 @@ namespace MiriTro.Managers
                     break;
 
                 case PlaceholderOpTypes.Clear:
-                    ((Newtonsoft.Json.Linq.JContainer)jObject).RemoveAll();
+                    jObject.RemoveAll();
                     break;
 
                 default:
@@ -100,7 +100,7 @@ namespace MiriTro.Managers
                     break;
                     
                 case PlaceholderOpTypes.Clear:
-                    ((Newtonsoft.Json.Linq.JContainer)jArray).RemoveAll();
+                    jArray.RemoveAll();
                     break;
 
                 case PlaceholderOpTypes.Insert:

@@ -336,7 +336,7 @@ namespace MiriTro.Services
 				.WithRedirectUri(redirectURI));
 
 			if (logLevel != null)
-				builder.WithLogging(new OAuthLogger((int)logLevel.Value));
+				builder.WithLogging(new OAuthLogger(logLevel.Value));
 
 			_clientApplication = builder.Build();
 		}

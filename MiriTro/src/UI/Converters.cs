@@ -239,7 +239,7 @@ namespace MiriTro.UI
 			// Splits at the first '=' only, so "k=a=b" gives name "k" and value "a=b".
 			int equalsSignIndex = tag?.IndexOf('=') ?? -1;
 			return equalsSignIndex < 0
-				? (tag, (string?)null)
+				? (tag, null)
 				: (tag.Substring(0, equalsSignIndex), tag.Substring(equalsSignIndex + 1));
 		}
 	}

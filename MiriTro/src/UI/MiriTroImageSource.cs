@@ -17,8 +17,8 @@ namespace MiriTro.UI
 	{
 		private const int PREFERRED_SIZE = 64;
 		
-		public static MiriTroImageID? ForImage(string? name) => name == null ? (MiriTroImageID?)null : new MiriTroImageID(name, null, false);
-		public static MiriTroImageID? ForEntity(ServerModels.DataID? entityID, bool thumbnail) => entityID == null ? (MiriTroImageID?)null : new MiriTroImageID(null, entityID, thumbnail);
+		public static MiriTroImageID? ForImage(string? name) => name == null ? null : new MiriTroImageID(name, null, false);
+		public static MiriTroImageID? ForEntity(ServerModels.DataID? entityID, bool thumbnail) => entityID == null ? null : new MiriTroImageID(null, entityID, thumbnail);
 		private MiriTroImageID(string? imageName, ServerModels.DataID? entityID, bool entityThumbnail)
 		{
 			ImageName = imageName;

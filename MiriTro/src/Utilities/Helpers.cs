@@ -486,7 +486,7 @@ public static class Helpers
         if (items is null)
             return;
 
-        ReleaseAll((IEnumerable)items);
+        ReleaseAll(items);
 
         items = null;
     }
@@ -1034,7 +1034,7 @@ public static class Helpers
         private readonly bool PrintMembers(StringBuilder builder)
         {
             builder.Append("Page = ");
-            builder.Append((object?)Page);
+            builder.Append(Page);
             builder.Append(", Action = ");
             builder.Append((object?)Action);
             builder.Append(", ProgressType = ");

@@ -118,7 +118,7 @@ namespace MiriTro.Managers.Caching
                 try
                 {
                     return binary ?
-                        (object)await _saveLoad.LoadBinaryAsync(fullFileName, cancellationToken).ConfigureAwait(false)
+                        await _saveLoad.LoadBinaryAsync(fullFileName, cancellationToken).ConfigureAwait(false)
                         : await _saveLoad.LoadTextAsync(fullFileName, cancellationToken).ConfigureAwait(false);
                 }
                 catch (Exception ex)

@@ -142,7 +142,7 @@ namespace MiriTro.Managers.Web
                             lastUpdateTime = DateTime.Now;
 
                             if (response.Content.Headers.ContentLength.HasValue)
-                                progress.Report($"{(int)((double)totalAmountRead / (double)response.Content.Headers.ContentLength.Value * 100.0)}%");
+                                progress.Report($"{(int)(totalAmountRead / (double)response.Content.Headers.ContentLength.Value * 100.0)}%");
                             else
                                 progress.Report($"{totalAmountRead/1024}kb");
                         }

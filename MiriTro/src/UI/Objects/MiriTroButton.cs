@@ -39,7 +39,7 @@ namespace MiriTro.UI.Objects
         public IMiriTroForm MiriTroForm => MiriTroPanel?.MiriTroForm;
         public IMiriTroPanel MiriTroPanel => _miriTroPanel;
         public IMiriTroObject MiriTroObject => this;
-        public IMiriTroObjectSaveStatus SaveStatus => (IMiriTroObjectSaveStatus)null;
+        public IMiriTroObjectSaveStatus SaveStatus => null;
         public MiriTroObjectMembers MiriTroObjectMembers
         {
             get
@@ -62,7 +62,7 @@ namespace MiriTro.UI.Objects
             }
             set
             {
-                this._image.Source = (Xamarin.Forms.ImageSource)value;
+                this._image.Source = value;
             }
         }
 
@@ -173,15 +173,15 @@ namespace MiriTro.UI.Objects
                 HorizontalOptions = LayoutOptions.Start,
                 Margin = new Xamarin.Forms.Thickness(8.0, 8.0)
             };
-            this.Content = (View)this._content;
-            this._content.Children.Add((View)this._backgroundTopEdge);
-            this._content.Children.Add((View)this._backgroundBottomEdge);
-            this._content.Children.Add((View)this._backgroundMiddle);
-            this._content.Children.Add((View)this._backgroundDisabled);
-            this._content.Children.Add((View)rectangle6);
-            this._content.Children.Add((View)this._image);
-            this._content.Children.Add((View)this._label);
-            AccessibilityManager.Accessibility((View)this)?.Set()?.ControlType(AccessibleControlTypes.Button);
+            this.Content = this._content;
+            this._content.Children.Add(this._backgroundTopEdge);
+            this._content.Children.Add(this._backgroundBottomEdge);
+            this._content.Children.Add(this._backgroundMiddle);
+            this._content.Children.Add(this._backgroundDisabled);
+            this._content.Children.Add(rectangle6);
+            this._content.Children.Add(this._image);
+            this._content.Children.Add(this._label);
+            AccessibilityManager.Accessibility(this)?.Set()?.ControlType(AccessibleControlTypes.Button);
             this.UpdateImagePlacement();
             this.UpdateAccessibility();
         }
@@ -201,10 +201,10 @@ namespace MiriTro.UI.Objects
                 if (MiriTroButton.IsCamera(miriTroObject))
                     await MiriTroButton.PerformCamera(miriTroObject);
                 else
-                    await Helpers.InvokeUIAction((IMiriTroPage)sender.MiriTroForm, (Func<Task>)(async () =>
+                    await Helpers.InvokeUIAction(sender.MiriTroForm, async () =>
                     {
-                        await miriTroObject.MiriTroObjectMembers.InvokeHandlerAndEvent((IMiriTroEntity)sender, EventTypes.Click);
-                    }), ProgressTypes.Delayed, false, false);
+                        await miriTroObject.MiriTroObjectMembers.InvokeHandlerAndEvent(sender, EventTypes.Click);
+                    }, ProgressTypes.Delayed, false, false);
             }
         }
 
@@ -241,7 +241,7 @@ namespace MiriTro.UI.Objects
         private static async Task PerformCameraBarcodeScanner(IMiriTroObject sender)
         {
 
-            await Helpers.InvokeUIAction((IMiriTroPage)sender.MiriTroForm, async () =>
+            await Helpers.InvokeUIAction(sender.MiriTroForm, async () =>
             {
                 var barcodeScanner = DependencyService.Get<ICameraBarcodeScannerService>();
                 // A null result, such as a cancelled scan, raises no event.
@@ -260,16 +260,16 @@ namespace MiriTro.UI.Objects
         {
             // The context is disposed when this using block ends, which can happen before the
             // queued main-thread work reads it.
-            using (var context = new EventContext((IMiriTroEntity)sender))
+            using (var context = new EventContext(sender))
             {
                 context.Result.Set(barcode);
                 // The ValueChanged event is raised on the main thread, carrying the scanned text
                 // as its result.
                 Helpers.SafeBeginInvokeOnMainThread(async () =>
                 {
-                    await Helpers.InvokeUIAction((IMiriTroPage)sender.MiriTroForm, async () =>
+                    await Helpers.InvokeUIAction(sender.MiriTroForm, async () =>
                     {
-                        await sender.MiriTroObjectMembers.InvokeEvent((IMiriTroEntity)sender, context, EventTypes.ValueChanged);
+                        await sender.MiriTroObjectMembers.InvokeEvent(sender, context, EventTypes.ValueChanged);
 
                     }, ProgressTypes.Delayed, true, false);
 
@@ -290,7 +290,7 @@ namespace MiriTro.UI.Objects
         [Obsolete]
         private static async Task PerformCamera(IMiriTroObject sender)
         {
-            await Helpers.InvokeUIAction((IMiriTroPage)sender.MiriTroForm, async () =>
+            await Helpers.InvokeUIAction(sender.MiriTroForm, async () =>
             {
                 // A null result from the camera, such as a cancelled capture, raises no event.
                 var cameraResult = await CameraManager.Instance.TakePictureAsync(sender, true, true);
@@ -308,13 +308,13 @@ namespace MiriTro.UI.Objects
         {
             return Helpers.InvokeOnMainThread(async () =>
             {
-                await Helpers.InvokeUIAction((IMiriTroPage)sender.MiriTroForm, async () =>
+                await Helpers.InvokeUIAction(sender.MiriTroForm, async () =>
                 {
                     // The context lives only for the ValueChanged call, because the await keeps it
                     // alive until the handler completes.
-                    using var context = new EventContext((IMiriTroEntity)sender);
+                    using var context = new EventContext(sender);
                     context.Result.Set(cameraResult);
-                    await sender.MiriTroObjectMembers.InvokeEvent((IMiriTroEntity)sender, context, EventTypes.ValueChanged);
+                    await sender.MiriTroObjectMembers.InvokeEvent(sender, context, EventTypes.ValueChanged);
 
                 }, ProgressTypes.Delayed, true, false);
 
@@ -341,7 +341,7 @@ namespace MiriTro.UI.Objects
             this._miriTroObjectMembers = value;
             this.Text = "";
             this.IsVisible = true;
-            this.ImageSource = (ImageSource)null;
+            this.ImageSource = null;
             // Rerunning IsEnabled through OnPropertyChanged lets the read-only permission check
             // apply to the default value.
             this.IsEnabled = Helpers.DefaultEnabledValue;
@@ -379,7 +379,7 @@ namespace MiriTro.UI.Objects
 
         public JObject GeneratePayloadData()
         {
-            return (JObject)null;
+            return null;
         }
 
         public void AddChildObject(IMiriTroObject childObject)
@@ -462,7 +462,7 @@ namespace MiriTro.UI.Objects
             {
                 name = Text;
             }
-            AccessibilityManager.Accessibility((View)this)?.Set()?.Name(name);
+            AccessibilityManager.Accessibility(this)?.Set()?.Name(name);
         }
 
         protected override void OnDisposed()

@@ -910,7 +910,7 @@ namespace MiriTro.UI.Objects {
             private ContextMenuIconAvailability GetContextMenuIconAvailability() {
                 // A row with input disabled keeps the button space as Reserved instead of showing
                 // a tappable icon, so widths stay aligned with other rows.
-                var retVal = (ContextMenuIconAvailability)(RowView?.GetContextMenuIconAvailability() ?? 0);
+                var retVal = RowView?.GetContextMenuIconAvailability() ?? 0;
                 if (!AllowInput && retVal == ContextMenuIconAvailability.Available) {
                     retVal = ContextMenuIconAvailability.Reserved;
                 }

@@ -193,7 +193,7 @@ namespace MiriTro.UI.Objects
             // server ValueChanged handler.
             if (_raiseChangedEvent)
             {
-                await Helpers.InvokeUIAction((IMiriTroPage)MiriTroForm, async () =>
+                await Helpers.InvokeUIAction(MiriTroForm, async () =>
                 {
                     if (_miriTroObjectMembers != null)
                     {
@@ -386,7 +386,7 @@ namespace MiriTro.UI.Objects
         {
             // In Time mode the date part is replaced with today, so only the time of day carries
             // meaning.
-            get => IsNullDate ? (DateTime?)null : _mode == Modes.Time ? System.DateTime.Today + _dateTime.TimeOfDay : _dateTime;
+            get => IsNullDate ? null : _mode == Modes.Time ? System.DateTime.Today + _dateTime.TimeOfDay : _dateTime;
             set
             {
                 try
@@ -426,12 +426,12 @@ namespace MiriTro.UI.Objects
                 // The pickers are editable only when the control is enabled and a date is present;
                 // the tap-to-focus handler follows the same state.
                 _datePicker.IsEnabled = IsEnabled && !IsNullDate;
-                _datePickerContainer.SetSinglePressed(_datePicker.IsEnabled ? OnSinglePressedDate : (Action<object>)null);
+                _datePickerContainer.SetSinglePressed(_datePicker.IsEnabled ? OnSinglePressedDate : null);
             }
             if (_timePicker != null)
             {
                 _timePicker.IsEnabled = IsEnabled && !IsNullDate;
-                _timePickerContainer.SetSinglePressed(_timePicker.IsEnabled ? OnSinglePressedTime : (Action<object>)null);
+                _timePickerContainer.SetSinglePressed(_timePicker.IsEnabled ? OnSinglePressedTime : null);
             }
             if (_nullDateSwitch != null)
             {

@@ -82,7 +82,7 @@ namespace MiriTro.UI.Objects
                 if (IsNumeric)
                 {
                     var ret = decimal.TryParse(value, out decimal dec);
-                    NumericValue = ret ? dec as decimal? : null;
+                    NumericValue = ret ? dec : null;
                 }
                 else
                 {
@@ -109,7 +109,7 @@ namespace MiriTro.UI.Objects
                 }
 
                 var ret = decimal.TryParse(Text, out decimal dec);
-                return ret ? dec as decimal? : null;
+                return ret ? dec : null;
             }
             set
             {

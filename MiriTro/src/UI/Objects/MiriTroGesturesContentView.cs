@@ -100,7 +100,7 @@ namespace MiriTro.UI.Objects
             // detaches it.
             if (_singlePressed != null || _longPressed != null)
             {
-                if (_effect == null && _effect == null)
+                if (_effect == null)
                 {
                     _effect = new TouchEffect();
                 }

@@ -198,7 +198,7 @@ namespace MiriTro.UI.Objects
 
             // While disabled, the tap handler is removed and the control is announced as text
             // instead of a button.
-            _timePickerContainer.SetSinglePressed(IsEnabled ? OnSinglePressed : (Action<object>)null);
+            _timePickerContainer.SetSinglePressed(IsEnabled ? OnSinglePressed : null);
         }
 
         private void OnSinglePressed(object obj)
