@@ -352,9 +352,15 @@ namespace MiriTro.Tests
         public void TheAppsErrorLogReachesTheServer()
         {
             using var server = new ServerRun();
-            AndroidHostRun.Run(Steps.LoggedIn(server), "none", "tap Tools", "tap Ask number", "type 42 0", "tap OK", "answer OK", "back", "tap Customers");
+            var data = Steps.LoggedIn(server);
+            var failedAsk = new[] { "tap Ask number", "type 42 0", "tap OK", "answer OK" };
+            AndroidHostRun.Run(data, "none", new[] { "tap Tools" }.Concat(failedAsk).Concat(new[] { "back", "tap Customers" }).ToArray());
 
             Assert.Contains("Failed: 0 > 0", File.ReadAllText(Path.Combine(server.DataFolder, "logs", "alice.jsonl")));
+
+            // More entries than one upload takes: those left behind stay whole lines of the app's log.
+            AndroidHostRun.Run(data, "none", new[] { "tap Tools" }.Concat(Enumerable.Repeat(failedAsk, 6).SelectMany(steps => steps)).Concat(new[] { "back", "tap Folders", "back", "tap Tools" }).Concat(failedAsk).ToArray());
+            Assert.All(File.ReadAllLines(Path.Combine(data, "Documents", "logs", "logEntries.json")), line => System.Text.Json.JsonDocument.Parse(line));
         }
 
         [Fact]
