@@ -169,7 +169,7 @@ namespace MiriTro.Managers.Web
 				return _parameters;
 			}
 
-			private class ExecuteCancellationTokenSource : IDisposable
+			internal class ExecuteCancellationTokenSource : IDisposable
 			{
 				public CancellationToken Token { get; private set; }
 
@@ -292,9 +292,7 @@ namespace MiriTro.Managers.Web
 			/// </summary>
 			async Task<TTransformedResult> IHttpExecutor<TTransformedResult>.ExecuteAsync(CancellationToken cancellationToken)
 			{
-				using var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-				if (Builder.CancelAfter != null)
-					cts.CancelAfter(Builder.CancelAfter.Value);
+				using var cts = new HttpBuilder.ExecuteCancellationTokenSource(Builder.CancelAfter, cancellationToken);
 				cancellationToken = cts.Token;
 
 				using (StopWatch.Create(Builder.Path))
