@@ -44,7 +44,7 @@ namespace MiriTro
             // argument.
             if (IsNewItemForm)
             {
-                ItemID = DataID.Parse(NewItemForm_InsertedItemID) ?? new DataID() { Table = "", ID = -10 };
+                ItemID = DataID.Parse(NewItemForm_InsertedItemID) ?? NoItemID();
             }
 
             _formObject = GetFormObject(formData);
@@ -76,12 +76,17 @@ namespace MiriTro
             // ItemID is never null afterwards.
             if (ItemID == null)
             {
-                ItemID = new DataID()
-                {
-                    Table = "",
-                    ID    = -10
-                };
+                ItemID = NoItemID();
             }
+        }
+
+        private static DataID NoItemID()
+        {
+            return new DataID()
+            {
+                Table = "",
+                ID    = -10
+            };
         }
 
         /// <summary>
