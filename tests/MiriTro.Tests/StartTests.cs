@@ -57,6 +57,13 @@ namespace MiriTro.Tests
             Assert.Contains("== New Server ==", screens[3]);
             Assert.Contains("entry \"http://lanverix.example\"", screens[3]);
             Assert.Contains("entry \"bob\"", screens[3]);
+
+            // A logged-in user is logged out first; the activity resumes while that is awaited.
+            using var server = new ServerRun();
+            screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none",
+                "link zalrebex://app/newserver?url=http://lanverix.example&username=bob", "wait 700"));
+
+            Assert.Contains("entry \"bob\"", screens[2]);
         }
 
         [Fact]

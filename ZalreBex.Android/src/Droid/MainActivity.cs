@@ -138,10 +138,12 @@ namespace ZalreBex.Droid
 
         /// <summary>
         /// App links are only processed once the App has started. The shell is refreshed only when
-        /// no link was handled. base.OnResume runs even if this fails.
+        /// no link was handled. base.OnResume runs first, before anything is awaited, as Android requires.
         /// </summary>
         protected override async void OnResume()
         {
+            base.OnResume();
+
             try
             {
                 if (XF.Application.Current is MiriTro.App app && app.Started)
@@ -156,8 +158,6 @@ namespace ZalreBex.Droid
             {
                 LogManager.Error(ex, "Failed: OnResume");
             }
-
-            base.OnResume();
         }
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, global::Android.Content.PM.Permission[] grantResults)

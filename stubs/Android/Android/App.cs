@@ -124,9 +124,9 @@ namespace Android.App
         {
         }
 
-        protected virtual void OnResume()
-        {
-        }
+        private bool _resumeCalled;
+
+        protected virtual void OnResume() => _resumeCalled = true;
 
         protected virtual void OnPause()
         {
@@ -155,11 +155,23 @@ namespace Android.App
         {
             public static void Create(Activity activity, Bundle state) => activity.OnCreate(state);
             public static void Start(Activity activity) => activity.OnStart();
-            public static void Resume(Activity activity) => activity.OnResume();
+            /// <summary>As Android does, an OnResume that returns before it has called the base class's fails.</summary>
+            public static void Resume(Activity activity)
+            {
+                activity._resumeCalled = false;
+                activity.OnResume();
+                if (!activity._resumeCalled)
+                    throw new SuperNotCalledException($"Activity {activity.GetType().Name} did not call through to super.onResume()");
+            }
             public static void Pause(Activity activity) => activity.OnPause();
             public static void NewIntent(Activity activity, Intent intent) => activity.OnNewIntent(intent);
             public static void ActivityResult(Activity activity, int requestCode, Result resultCode, Intent data) => activity.OnActivityResult(requestCode, resultCode, data);
         }
+    }
+
+    public class SuperNotCalledException : Exception
+    {
+        public SuperNotCalledException(string message) : base(message) { }
     }
 
     [Register("android/app/Service", DoNotGenerateAcw = true)]
