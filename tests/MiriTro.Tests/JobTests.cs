@@ -146,6 +146,7 @@ namespace MiriTro.Tests
             using var server = new ServerRun();
             var screens = Steps.Screens(AndroidHostRun.Run(Steps.LoggedIn(server), "none", "tap Customers", "tap Acme", "tap Greet and save", "answer OK", "tap 1", "answer Copy phone"));
 
+            Assert.Contains("label Company", screens[2]); // set by the form's after-init script
             Assert.Contains("alert: Greeting | Hello Acme Ltd | [OK]", screens[3]);
             Assert.Contains("clipboard: +49 30 1234", screens[6]);
         }

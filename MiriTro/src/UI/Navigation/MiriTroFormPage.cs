@@ -128,12 +128,14 @@ namespace MiriTro.UI.Navigation
             if (!(await InvokeFormLoadBeforeInit()))
                 return false;
 
-            if (!(await InvokeFormLoadAfterInit()))
-                return false;
-
             Title = FormData.Forms.Display_Name ?? FormData.Forms.Form_Name;
             await CreatePanels();
             CreateTabs();
+
+            // The after-init event runs once the panels exist, before their data is loaded.
+            if (!(await InvokeFormLoadAfterInit()))
+                return false;
+
             await LoadPanels(null, PanelLoadingSources.FormInit, true, true);
             // A script may close the form while the first load runs; the page is then reported as
             // not created.
