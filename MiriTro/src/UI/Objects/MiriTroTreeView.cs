@@ -728,8 +728,8 @@ namespace MiriTro.UI.Objects
                 {
                     return;
                 }
-                Helpers.Release(ref _items);
                 Helpers.ReleaseAll(_items.Children.Cast<TreeNodePathButton>());
+                Helpers.Release(ref _items);
             }
 
             /// <summary>
