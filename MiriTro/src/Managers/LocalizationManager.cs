@@ -121,7 +121,7 @@ namespace MiriTro.Managers
                 if (language == null)
                 {
                     SettingsManager.LastUsedLanguage.Value = "";
-                    await GetLocalizationCacheManager().SetTranslationAsync(language.Name, null, cancellationToken);
+                    await GetLocalizationCacheManager().SetTranslationAsync(language?.Name, null, cancellationToken);
                 }
                 else
                 {
@@ -254,12 +254,13 @@ namespace MiriTro.Managers
                 return null;
             }
 
-            // CreateCultureInfo may return null, and the time-pattern assignments below would then
-            // throw. The time format follows the device's 12- or 24-hour setting, for example 3:05
-            // PM against 15:05.
+            // When CreateCultureInfo returns null, the culture is left as it is. The time format
+            // follows the device's 12- or 24-hour setting, for example 3:05 PM against 15:05.
             void InitCurrentCultureInfo()
             {
                 var cultureInfo = CreateCultureInfo();
+                if (cultureInfo == null)
+                    return;
 
                 if (deviceService.IsTime12)
                 {
