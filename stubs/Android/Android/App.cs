@@ -161,17 +161,12 @@ namespace Android.App
                 activity._resumeCalled = false;
                 activity.OnResume();
                 if (!activity._resumeCalled)
-                    throw new SuperNotCalledException($"Activity {activity.GetType().Name} did not call through to super.onResume()");
+                    throw new Android.Util.SuperNotCalledException($"Activity {activity.GetType().Name} did not call through to super.onResume()");
             }
             public static void Pause(Activity activity) => activity.OnPause();
             public static void NewIntent(Activity activity, Intent intent) => activity.OnNewIntent(intent);
             public static void ActivityResult(Activity activity, int requestCode, Result resultCode, Intent data) => activity.OnActivityResult(requestCode, resultCode, data);
         }
-    }
-
-    public class SuperNotCalledException : Exception
-    {
-        public SuperNotCalledException(string message) : base(message) { }
     }
 
     [Register("android/app/Service", DoNotGenerateAcw = true)]

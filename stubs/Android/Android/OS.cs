@@ -52,6 +52,11 @@ namespace Android.OS
 
 namespace Android.Util
 {
+    public class SuperNotCalledException : System.Exception
+    {
+        public SuperNotCalledException(string message) : base(message) { }
+    }
+
     public static class Log
     {
         public static int Info(string tag, string message) => Write("I", tag, message);
